@@ -1,0 +1,18 @@
+using System.Xml.Serialization;
+using System.Xml.Schema;
+
+namespace ObmeLix.Search.Data
+{
+    /// <summary>
+    /// XML holds these XmlEnum strings, so member names can change freely.
+    /// </summary>
+    public enum MSFildeType
+    {
+        [XmlEnum("MSFile")]
+        eMSFile,
+        [XmlEnum("SearchTree")]
+        sSearchTree,
+        [XmlEnum("SaveTree")]
+        eSaveTree
+    }
+}

@@ -1,0 +1,26 @@
+namespace ObmeLix.Common
+{
+	/// <summary>
+	/// One keyword with the operator joining it to the result of the keywords before it.
+	/// </summary>
+	public class WordCondition
+	{
+		public string Keyword
+		{
+			get;
+			private set;
+		}
+
+		public eContion Condition
+		{
+			get;
+			private set;
+		}
+
+		public WordCondition(string keyword, eContion condition)
+		{
+			Keyword = keyword;
+			Condition = condition;
+		}
+	}
+}
