@@ -76,13 +76,13 @@ namespace TLSWAddin
             // stay as they were.
             switch (mode)
             {
-                case DisplayMode.eXL:
+                case DisplayMode.eExtraLarge:
                     fd.CreateOverlay256();
                     break;
-                case DisplayMode.eL:
+                case DisplayMode.eLarge:
                     fd.CreateOverlay96();
                     break;
-                case DisplayMode.eML:
+                case DisplayMode.eMedium:
                     fd.CreateOverlay48();
                     break;
                 default:
@@ -170,21 +170,21 @@ namespace TLSWAddin
                         // requested size is built and needUIUpdate is set back to true.
                         switch (mode)
                         {
-                            case DisplayMode.eXL:
+                            case DisplayMode.eExtraLarge:
                                 if (fd.Overlay256 == null || needUIUpdate == true)
                                 {
                                     needUIUpdate = true;
                                     fd.CreateOverlay256();
                                 }
                                 break;
-                            case DisplayMode.eL:
+                            case DisplayMode.eLarge:
                                 if (fd.Overlay96 == null || needUIUpdate == true)
                                 {
                                     needUIUpdate = true;
                                     fd.CreateOverlay96();
                                 }
                                 break;
-                            case DisplayMode.eML:
+                            case DisplayMode.eMedium:
                                 if (fd.Overlay48 == null || needUIUpdate == true)
                                 {
                                     needUIUpdate = true;

@@ -141,7 +141,7 @@ namespace TLSWAddin
                     case OverlayType.eOtherCheckout: return Color.Green;
                     case OverlayType.eWarning:
                     case OverlayType.ePlus:
-                    case OverlayType.eCheckout: return Color.Red;
+                    case OverlayType.eSelfCheckout: return Color.Red;
                     case OverlayType.eRefresh: return Color.Blue;
                     default: return Color.Black;
                 }
@@ -184,7 +184,7 @@ namespace TLSWAddin
         /// <returns></returns>
         public Image GetOverlaySmallIcon(OverlayType type)
         {
-            Bitmap bitmap = Common.UtilityEx.GetOverlayImage(type, DisplayMode.eS);
+            Bitmap bitmap = Common.UtilityEx.GetOverlayImage(type, DisplayMode.eSmall);
             if (bitmap != null)
             {
                 // Scales the overlay to 16x16. Returns null when no image exists for the type.

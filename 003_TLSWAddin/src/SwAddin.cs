@@ -863,11 +863,11 @@ namespace TLSWAddin
             {
                 IntPtr hwnd = GetFlameHWnd();
                 CheckinType type = Message.ShowQuestionCheckinFile(hwnd, "作業ファイルが保存されていません。");
-                if (type == CheckinType.CANCEL)
+                if (type == CheckinType.eCancel)
                 {
                     return;
                 }
-                else if (type == CheckinType.SAVE_CHECKIN)
+                else if (type == CheckinType.eOverwrite)
                 {
                     SwApp.IActiveDoc2.Extension.RunCommand(2, string.Empty);
 
@@ -1262,12 +1262,12 @@ namespace TLSWAddin
                         return (OverlayType)type;
                     }
                 }
-                return OverlayType.None;
+                return OverlayType.eNone;
             }
             catch (Exception ex)
             {
                 Log.WriteLine(ex.ToString());
-                return OverlayType.None;
+                return OverlayType.eNone;
             }
         }
 
@@ -1512,9 +1512,9 @@ namespace TLSWAddin
         {
             // Only files on a local drive whose status is Download, meaning the shared copy is
             // newer, trigger the prompt.
-            if (PathIO.IsLocalDrive(FileName) && GetOverlayType(FileName) == OverlayType.Download)
+            if (PathIO.IsLocalDrive(FileName) && GetOverlayType(FileName) == OverlayType.eRefresh)
             {
-                OverwriteType type = OverwriteType.YES;
+                OverwriteType type = OverwriteType.eOverwrite;
 
                 if (overwrite != null)
                 {
@@ -1527,13 +1527,13 @@ namespace TLSWAddin
 
                     // The answer is remembered only when it lacks YES and includes ALL. That
                     // answer is then reused without asking until the active document changes.
-                    if (!type.HasFlag(OverwriteType.YES) && type.HasFlag(OverwriteType.ALL))
+                    if (!type.HasFlag(OverwriteType.eOverwrite) && type.HasFlag(OverwriteType.eAll))
                     {
                         overwrite = type;
                     }
 
                 }
-                if (type.HasFlag(OverwriteType.NO))
+                if (type.HasFlag(OverwriteType.eOverwrite))
                 {
                     DownloadCommand(new string[] { FileName }, true);
                 }

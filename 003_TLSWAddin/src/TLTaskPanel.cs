@@ -428,23 +428,23 @@ namespace TLSWAddin
             try
             {
                 ImageList images = new ImageList();
-                images.ImageSize = GetImageSize(DisplayMode.Details);
+                images.ImageSize = GetImageSize(DisplayMode.eDetail);
                 images.ColorDepth = ColorDepth.Depth32Bit;
                 Image rootImage = Properties.Resources.networkfolder16;
-                images.Images.Add("root", DefalutFolderIcons(rootImage, OverlayType.None));
-                images.Images.Add("warningroot", DefalutFolderIcons(rootImage, OverlayType.Warning));
-                images.Images.Add("refreshroot", DefalutFolderIcons(rootImage, OverlayType.Refresh));
-                images.Images.Add("checkoutroot", DefalutFolderIcons(rootImage, OverlayType.Checkout));
-                images.Images.Add("othercheckroot", DefalutFolderIcons(rootImage, OverlayType.OtherCheckout));
-                images.Images.Add("readonlyroot", DefalutFolderIcons(rootImage, OverlayType.ReadOnly));
+                images.Images.Add("root", DefalutFolderIcons(rootImage, OverlayType.eNone));
+                images.Images.Add("warningroot", DefalutFolderIcons(rootImage, OverlayType.eWarning));
+                images.Images.Add("refreshroot", DefalutFolderIcons(rootImage, OverlayType.eRefresh));
+                images.Images.Add("checkoutroot", DefalutFolderIcons(rootImage, OverlayType.eSelfCheckout));
+                images.Images.Add("othercheckroot", DefalutFolderIcons(rootImage, OverlayType.eOtherCheckout));
+                images.Images.Add("readonlyroot", DefalutFolderIcons(rootImage, OverlayType.eReadonly));
                 Image folderImage = Properties.Resources.generic_folder16;
-                images.Images.Add("folder", DefalutFolderIcons(folderImage, OverlayType.None));
-                images.Images.Add("plusfolder", DefalutFolderIcons(folderImage, OverlayType.Plus));
-                images.Images.Add("warningfolder", DefalutFolderIcons(folderImage, OverlayType.Warning));
-                images.Images.Add("checkoutfolder", DefalutFolderIcons(folderImage, OverlayType.Checkout));
-                images.Images.Add("refreshfolder", DefalutFolderIcons(folderImage, OverlayType.Refresh));
-                images.Images.Add("othercheckfolder", DefalutFolderIcons(folderImage, OverlayType.OtherCheckout));
-                images.Images.Add("readonlyfolder", DefalutFolderIcons(folderImage, OverlayType.ReadOnly));
+                images.Images.Add("folder", DefalutFolderIcons(folderImage, OverlayType.eNone));
+                images.Images.Add("plusfolder", DefalutFolderIcons(folderImage, OverlayType.ePlus));
+                images.Images.Add("warningfolder", DefalutFolderIcons(folderImage, OverlayType.eWarning));
+                images.Images.Add("checkoutfolder", DefalutFolderIcons(folderImage, OverlayType.eSelfCheckout));
+                images.Images.Add("refreshfolder", DefalutFolderIcons(folderImage, OverlayType.eRefresh));
+                images.Images.Add("othercheckfolder", DefalutFolderIcons(folderImage, OverlayType.eOtherCheckout));
+                images.Images.Add("readonlyfolder", DefalutFolderIcons(folderImage, OverlayType.eReadonly));
                 treeView.ImageList = images;
             }
             catch (Exception ex)
@@ -757,7 +757,7 @@ namespace TLSWAddin
             string serverPath = data.ServerPath;
             bool existsLocal = !string.IsNullOrEmpty(localPath) && PathIO.ExistsFolder(localPath);
             bool existsServer = !string.IsNullOrEmpty(serverPath) && PathIO.ExistsFolder(serverPath);
-            bool isReadOnly = data.OverlayIconType == OverlayType.ReadOnly;
+            bool isReadOnly = data.OverlayIconType == OverlayType.eReadonly;
             bool isRoot = data.dataType == MutexItemData.eDataType.eRoot;
             menuItem_FolderShare.Enabled = existsServer;
             menuItem_FolderDownload.Enabled = existsServer;
@@ -934,7 +934,7 @@ namespace TLSWAddin
             Image result = (Image)img.Clone();
             try
             {
-                Bitmap overlay = Common.UtilityEx.GetOverlayImage(type, DisplayMode.SmallIcon);
+                Bitmap overlay = Common.UtilityEx.GetOverlayImage(type, DisplayMode.eSmall);
                 if (overlay != null)
                 {
                     Image thumbnail = overlay.GetThumbnailImage(16, 16, null, IntPtr.Zero);
@@ -995,13 +995,13 @@ namespace TLSWAddin
             // enum type.
             switch ((DoubleClickAction)action)
             {
-                case DoubleClickAction.View:
+                case DoubleClickAction.eDownLoad:
                     if (swAddin.ShowCommand(paths, ref results))
                     {
                         Call_PanelRefresh(results ?? paths);
                     }
                     break;
-                case DoubleClickAction.Edit:
+                case DoubleClickAction.eCheckout:
                     if (swAddin.EditCommand(paths, ref results))
                     {
                         Call_PanelRefresh(results ?? paths);
@@ -1162,12 +1162,12 @@ namespace TLSWAddin
                         lock (SmallImagelist)
                         {
                             SmallImagelist.Images.Clear();
-                            SmallImagelist.ImageSize = GetImageSize(DisplayMode.Details);
+                            SmallImagelist.ImageSize = GetImageSize(DisplayMode.eDetail);
                             SmallImagelist.ColorDepth = ColorDepth.Depth32Bit;
                         }
                         // The default icon is added first so it takes index 0, which
                         // ReplaceImageList relies on.
-                        AddImageList(SmallImagelist, Common.UtilityEx.GetDefaultFileIcon(DisplayMode.SmallIcon));
+                        AddImageList(SmallImagelist, Common.UtilityEx.GetDefaultFileIcon(DisplayMode.eSmall));
                         foreach (string path in filepathdir)
                         {
                             FileItemData data = TLSWAddin.SwAddin.FidManger.FindCachFile(path);
@@ -1276,13 +1276,13 @@ namespace TLSWAddin
                             Image image = null;
                             switch (format)
                             {
-                                case DisplayMode.ExtraLargeIcon:
+                                case DisplayMode.eExtraLarge:
                                     image = data.Overlay256;
                                     break;
-                                case DisplayMode.LargeIcon:
+                                case DisplayMode.eLarge:
                                     image = data.Overlay96;
                                     break;
-                                case DisplayMode.MediumIcon:
+                                case DisplayMode.eMedium:
                                     image = data.Overlay48;
                                     break;
                                 default:
@@ -1325,7 +1325,7 @@ namespace TLSWAddin
         private void FileListView_Refresh(string[] filepathdir, string[] forcepaths = null)
         {
             if (filepathdir == null) return;
-            if (displayMode == DisplayMode.Details)
+            if (displayMode == DisplayMode.eDetail)
             {
                 FileListView_RefreshDetailView(filepathdir, forcepaths);
             }
@@ -1368,11 +1368,11 @@ namespace TLSWAddin
         {
             switch (format)
             {
-                case DisplayMode.ExtraLargeIcon:
+                case DisplayMode.eExtraLarge:
                     return new Size(256, 256);
-                case DisplayMode.LargeIcon:
+                case DisplayMode.eLarge:
                     return new Size(96, 96);
-                case DisplayMode.MediumIcon:
+                case DisplayMode.eMedium:
                     return new Size(48, 48);
                 default:
                     return new Size(16, 16);
@@ -1512,19 +1512,19 @@ namespace TLSWAddin
                     switch (i)
                     {
                         case 0:
-                            RegSettingData.MutexSWDisplayMode = displayMode = DisplayMode.ExtraLargeIcon;
+                            RegSettingData.MutexSWDisplayMode = displayMode = DisplayMode.eExtraLarge;
                             break;
                         case 1:
-                            RegSettingData.MutexSWDisplayMode = displayMode = DisplayMode.LargeIcon;
+                            RegSettingData.MutexSWDisplayMode = displayMode = DisplayMode.eLarge;
                             break;
                         case 2:
-                            RegSettingData.MutexSWDisplayMode = displayMode = DisplayMode.MediumIcon;
+                            RegSettingData.MutexSWDisplayMode = displayMode = DisplayMode.eMedium;
                             break;
                         case 3:
-                            RegSettingData.MutexSWDisplayMode = displayMode = DisplayMode.SmallIcon;
+                            RegSettingData.MutexSWDisplayMode = displayMode = DisplayMode.eSmall;
                             break;
                         default:
-                            RegSettingData.MutexSWDisplayMode = displayMode = DisplayMode.Details;
+                            RegSettingData.MutexSWDisplayMode = displayMode = DisplayMode.eDetail;
                             break;
                     }
                 }
@@ -1857,13 +1857,13 @@ namespace TLSWAddin
                         Image image = null;
                         switch (displayMode)
                         {
-                            case DisplayMode.ExtraLargeIcon:
+                            case DisplayMode.eExtraLarge:
                                 image = data.Overlay256;
                                 break;
-                            case DisplayMode.LargeIcon:
+                            case DisplayMode.eLarge:
                                 image = data.Overlay96;
                                 break;
-                            case DisplayMode.MediumIcon:
+                            case DisplayMode.eMedium:
                                 image = data.Overlay48;
                                 break;
                             default:
@@ -1946,9 +1946,9 @@ namespace TLSWAddin
                         }
                     }
                 }
-                // Always passes DisplayMode.Details, whatever mode is selected, because this
+                // Always passes DisplayMode.eDetail, whatever mode is selected, because this
                 // worker only feeds the detail table.
-                FileItemData data = TLSWAddin.SwAddin.FidManger.UpdateFileData(servers[i], locals[i], keys[i], extras[i], dates[i], DisplayMode.Details, isForce, out isUpdated);
+                FileItemData data = TLSWAddin.SwAddin.FidManger.UpdateFileData(servers[i], locals[i], keys[i], extras[i], dates[i], DisplayMode.eDetail, isForce, out isUpdated);
                 if (data != null && isUpdated && !isOtherFolder)
                 {
                     if (worker.CancellationPending)
@@ -1958,7 +1958,7 @@ namespace TLSWAddin
                     }
                     // Files shown as checked out by another user, or marked for refresh, have
                     // their property values fetched again rather than reused.
-                    bool isRefreshNeeded = data.OverlayIconType == OverlayType.OtherCheckout || data.OverlayIconType == OverlayType.Refresh;
+                    bool isRefreshNeeded = data.OverlayIconType == OverlayType.eOtherCheckout || data.OverlayIconType == OverlayType.eRefresh;
                     // headersInfo is read on the worker thread. Reordering columns meanwhile only
                     // affects which values are fetched, since the progress handler writes by the
                     // current column tags.

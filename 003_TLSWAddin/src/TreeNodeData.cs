@@ -65,7 +65,7 @@ namespace TLSWAddin
                 {
                     // Each state maps to an image key; states not listed fall back to "folder".
                     case OverlayType.eWarning: return "warningfolder";
-                    case OverlayType.eCheckout: return "checkoutfolder";
+                    case OverlayType.eSelfCheckout: return "checkoutfolder";
                     case OverlayType.eOtherCheckout: return "othercheckfolder";
                     case OverlayType.ePlus: return "plusfolder";
                     case OverlayType.eRefresh: return "refreshfolder";
@@ -243,7 +243,7 @@ namespace TLSWAddin
                 switch (overlayType)
                 {
                     case OverlayType.eWarning: return "warningroot";
-                    case OverlayType.eCheckout: return "checkoutroot";
+                    case OverlayType.eSelfCheckout: return "checkoutroot";
                     case OverlayType.eRefresh: return "refreshroot";
                     case OverlayType.eOtherCheckout: return "othercheckroot";
                     case OverlayType.eReadonly: return "readonlyroot";

@@ -54,7 +54,7 @@ namespace ObmeLix.Interface
                 }
 
                 window = new UI.History.MutexHistoryWindow(hwnd, path);
-                TLLicense.Startup(window, new[] { ProductType.ObmeLix酒蔵 });
+                TLLicense.Startup(window, new[] { ProductType.eMutex });
 
                 return window.ShowDialog().GetValueOrDefault();
 			}

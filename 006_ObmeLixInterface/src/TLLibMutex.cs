@@ -74,7 +74,7 @@ namespace ObmeLix.Interface
 				this.NormalizePath(ref path);
 
 				window = new UI.Mutex.MutexWindow(hwnd, path);
-                TLLicense.Startup(window, new[] { ProductType.ObmeLix酒蔵 });
+                TLLicense.Startup(window, new[] { ProductType.eMutex });
 
 				// A dialog closed without a result yields false.
 				return window.ShowDialog().GetValueOrDefault();
@@ -104,7 +104,7 @@ namespace ObmeLix.Interface
                 this.NormalizePath(ref paths);
 
                 window = new UI.Mutex.DownloadWindow(hwnd, paths) { AfterOpen = true };
-                TLLicense.Startup(window, new[] { ProductType.ObmeLix酒蔵 });
+                TLLicense.Startup(window, new[] { ProductType.eMutex });
 
                 return window.ShowDialog().GetValueOrDefault();
             }
@@ -133,7 +133,7 @@ namespace ObmeLix.Interface
                 this.NormalizePath(ref paths);
 
                 window = new UI.Mutex.CheckoutWindow(hwnd, paths) { AfterOpen = true };
-                TLLicense.Startup(window, new[] { ProductType.ObmeLix酒蔵 });
+                TLLicense.Startup(window, new[] { ProductType.eMutex });
 
                 return window.ShowDialog().GetValueOrDefault();
             }
@@ -158,7 +158,7 @@ namespace ObmeLix.Interface
 				this.NormalizePath(ref paths);
 
 				window = new UI.Mutex.DownloadWindow(hwnd, paths);
-                TLLicense.Startup(window, new[] { ProductType.ObmeLix酒蔵 });
+                TLLicense.Startup(window, new[] { ProductType.eMutex });
 
 				return window.ShowDialog().GetValueOrDefault();
 			}
@@ -183,7 +183,7 @@ namespace ObmeLix.Interface
 				this.NormalizePath(ref paths);
 
 				window = new UI.Mutex.CheckoutWindow(hwnd, paths);
-                TLLicense.Startup(window, new[] { ProductType.ObmeLix酒蔵 });
+                TLLicense.Startup(window, new[] { ProductType.eMutex });
 
 				return window.ShowDialog().GetValueOrDefault();
 			}
@@ -208,7 +208,7 @@ namespace ObmeLix.Interface
 				this.NormalizePath(ref paths);
 
 				window = new UI.Mutex.CheckinWindow(hwnd, paths);
-                TLLicense.Startup(window, new[] { ProductType.ObmeLix酒蔵 });
+                TLLicense.Startup(window, new[] { ProductType.eMutex });
 
 				return window.ShowDialog().GetValueOrDefault();
 			}
@@ -233,7 +233,7 @@ namespace ObmeLix.Interface
 				this.NormalizePath(ref paths);
 
 				window = new UI.Mutex.CancelWindow(hwnd, paths);
-                TLLicense.Startup(window, new[] { ProductType.ObmeLix酒蔵 });
+                TLLicense.Startup(window, new[] { ProductType.eMutex });
 
 				return window.ShowDialog().GetValueOrDefault();
 			}
@@ -258,7 +258,7 @@ namespace ObmeLix.Interface
 				this.NormalizePath(ref path);
 
 				window = new UI.History.MutexHistoryWindow(hwnd, path);
-                TLLicense.Startup(window, new[] { ProductType.ObmeLix酒蔵 });
+                TLLicense.Startup(window, new[] { ProductType.eMutex });
 
 				return window.ShowDialog().GetValueOrDefault();
 			}
@@ -283,7 +283,7 @@ namespace ObmeLix.Interface
 				this.NormalizePath(ref paths);
 
 				window = new UI.Mutex.DeleteWindow(hwnd, paths);
-                TLLicense.Startup(window, new[] { ProductType.ObmeLix酒蔵 });
+                TLLicense.Startup(window, new[] { ProductType.eMutex });
 
 				return window.ShowDialog().GetValueOrDefault();
 			}
@@ -326,7 +326,7 @@ namespace ObmeLix.Interface
 				{
 					string userName;
 					MutexStatus mutexStatus = mutex.GetMasterStatus(item.ServerPath, out userName);
-					if (mutexStatus.HasFlag(MutexStatus.Checkout) == false)
+					if (mutexStatus.HasFlag(MutexStatus.eCheckout) == false)
 						return false;
 					// With cuurentuser set, the checkout user must match the Windows user name
 					// exactly; the comparison is case-sensitive.

@@ -33,13 +33,13 @@ namespace ObmeLix.Search
 
 			switch (item.Property.PropEnumType)
 			{
-				case ObmeLix.Common.PropertyEnumType.Date:
+				case ObmeLix.Common.PropertyEnumType.eDateType:
 					ObmeLix.Common.EnumDateItem dateItem = (ObmeLix.Common.EnumDateItem)value;
 					return new DateEnumConditionData(item.Property, item.filter, dateItem);
-				case ObmeLix.Common.PropertyEnumType.Range:
+				case ObmeLix.Common.PropertyEnumType.eRangeType:
 					int range = (int)value;
 					return new RangeConditionData(item.Property, item.filter, range, false);
-				case ObmeLix.Common.PropertyEnumType.List:
+				case ObmeLix.Common.PropertyEnumType.eDefalutType:
 					if (value.GetType() == typeof(bool))
 					{
 						return new BoolEnumConditionData(item.Property, item.filter, (bool)value, false);

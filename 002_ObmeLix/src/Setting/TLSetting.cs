@@ -372,7 +372,7 @@ namespace ObmeLix.Setting
 										Utility.KillApplication(TLIndexData.FileTitle);
 										if (!SearchDir.Save())
 											sysret = false;
-										Utility.StartIndexer(IndexerCommand.SET_REQUEST, false);
+										Utility.StartIndexer(IndexerCommand.eStartSearch, false);
 									}
 								}
 							}
@@ -566,7 +566,7 @@ namespace ObmeLix.Setting
 
 						// A missing value or one that cannot be parsed leaves the current setting
 						// as it is.
-						if (mutex.GetSettingValue(DatabaseSetting.MutexHistoryMaxCount, out value))
+						if (mutex.GetSettingValue(DatabaseSetting.eHistoryMaxCount, out value))
 						{
 							int historymaxcount;
 							if (int.TryParse(value, out historymaxcount))
@@ -575,7 +575,7 @@ namespace ObmeLix.Setting
 							}
 						}
 
-						if (mutex.GetSettingValue(DatabaseSetting.MutexCheckinReadonly, out value))
+						if (mutex.GetSettingValue(DatabaseSetting.eCheckinReadonly, out value))
 						{
 							bool checkinreadonly;
 							if (bool.TryParse(value, out checkinreadonly))
@@ -603,8 +603,8 @@ namespace ObmeLix.Setting
 				{
 					using (ObmeLix.Core.Database.Mutex mutex = new ObmeLix.Core.Database.Mutex())
 					{
-						bool flag1 = mutex.SetSettingValue(DatabaseSetting.MutexHistoryMaxCount, TLSetting.System.MutexHistoryMaxCount.ToString());
-						bool flag2 = mutex.SetSettingValue(DatabaseSetting.MutexCheckinReadonly, TLSetting.System.MutexCheckinReadonly.ToString());
+						bool flag1 = mutex.SetSettingValue(DatabaseSetting.eHistoryMaxCount, TLSetting.System.MutexHistoryMaxCount.ToString());
+						bool flag2 = mutex.SetSettingValue(DatabaseSetting.eCheckinReadonly, TLSetting.System.MutexCheckinReadonly.ToString());
 						// Both writes always run, even if the first one fails.
 						return flag1 && flag2;
 					}

@@ -36,6 +36,11 @@ namespace ObmeLix.Common {
         eCheckout = 1
     }
 
+    public enum ExtAppType {
+        eStandard = 0,
+        eUser = 1
+    }
+
     [Serializable]
     public enum EnumDateItem {
         /// <summary>
@@ -63,15 +68,6 @@ namespace ObmeLix.Common {
     public enum ManageType {
         eInclude = 0,
         eExclude = 1
-    }
-
-    public enum OutProcessCommand {
-        /// <summary>
-        /// Members have explicit numbers, so the value, not the position, identifies the command.
-        /// </summary>
-        eCompareOutProcess = 0,
-        eMessageOutProcess = 1,
-        eToastOutProcess = 2
     }
 
     public enum OverlayType {

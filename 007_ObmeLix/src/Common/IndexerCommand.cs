@@ -1,33 +1,6 @@
 namespace ObmeLix.Common
 {
     /// <summary>
-    /// SearchManagerとInexerが通信する時のプロパティID
-    /// </summary>
-    public enum IndexerCommand
-    {
-        /// <summary> 自動履歴の開始 </summary>
-        eStartHistory = 1,
-
-        /// <summary> 自動履歴の停止 </summary>
-        eStopHistory,
-
-        /// <summary> ネスト検索の開始 </summary>
-        eStartSearch,
-
-        /// <summary> ネスト検索の停止 </summary>
-        eStopSearch,
-
-        /// <summary> 追加 </summary>
-        eAddIndex,
-
-        /// <summary> 削除 </summary>
-        eRemoveIndex,
-
-        /// <summary> テスト </summary>
-        eTest,
-    }
-
-    /// <summary>
     /// Indexerコマンド
     /// </summary>
     public static class ServiceCommandEx

@@ -63,7 +63,7 @@ namespace ObmeLix.Common
 
 		/// <summary>
 		/// "|" separates OR groups; spaces (half or full width) inside a group join words with AND.
-		/// E.g. "a b|c" gives a(None), b(And), c(Or). Returns the count, or -1 on error.
+		/// E.g. "a b|c" gives a(Start), b(And), c(Or). Returns the count, or -1 on error.
 		/// </summary>
 		public static int CreateWordConditions(string keyword, out WordCondition[] keywords, bool isdatetime = false)
 		{
@@ -100,7 +100,7 @@ namespace ObmeLix.Common
 						{
 							text = result.ToString("yyyy/MM/dd");
 						}
-						list.Add(new WordCondition(text, (i == 0) ? eContion.eNone : eContion.eOr));
+						list.Add(new WordCondition(text, (i == 0) ? eContion.eStart : eContion.eOr));
 						continue;
 					}
 					string[] array2 = text.Split(separator, StringSplitOptions.RemoveEmptyEntries);
@@ -109,14 +109,14 @@ namespace ObmeLix.Common
 						int num = array2.Length;
 						for (int j = 0; j < num; j++)
 						{
-							// The first word of a group starts with OR (or None for the very
+							// The first word of a group starts with OR (or Start for the very
 							// first), later words AND onto it.
-							list.Add(new WordCondition(array2[j], (i == 0 && j == 0) ? eContion.eNone : ((j == 0) ? eContion.eOr : eContion.eAnd)));
+							list.Add(new WordCondition(array2[j], (i == 0 && j == 0) ? eContion.eStart : ((j == 0) ? eContion.eOr : eContion.eAnd)));
 						}
 					}
 					else
 					{
-						list.Add(new WordCondition(text, (i == 0) ? eContion.eNone : eContion.eOr));
+						list.Add(new WordCondition(text, (i == 0) ? eContion.eStart : eContion.eOr));
 					}
 				}
 				keywords = list.ToArray();

@@ -182,5 +182,30 @@ namespace ObmeLix.Common {
             [In] ref Guid riid,
             out IntPtr ppv);
     }
+    public enum HRESULT : int {
+        S_OK = 0
+    }
+
+    [Flags]
+    public enum PROPDESC_SEARCHINFO_FLAGS {
+        PDSIF_DEFAULT = 0x00000000,
+        PDSIF_ININVERTEDINDEX = 0x00000001,
+        PDSIF_ISCOLUMN = 0x00000002,
+        PDSIF_ISCOLUMNSPARSE = 0x00000004,
+        PDSIF_ALWAYSINCLUDE = 0x00000008,
+        PDSIF_USEFORTYPEAHEAD = 0x00000010
+    }
+
+    /// <summary>
+    /// propsys の IPropertySystem。EnumeratePropertyDescriptions までの vtable 順を保持します。
+    /// </summary>
+    [ComImport, Guid("CA724E8A-C3E6-442B-88A4-6FB0DB8035A3"),
+    InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    public interface IPropertySystem {
+        void GetPropertyDescription([In] ref PROPERTYKEY propkey, [In] ref Guid riid, [MarshalAs(UnmanagedType.Interface)] out IPropertyDescription ppv);
+        void GetPropertyDescriptionByName([In, MarshalAs(UnmanagedType.LPWStr)] string pszCanonicalName, [In] ref Guid riid, [MarshalAs(UnmanagedType.Interface)] out IPropertyDescription ppv);
+        void GetPropertyDescriptionListFromString([In, MarshalAs(UnmanagedType.LPWStr)] string pszPropList, [In] ref Guid riid, [MarshalAs(UnmanagedType.Interface)] out IPropertyDescriptionList ppv);
+        void EnumeratePropertyDescriptions([In] uint filterOn, [In] ref Guid riid, [MarshalAs(UnmanagedType.Interface)] out IPropertyDescriptionList ppv);
+    }
     #endregion
 }

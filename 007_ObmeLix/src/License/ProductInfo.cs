@@ -22,6 +22,7 @@ namespace ObmeLix.License {
         /// No explicit values: eSearch is 0 and eMutex is 1, so reordering changes them.
         /// </summary>
         eSearch,
-        eMutex
+        eMutex,
+        eNone
     }
 }

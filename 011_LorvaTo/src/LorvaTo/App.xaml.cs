@@ -175,7 +175,7 @@ namespace LorvaTo
                         AutoExec = auto
                     };
 
-                    TLLicense.Startup(wnd, new ProductType[] { ProductType.eNnone });
+                    TLLicense.Startup(wnd, new ProductType[] { ProductType.eNone });
                     this.dialogResult = (bool)wnd.ShowDialog();
 
                     // The processed file list is written to the shared results file whatever the
@@ -252,7 +252,7 @@ namespace LorvaTo
                         AutoExec = auto
                     };
 
-                    TLLicense.Startup(wnd, new ProductType[] { ProductType.eNnone });
+                    TLLicense.Startup(wnd, new ProductType[] { ProductType.eNone });
                     this.dialogResult = (bool)wnd.ShowDialog();
 
                     PathIO.SaveXmlFile(Const.MUTEX_RESULTS, typeof(string[]), wnd.ProcessFiles.ToArray(), out string o);
@@ -293,7 +293,7 @@ namespace LorvaTo
                 string[] opends = swmanager.OpendDocumentPaths.ToArray();
 
                 var wnd = new CheckinWindow(hwnd, paths) { FileCloseEvent = (item) => { swmanager.CloseDocument(new MutexItem[] { item }, ref closes, CommandArgType.eCheckout); } };
-                TLLicense.Startup(wnd, new ProductType[] { ProductType.eNnone });
+                TLLicense.Startup(wnd, new ProductType[] { ProductType.eNone });
                 this.dialogResult = (bool)wnd.ShowDialog();
 
                 PathIO.SaveXmlFile(Const.MUTEX_RESULTS, typeof(string[]), wnd.ProcessFiles.ToArray(), out string o);
@@ -329,7 +329,7 @@ namespace LorvaTo
             try
             {
                 var wnd = new CancelWindow(hwnd, paths);
-                TLLicense.Startup(wnd, new ProductType[] { ProductType.eNnone });
+                TLLicense.Startup(wnd, new ProductType[] { ProductType.eNone });
                 this.dialogResult = (bool)wnd.ShowDialog();
 
                 PathIO.SaveXmlFile(Const.MUTEX_RESULTS, typeof(string[]), wnd.ProcessFiles.ToArray(), out string o);
@@ -362,7 +362,7 @@ namespace LorvaTo
                 }
 
                 var wnd = new MutexHistoryWindow(hwnd, path);
-                TLLicense.Startup(wnd, new ProductType[] { ProductType.eNnone });
+                TLLicense.Startup(wnd, new ProductType[] { ProductType.eNone });
 
                 return (bool)wnd.ShowDialog();
             }
@@ -385,7 +385,7 @@ namespace LorvaTo
             try
             {
                 var wnd = new DeleteWindow(hwnd, paths);
-                TLLicense.Startup(wnd, new ProductType[] { ProductType.eNnone });
+                TLLicense.Startup(wnd, new ProductType[] { ProductType.eNone });
                 return (bool)wnd.ShowDialog();
             }
             catch (Exception ex)
@@ -406,7 +406,7 @@ namespace LorvaTo
             try
             {
                 var wnd = new WizardWindow(hwnd, filepaths, move);
-                TLLicense.Startup(wnd, new ProductType[] { ProductType.eNnone });
+                TLLicense.Startup(wnd, new ProductType[] { ProductType.eNone });
                 return (bool)wnd.ShowDialog();
             }
             catch (Exception ex)

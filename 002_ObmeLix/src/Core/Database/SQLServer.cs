@@ -15,7 +15,7 @@ namespace ObmeLix.Core.Database
         #region 基本
 
         // データベースタイプ
-        public override DatabaseType Type { get { return DatabaseType.SQLServer; } }
+        public override DatabaseType Type { get { return DatabaseType.eSQLServer; } }
 
         #endregion
         #region 接続

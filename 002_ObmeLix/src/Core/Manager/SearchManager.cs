@@ -60,8 +60,8 @@ namespace ObmeLix.Core.Manager
                 using (var db = new Search())
                 {
                     if (!db.CreateTable()) return false;
-                    ret = db.GetManageFolders(ManageType.INCLUDE, out this.inclist);
-                    ret = db.GetManageFolders(ManageType.EXCLUDE, out this.exclist) && ret;
+                    ret = db.GetManageFolders(ManageType.eInclude, out this.inclist);
+                    ret = db.GetManageFolders(ManageType.eExclude, out this.exclist) && ret;
                 }
                 return ret;
             }
@@ -203,7 +203,7 @@ namespace ObmeLix.Core.Manager
 
                     this.StopBuild();
 
-                    this.IndexData.Status = IndexStatus.NONE;
+                    this.IndexData.Status = IndexStatus.eStop;
                     this.bgworker.RunWorkerAsync();
                     return true;
                 }
@@ -254,7 +254,7 @@ namespace ObmeLix.Core.Manager
                 var paths = this.Includes.Select((pair) => pair.Key);
 
                 // バックグラウンド開始
-                this.IndexData.Status = IndexStatus.BUILDING;
+                this.IndexData.Status = IndexStatus.eBuild;
 
                 this.SearchManagerIndex.LoadCache();
                 foreach (var folderpath in paths)
@@ -348,12 +348,12 @@ namespace ObmeLix.Core.Manager
             // バックグラウンド終了
             if ((e.Cancelled == false) && (e.Result is bool) && ((bool)e.Result == true))
             {
-                this.IndexData.Status = IndexStatus.COMPLETED;
+                this.IndexData.Status = IndexStatus.eComplete;
                 this.DelayRestartBuild();
             }
             else
             {
-                this.IndexData.Status = IndexStatus.NONE;
+                this.IndexData.Status = IndexStatus.eStop;
             }
         }
 

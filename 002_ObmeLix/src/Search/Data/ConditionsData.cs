@@ -243,7 +243,7 @@ namespace ObmeLix.Search.Data
                 // enum entry whose key equals SearchText exactly, case included, is cached.
                 if (this.filter == SearchFilter.eSFilter_Tree) return null;
                 if (this.enumObject != null) return this.enumObject;
-                if (this.prop == null || this.prop.PropEnumType == PropertyEnumType.None || this.prop.EnumObjectlist == null) return null;
+                if (this.prop == null || this.prop.PropEnumType == PropertyEnumType.eNone || this.prop.EnumObjectlist == null) return null;
 
                 IEnumerator<KeyValuePair<string, object>> enumerator = this.prop.EnumObjectlist.GetEnumerator();
 

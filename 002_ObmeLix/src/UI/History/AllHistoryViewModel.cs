@@ -205,7 +205,7 @@ namespace ObmeLix.UI.History
                 {
                     try
                     {
-                        this.icon = Utility.GetFileIcon(revision.BackupPath, DisplayMode.SmallIcon, IconSize, false);
+                        this.icon = Utility.GetFileIcon(revision.BackupPath, DisplayMode.eSmall, IconSize, false);
                     }
                     catch (Exception e)
                     {

@@ -164,7 +164,7 @@ namespace ObmeLix.UI.History
         public bool IsCheckout
         {
             // This returns false when no manager exists, as with the protected constructor.
-            get { return _manager != null ? _manager.Status.HasFlag(MutexStatus.Chekout) : false; }
+            get { return _manager != null ? _manager.Status.HasFlag(MutexStatus.eCheckout) : false; }
         }
 
 

@@ -174,7 +174,7 @@ namespace ObmeLix.UI.Main
                     Utility.KillApplication(TLIndexData.FileTitle);
                     if (TLSetting.System.OwnSearchEnable)
                     {
-                        Utility.StartIndexer(IndexerCommand.BuildOption, false); // インデクサー : バックグラウンド
+                        Utility.StartIndexer(IndexerCommand.eStartSearch, false); // インデクサー : バックグラウンド
                     }
                 }
 

@@ -181,7 +181,7 @@ namespace ObmeLix.UI.Mutex
                         }
                         // Server-side references are requested for every command type except
                         // FullyTransfer.
-                        refitems.AddRange(GetAllReferenceItems(origin.Item, CommandType != MutexCmdType.FullyTransfer).Select(i => new MutexCommandListItem(i, CommandType, MutexItemGroupType.Reference)));
+                        refitems.AddRange(GetAllReferenceItems(origin.Item, CommandType != MutexCmdType.eCheckin).Select(i => new MutexCommandListItem(i, CommandType, MutexItemGroupType.eRefItem)));
                     }
                     if (isNull_LinkedItems && WithLink)
                     {
@@ -189,7 +189,7 @@ namespace ObmeLix.UI.Mutex
                         {
                             linkeditems = new List<MutexCommandListItem>();
                         }
-                        linkeditems.AddRange(origin.Item.GetLinkedFileItems(CommandType != MutexCmdType.FullyTransfer).Select(i => new MutexCommandListItem(i, CommandType, MutexItemGroupType.Linked)));
+                        linkeditems.AddRange(origin.Item.GetLinkedFileItems(CommandType != MutexCmdType.eCheckin).Select(i => new MutexCommandListItem(i, CommandType, MutexItemGroupType.eLinkedItem)));
                     }
                 }
                 // Entries are keyed by item key, ignoring case, so duplicates collapse and the
@@ -210,7 +210,7 @@ namespace ObmeLix.UI.Mutex
                 {
                     refitems?.ForEach(refitem =>
                     {
-                        var linkedfiles = refitem.Item.GetLinkedFileItems(CommandType != MutexCmdType.FullyTransfer).Select(i => new MutexCommandListItem(i, CommandType, MutexItemGroupType.Linked));
+                        var linkedfiles = refitem.Item.GetLinkedFileItems(CommandType != MutexCmdType.eCheckin).Select(i => new MutexCommandListItem(i, CommandType, MutexItemGroupType.eLinkedItem));
                         linkedfiles.ToList().ForEach(item => data[item.Item.Key] = item);
                     });
                 }

@@ -109,7 +109,7 @@ namespace ObmeLix.UI.Mutex
 
         protected override MutexCmdType CommandType {
             get {
-                return MutexCmdType.ReadOnly;
+                return MutexCmdType.eReadonly;
             }
         }
 

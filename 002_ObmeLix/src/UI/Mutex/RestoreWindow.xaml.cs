@@ -106,7 +106,7 @@ namespace ObmeLix.UI.Mutex
 
         protected override MutexCmdType CommandType {
             get {
-                return MutexCmdType.Restore;
+                return MutexCmdType.eRestore;
             }
         }
     }

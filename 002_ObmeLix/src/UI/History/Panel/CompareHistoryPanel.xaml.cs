@@ -101,10 +101,10 @@ namespace ObmeLix.UI.History.Panel
                             run = new Run(diffText.Text);
                             run.Tag = diffText.Status;
                             switch (diffText.Status) {
-                            case DiffStatus.Add:
+                            case DiffStatus.eAdd:
                                 run.Background = new SolidColorBrush(this.window.HistoryCompareAddColor);
                                 break;
-                            case DiffStatus.Delete:
+                            case DiffStatus.eDelete:
                                 run.Background = new SolidColorBrush(this.window.HistoryCompareDeleteColor);
                                 run.TextDecorations = TextDecorations.Strikethrough;
                                 break;

@@ -124,16 +124,16 @@ namespace ObmeLix.UI.History.Parts
 						for (int i = 0; i < compare.Texts.Length; i++, j++) {
 							TLDiffText t = compare.Texts[i];
 
-							if (t.Status == DiffStatus.Nodiff) {
+							if (t.Status == DiffStatus.eEqual) {
 								// 追加と削除を抽出したいからNodiffは無視
 								continue;
 							}
 
 							// 差分テキスト、、、にはこれだけの情報があります。
 							// t.Text		// テキスト
-							// t.Status		// DiffStatus.Add		追加
-							// t.Status		// DiffStatus.Delete	削除
-							// t.Status		// DiffStatus.Nodiff	比較対象に差分なし
+							// t.Status		// DiffStatus.eAdd		追加
+							// t.Status		// DiffStatus.eDelete	削除
+							// t.Status		// DiffStatus.eEqual	比較対象に差分なし
 
 							// 改行をスペースに置き換えStringBulderにappend
 							string tempStr = t.Text;

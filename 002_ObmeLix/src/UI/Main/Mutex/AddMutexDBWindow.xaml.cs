@@ -21,11 +21,11 @@ namespace ObmeLix.UI.Main.Mutex
             // model's empty defaults.
             switch (Setting.TLSetting.System.MutexDBType)
             {
-                case Common.DatabaseType.SQLite:
+                case Common.DatabaseType.eSQLite:
                     vm.DBFilePath = Setting.TLSetting.System.MutexDataSource;
                     break;
 
-                case Common.DatabaseType.SQLServer:
+                case Common.DatabaseType.eSQLServer:
                     vm.DBServerName = Setting.TLSetting.System.MutexDataSource;
                     vm.IntegratedSecurity = Setting.TLSetting.System.MutexIntegratedSecurity;
                     vm.InitialCatalog = Setting.TLSetting.System.MutexInitialCatalog;
@@ -118,7 +118,7 @@ namespace ObmeLix.UI.Main.Mutex
                 var password = string.Empty;
 
                 // Every defined type other than SQLite takes the server branch.
-                if (dc.SelectedDatabaseType == Common.DatabaseType.SQLite)
+                if (dc.SelectedDatabaseType == Common.DatabaseType.eSQLite)
                 {
                     if (string.IsNullOrEmpty(dc.DBFilePath))
                     {
@@ -198,7 +198,7 @@ namespace ObmeLix.UI.Main.Mutex
     /// </summary>
     public class AddMutexDBViewModel : ViewModelBase
     {
-        private Common.DatabaseType databaseType = Common.DatabaseType.SQLite;
+        private Common.DatabaseType databaseType = Common.DatabaseType.eSQLite;
         private string dbfilepath = string.Empty;
         private string dbservername = string.Empty;
         private bool integratedSecurity = false;
@@ -239,7 +239,7 @@ namespace ObmeLix.UI.Main.Mutex
         {
             get
             {
-                return this.databaseType == Common.DatabaseType.SQLite ?
+                return this.databaseType == Common.DatabaseType.eSQLite ?
                     Visibility.Visible : Visibility.Collapsed;
             }
         }
@@ -251,7 +251,7 @@ namespace ObmeLix.UI.Main.Mutex
         {
             get
             {
-                return this.databaseType == Common.DatabaseType.SQLServer ?
+                return this.databaseType == Common.DatabaseType.eSQLServer ?
                     Visibility.Visible: Visibility.Collapsed;
             }
         }

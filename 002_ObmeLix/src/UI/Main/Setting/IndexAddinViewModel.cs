@@ -27,7 +27,7 @@ namespace ObmeLix.UI.Main.Setting
         /// waiting-for-save and IsEnableButton is false. It starts as None, so the buttons are
         /// enabled before the first poll.
         /// </summary>
-        private IndexStatus? status = IndexStatus.None;
+        private IndexStatus? status = IndexStatus.eStop;
         private long totalcount = 0;
         private long indexedcount = 0;
         private bool iscrawled = false;
@@ -78,18 +78,18 @@ namespace ObmeLix.UI.Main.Setting
                 {
                     // Skipped while status is None. Otherwise the cache is reset before the
                     // indexer is killed, so the panel shows stopped with no progress.
-                    if (this.status.GetValueOrDefault() != IndexStatus.None)
+                    if (this.status.GetValueOrDefault() != IndexStatus.eStop)
                     {
                         lock (this)
                         {
-                            this.status = IndexStatus.None;
+                            this.status = IndexStatus.eStop;
                             this.totalcount = this.indexedcount = 0;
                             this.iscrawled = false;
 
                             this.StopTimer();
 
                             Utility.KillApplication(TLIndexData.FileTitle);
-                            this.Refresh(IndexerCommand.CloseAndWaitIndexerCmd);
+                            this.Refresh(IndexerCommand.eStopSearch);
 
                             this.StartTimer();
                         }
@@ -111,7 +111,7 @@ namespace ObmeLix.UI.Main.Setting
             {
                 this.timer.Stop();
                 this.timer.Start();
-                this.Refresh(IndexerCommand.None);
+                this.Refresh(IndexerCommand.eNone);
             }
             catch (Exception ex)
             {
@@ -144,7 +144,7 @@ namespace ObmeLix.UI.Main.Setting
 
         private void OnRefresh(object sender, ElapsedEventArgs e)
         {
-            this.Refresh(IndexerCommand.None);
+            this.Refresh(IndexerCommand.eNone);
         }
         /// <summary>
         /// Polls the indexer and updates the cache. When no server is up and no indexer process
@@ -170,12 +170,12 @@ namespace ObmeLix.UI.Main.Setting
                             if (!string.IsNullOrEmpty(obj?.ToString()))
                             {
                                 TLIndexData data = obj as TLIndexData;
-                                this.status = data?.Status ?? IndexStatus.None;
+                                this.status = data?.Status ?? IndexStatus.eStop;
                                 this.totalcount = data?.TotalCount ?? 0;
                                 // Once the indexer reports Normal, the indexed count is pinned to
                                 // the total, so progress reads complete even if the reported count
                                 // lags.
-                                this.indexedcount = this.status != IndexStatus.Normal ? data?.IndexedCount ?? 0 : this.totalcount;
+                                this.indexedcount = this.status != IndexStatus.eComplete ? data?.IndexedCount ?? 0 : this.totalcount;
                                 this.iscrawled = data?.Crawled ?? false;
                             }
                         }
@@ -231,7 +231,7 @@ namespace ObmeLix.UI.Main.Setting
                     string str;
                     switch (this.status.GetValueOrDefault())
                     {
-                        case IndexStatus.Running:
+                        case IndexStatus.eBuild:
                             str = "検索インデックスを作成中です。その処理中、検索結果は完全ではない可能性があります。";
                             if (!this.iscrawled)
                             {
@@ -239,11 +239,11 @@ namespace ObmeLix.UI.Main.Setting
                                 str += "検索フォルダーのファイルリストを取得してします。";
                             }
                             return str;
-                        case IndexStatus.Initialized:
+                        case IndexStatus.eClear:
                             return "検索インデックスのデータベースをクリアしています。クリア中はデータベースがロックされます。";
-                        case IndexStatus.Maintained:
+                        case IndexStatus.eOptimize:
                             return "検索インデックスのデータベースを最適化しています。最適化中はデータベースがロックされます。";
-                        case IndexStatus.Normal:
+                        case IndexStatus.eComplete:
                             return "検索インデックスの作成が完了しました。";
                     }
                     return "検索インデックスの作成は停止しています。";
@@ -265,7 +265,7 @@ namespace ObmeLix.UI.Main.Setting
         {
             get
             {
-                if (this.status == IndexStatus.Running)
+                if (this.status == IndexStatus.eBuild)
                 {
                     return "停止";
                 }
@@ -281,7 +281,7 @@ namespace ObmeLix.UI.Main.Setting
             {
                 // Disabled while not connected, and while the database is being cleared or
                 // optimized and is locked.
-                return (this.status.HasValue && this.status != IndexStatus.Initialized && this.status != IndexStatus.Maintained);
+                return (this.status.HasValue && this.status != IndexStatus.eClear && this.status != IndexStatus.eOptimize);
             }
         }
 
@@ -292,7 +292,7 @@ namespace ObmeLix.UI.Main.Setting
                 // A zero total returns 0 before any division.
                 if (this.totalcount == 0)
                     return 0;
-                else if (this.status == IndexStatus.Running)
+                else if (this.status == IndexStatus.eBuild)
                 {
                     // Dividing by the larger count caps the result at 100 when more files were
                     // indexed than the total. Example: 1,234 of 5,000 gives 24.68, floored to 24.
@@ -300,7 +300,7 @@ namespace ObmeLix.UI.Main.Setting
                     // Ç∏ÇÍÇÈÇ∆Ç¢ÇØÇ»ÇÕÇÁ
                     return Convert.ToInt32(Math.Floor(Convert.ToDouble(this.indexedcount) / Convert.ToDouble(devider) * 100));
                 }
-                else if (this.status == IndexStatus.Normal)
+                else if (this.status == IndexStatus.eComplete)
                 {
                     return 100;
                 }
@@ -328,11 +328,11 @@ namespace ObmeLix.UI.Main.Setting
                     {
                         front = string.Format("{0}% ", this.Progress);
                     }
-                    if (this.status == IndexStatus.Running)
+                    if (this.status == IndexStatus.eBuild)
                     {
                         return front + string.Format("({0:#,0} / {1:#,0})", this.indexedcount, this.totalcount);
                     }
-                    else if (this.status == IndexStatus.Normal)
+                    else if (this.status == IndexStatus.eComplete)
                     {
                         // Normal shows the larger count on both sides, for example "100% (6,000 /
                         // 6,000)".
@@ -354,7 +354,7 @@ namespace ObmeLix.UI.Main.Setting
         {
             get
             {
-                if (this.status == IndexStatus.Running)
+                if (this.status == IndexStatus.eBuild)
                 {
                     return !this.iscrawled;
                 }
@@ -407,7 +407,7 @@ namespace ObmeLix.UI.Main.Setting
                                 }
                                 // status has not been updated since the kill, so it still reflects
                                 // the state when the button was pressed.
-                                this.Refresh(this.status == IndexStatus.Running ? IndexerCommand.CloseAndWaitIndexerCmd : IndexerCommand.StartIndexer);
+                                this.Refresh(this.status == IndexStatus.eBuild ? IndexerCommand.eStopSearch : IndexerCommand.eStartSearch);
                             }
                         }
                         catch (Exception e)
@@ -468,7 +468,7 @@ namespace ObmeLix.UI.Main.Setting
                                 {
                                     Error.Show(window);
                                 }
-                                this.Refresh(IndexerCommand.StartIndexer);
+                                this.Refresh(IndexerCommand.eStartSearch);
                             }
                         }
                         catch (Exception e)

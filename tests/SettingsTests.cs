@@ -1,0 +1,97 @@
+using System;
+using System.IO;
+using System.Text;
+using ObmeLix.Common;
+using ObmeLix.Setting;
+using Xunit;
+
+namespace ObmeLix.Tests
+{
+    public class SettingsTests : IDisposable
+    {
+        private readonly string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "obmelix-" + Guid.NewGuid().ToString("N"))).FullName;
+
+        public SettingsTests()
+        {
+            // Const builds its default paths from the working folder when the common documents
+            // folder is unknown, as under Mono.
+            Environment.CurrentDirectory = folder;
+        }
+
+        public void Dispose()
+        {
+            // Const's folder names keep their backslash in a relative path, which Mono's
+            // Directory.Delete cannot walk.
+            Environment.CurrentDirectory = Path.GetTempPath();
+            System.Diagnostics.Process.Start("rm", "-rf \"" + folder + "\"").WaitForExit();
+        }
+
+        [Fact]
+        public void SystemSettingRoundTrip()
+        {
+            var data = new SystemSettingData();
+            SystemSettingData.Initialize(ref data);
+            data.MutexDBType = DatabaseType.eSQLite;
+            data.MutexDirList["C:\\Share\\Design"] = "D:\\Work\\Design";
+            data.IndexExcludeList.Add("*.bak");
+            string path = Path.Combine(folder, "SytemSetting.config");
+
+            Assert.True(PathIO.SaveXmlFile(path, typeof(SystemSettingData), data, out string message), message);
+            object obj = new SystemSettingData();
+            Assert.True(PathIO.LoadXmlFile(path, typeof(SystemSettingData), ref obj, out message), message);
+
+            var loaded = (SystemSettingData)obj;
+            Assert.Equal(DatabaseType.eSQLite, loaded.MutexDBType);
+            Assert.Equal("D:\\Work\\Design", loaded.MutexDirList["C:\\Share\\Design"]);
+            Assert.Equal(data.IndexExcludeList, loaded.IndexExcludeList);
+            Assert.Equal(data.MutexHideCompareFilePatterns, loaded.MutexHideCompareFilePatterns);
+            Assert.Equal(data.Version, loaded.Version);
+        }
+
+        [Fact]
+        public void UserSettingRoundTrip()
+        {
+            var data = new UserSettingData();
+            UserSettingData.Initialize(ref data);
+            data.DoubleClick_Action = DoubleClickAction.eCheckout;
+            data.CanonicalPropertyNameList = new[] { "System.FileName", "System.Size" };
+            data.HistoryTotalCompareCount = 40;
+            string path = Path.Combine(folder, "UserSetting.config");
+
+            Assert.True(PathIO.SaveXmlFile(path, typeof(UserSettingData), data, out string message), message);
+            object obj = new UserSettingData();
+            Assert.True(PathIO.LoadXmlFile(path, typeof(UserSettingData), ref obj, out message), message);
+
+            var loaded = (UserSettingData)obj;
+            Assert.Equal(DoubleClickAction.eCheckout, loaded.DoubleClick_Action);
+            Assert.Equal(data.CanonicalPropertyNameList, loaded.CanonicalPropertyNameList);
+            Assert.Equal(40, loaded.HistoryTotalCompareCount);
+        }
+
+        [Fact]
+        public void MissingSettingFileFailsWithMessage()
+        {
+            object obj = new SystemSettingData();
+            Assert.False(PathIO.LoadXmlFile(Path.Combine(folder, "none.config"), typeof(SystemSettingData), ref obj, out string message));
+            Assert.False(string.IsNullOrEmpty(message));
+        }
+
+        [Fact]
+        public void StoredPasswordReadsBack()
+        {
+            // AddMutexDBWindow stores the password encrypted with the catalog name as the key.
+            var data = new SystemSettingData();
+            SystemSettingData.Initialize(ref data);
+            data.MutexInitialCatalog = "ObmeLixDB";
+            data.MutexPassword = Utility.ByteToHex(Utility.EncryptString("s3cret-パス", Encoding.UTF8.GetBytes(data.MutexInitialCatalog)));
+
+            Assert.NotEqual("s3cret-パス", data.MutexPassword);
+            Assert.Equal("s3cret-パス", data.MutexDecryptPassword);
+
+            // Another catalog is another key: the password does not come back.
+            data.MutexInitialCatalog = "OtherDB";
+            data.ClearSQLServerPassword();
+            Assert.NotEqual("s3cret-パス", data.MutexDecryptPassword);
+        }
+    }
+}
