@@ -20,10 +20,8 @@ namespace ObmeLix.Tests
 
         public void Dispose()
         {
-            // Const's folder names keep their backslash in a relative path, which Mono's
-            // Directory.Delete cannot walk.
             Environment.CurrentDirectory = Path.GetTempPath();
-            System.Diagnostics.Process.Start("rm", "-rf \"" + folder + "\"").WaitForExit();
+            Directory.Delete(folder, true);
         }
 
         [Fact]
@@ -46,6 +44,9 @@ namespace ObmeLix.Tests
             Assert.Equal(data.IndexExcludeList, loaded.IndexExcludeList);
             Assert.Equal(data.MutexHideCompareFilePatterns, loaded.MutexHideCompareFilePatterns);
             Assert.Equal(data.Version, loaded.Version);
+            // The default index database lies in the shared settings folder, which Const creates.
+            Assert.True(Directory.Exists(Path.Combine(folder, "ZALLEVEL", "SearchManager2")));
+            Assert.Equal(Path.Combine("ZALLEVEL", "SearchManager2", "LocalIndex.db"), loaded.IndexDatabasePath);
         }
 
         [Fact]

@@ -78,8 +78,9 @@ namespace ObmeLix.Common
 		/// <returns>結合されたパス</returns>
 		public static string CombinePath(string path1, string path2)
 		{
-			// path2 is made relative so that Path.Combine does not drop path1.
-			return Path.Combine(path1, path2.TrimStart(Separators));
+			// path2 is made relative so that Path.Combine does not drop path1. Separators follow
+			// the running system, so "ZALLEVEL\\SearchManager2" is also a folder path off Windows.
+			return Path.Combine(path1, path2.TrimStart(Separators)).Replace('\\', Path.DirectorySeparatorChar);
 		}
 
 		/// <summary>

@@ -447,9 +447,10 @@ namespace ObmeLix.Common
 					return null;
 				}
 
+				// The shell is needed only for a verb such as "RunAs".
 				var info = new ProcessStartInfo(path, args ?? string.Empty)
 				{
-					UseShellExecute = true,
+					UseShellExecute = !string.IsNullOrEmpty(verb),
 					WorkingDirectory = installdir,
 				};
 				if (!string.IsNullOrEmpty(verb))
