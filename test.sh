@@ -4,9 +4,10 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 export DEBIAN_FRONTEND=noninteractive
-if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null || [ ! -x /usr/sbin/vsftpd ] || [ ! -e /usr/lib/mono/4.5/netstandard.dll ]; then
+packages="mono-devel xvfb xauth libsqlite3-0 vsftpd"
+if ! dpkg -s $packages >/dev/null 2>&1; then
   apt-get update -qq
-  apt-get install -y -qq --no-install-recommends mono-devel xvfb xauth libsqlite3-0 vsftpd >/dev/null
+  apt-get install -y -qq --no-install-recommends $packages >/dev/null
 fi
 dotnet build ObmeLix.slnx -nologo -v q
 export MONO_IOMAP=all

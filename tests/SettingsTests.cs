@@ -24,6 +24,15 @@ namespace ObmeLix.Tests
             Directory.Delete(folder, true);
         }
 
+        private T RoundTrip<T>(T data, string name)
+        {
+            string path = Path.Combine(folder, name);
+            Assert.True(PathIO.SaveXmlFile(path, typeof(T), data, out string message), message);
+            object obj = default(T);
+            Assert.True(PathIO.LoadXmlFile(path, typeof(T), ref obj, out message), message);
+            return (T)obj;
+        }
+
         [Fact]
         public void SystemSettingRoundTrip()
         {
@@ -32,13 +41,7 @@ namespace ObmeLix.Tests
             data.MutexDBType = DatabaseType.eSQLite;
             data.MutexDirList["C:\\Share\\Design"] = "D:\\Work\\Design";
             data.IndexExcludeList.Add("*.bak");
-            string path = Path.Combine(folder, "SytemSetting.config");
-
-            Assert.True(PathIO.SaveXmlFile(path, typeof(SystemSettingData), data, out string message), message);
-            object obj = new SystemSettingData();
-            Assert.True(PathIO.LoadXmlFile(path, typeof(SystemSettingData), ref obj, out message), message);
-
-            var loaded = (SystemSettingData)obj;
+            var loaded = RoundTrip(data, "SytemSetting.config");
             Assert.Equal(DatabaseType.eSQLite, loaded.MutexDBType);
             Assert.Equal("D:\\Work\\Design", loaded.MutexDirList["C:\\Share\\Design"]);
             Assert.Equal(data.IndexExcludeList, loaded.IndexExcludeList);
@@ -57,13 +60,7 @@ namespace ObmeLix.Tests
             data.DoubleClick_Action = DoubleClickAction.eCheckout;
             data.CanonicalPropertyNameList = new[] { "System.FileName", "System.Size" };
             data.HistoryTotalCompareCount = 40;
-            string path = Path.Combine(folder, "UserSetting.config");
-
-            Assert.True(PathIO.SaveXmlFile(path, typeof(UserSettingData), data, out string message), message);
-            object obj = new UserSettingData();
-            Assert.True(PathIO.LoadXmlFile(path, typeof(UserSettingData), ref obj, out message), message);
-
-            var loaded = (UserSettingData)obj;
+            var loaded = RoundTrip(data, "UserSetting.config");
             Assert.Equal(DoubleClickAction.eCheckout, loaded.DoubleClick_Action);
             Assert.Equal(data.CanonicalPropertyNameList, loaded.CanonicalPropertyNameList);
             Assert.Equal(40, loaded.HistoryTotalCompareCount);

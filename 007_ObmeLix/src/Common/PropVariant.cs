@@ -182,6 +182,7 @@ namespace ObmeLix.Common {
             [In] ref Guid riid,
             out IntPtr ppv);
     }
+
     public enum HRESULT : int {
         S_OK = 0
     }
@@ -189,11 +190,7 @@ namespace ObmeLix.Common {
     [Flags]
     public enum PROPDESC_SEARCHINFO_FLAGS {
         PDSIF_DEFAULT = 0x00000000,
-        PDSIF_ININVERTEDINDEX = 0x00000001,
-        PDSIF_ISCOLUMN = 0x00000002,
-        PDSIF_ISCOLUMNSPARSE = 0x00000004,
-        PDSIF_ALWAYSINCLUDE = 0x00000008,
-        PDSIF_USEFORTYPEAHEAD = 0x00000010
+        PDSIF_ISCOLUMN = 0x00000002
     }
 
     /// <summary>

@@ -519,15 +519,6 @@ namespace ObmeLix.Common
 		}
 
 		/// <summary>
-		/// ウィンドウをアクティブにします(ActiveWindowと同じ処理です)。
-		/// </summary>
-		/// <param name="hwnd">ウィンドウハンドル</param>
-		public static void SetActiveWindow(IntPtr hwnd)
-		{
-			ActiveWindow(hwnd);
-		}
-
-		/// <summary>
 		/// コントロールを含むウィンドウを取得します。他のスレッドからも呼び出せます。
 		/// </summary>
 		/// <param name="uictrl">コントロール</param>
@@ -649,15 +640,7 @@ namespace ObmeLix.Common
 		/// <returns>画像。失敗した場合はnull</returns>
 		public static BitmapSource GetDefaultImage(string name, string size)
 		{
-			try
-			{
-				return CreateBitmapSource(new Uri(string.Format(DefaultImageUri, size, name), UriKind.Absolute));
-			}
-			catch (Exception ex)
-			{
-				Log.WriteLine(ex.ToString());
-				return null;
-			}
+			return CreateBitmapSource(new Uri(string.Format(DefaultImageUri, size, name), UriKind.Absolute));
 		}
 
 		/// <summary>

@@ -349,7 +349,7 @@ namespace ObmeLix.Search.Common
             }
             finally
             {
-                Utility.SetActiveWindow(sbHwnd);
+                Utility.ActiveWindow(sbHwnd);
             }
         }
 
