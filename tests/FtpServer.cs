@@ -37,6 +37,9 @@ namespace ObmeLix.Tests
         /// <summary> The writable folder, as an FTP URI. </summary>
         public string Root { get; private set; }
 
+        /// <summary> The writable folder on disk, as a share sees it. </summary>
+        public string Folder { get { return Path.Combine(folder, "root", "pub"); } }
+
         public void Dispose()
         {
             try { process.Kill(); process.WaitForExit(5000); } catch (InvalidOperationException) { }

@@ -57,7 +57,7 @@ namespace ObmeLix.Core.Manager
             try
             {
                 bool ret = true;
-                using (var db = new Search())
+                using (var db = new Database.Search())
                 {
                     if (!db.CreateTable()) return false;
                     ret = db.GetManageFolders(ManageType.eInclude, out this.inclist);
@@ -75,7 +75,7 @@ namespace ObmeLix.Core.Manager
 
         public override bool Save()
         {
-            using (var db = new Search())
+            using (var db = new Database.Search())
             {
                 if (!db.CreateTable()) return false;
                 if (!db.SetManageFolders(this.Includes, this.Excludes))

@@ -1,0 +1,283 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using ObmeLix.Common;
+using ObmeLix.Core.Manager;
+using ObmeLix.Setting;
+using Xunit;
+using MutexDB = ObmeLix.Core.Database.Mutex;
+
+namespace ObmeLix.Tests
+{
+    /// <summary>
+    /// The file-management jobs on a SQLite database and real folders, from where the command
+    /// windows hand over to MutexManager.
+    /// </summary>
+    public class MutexTests : IClassFixture<FtpServer>, IDisposable
+    {
+        private const string Unlock = "unlock";
+        private readonly FtpServer ftp;
+        private readonly string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "obmelix-" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly string server, local, backup, database;
+        private readonly MutexManager manager = new MutexManager(null);
+
+        public MutexTests(FtpServer ftp)
+        {
+            this.ftp = ftp;
+            Environment.CurrentDirectory = folder;
+            server = Directory.CreateDirectory(Path.Combine(folder, "share")).FullName;
+            local = Directory.CreateDirectory(Path.Combine(folder, "work")).FullName;
+            backup = Directory.CreateDirectory(Path.Combine(folder, "backup")).FullName;
+            database = Path.Combine(folder, "mutex.db");
+            TLSetting.System.MutexEnable = true;
+            TLSetting.System.MutexDBType = DatabaseType.eSQLite;
+            TLSetting.System.MutexDataSource = database;
+            TLSetting.System.MutexCheckinReadonly = false;
+            // As AddMutexDBWindow does on 追加.
+            using (var db = new MutexDB(DatabaseType.eSQLite, database, string.Empty, false, string.Empty, string.Empty))
+            {
+                Assert.True(db.CreateTable());
+            }
+        }
+
+        public void Dispose()
+        {
+            Environment.CurrentDirectory = Path.GetTempPath();
+            Directory.Delete(folder, true);
+        }
+
+        /// <summary> As AddMutexFolderWindow registers a root. </summary>
+        private MutexRoot AddRoot(string share, string ftppath, string backuppath, string user, string password)
+        {
+            byte[] hash = Utility.CreateSHA256Hash(Unlock);
+            var root = new MutexRoot(new object[] { 0, "Design", share, ftppath, backuppath, user,
+                password == null ? null : Utility.EncryptString(password, hash), local, "comment", hash });
+            Assert.True(root.CheckConflictPath(true));
+            Assert.True(root.CheckConflictPath(false));
+            Assert.True(root.Save());
+            Assert.True(MutexDirManager.Load());
+            return MutexDirManager.Roots.Single();
+        }
+
+        private MutexItem[] Item(string name)
+        {
+            return new[] { new MutexItem(Path.Combine(server, name)) };
+        }
+
+        private static string Read(string path)
+        {
+            return File.ReadAllText(path);
+        }
+
+        [Fact]
+        public void CreateTableMakesTheSchemaOnce()
+        {
+            var tables = new List<string>();
+            using (var connection = new SQLiteConnection("Data Source=" + database))
+            {
+                connection.Open();
+                using (var command = new SQLiteCommand("SELECT name FROM sqlite_master WHERE type = 'table'", connection))
+                using (var reader = command.ExecuteReader())
+                {
+                    while (reader.Read()) tables.Add(reader.GetString(0));
+                }
+            }
+            foreach (var table in new[] { "MASTER", "REVISION", "BRANCHREV", "RESTOREREV", "MANAGEMENT", "FILETEXT", "FILECOMPARE", "FILEEXCLUDE", "SETTING", "REFERREV", "LINKEDFILE" })
+            {
+                Assert.Contains(table, tables);
+            }
+            using (var db = new MutexDB())
+            {
+                Assert.True(db.CreateTable());
+            }
+        }
+
+        [Fact]
+        public void RootIsSavedReloadedAndMapsPaths()
+        {
+            var root = AddRoot(server, ftp.Root, ftp.Root + "/backup", "anonymous", "secret");
+            Assert.Equal("Design", root.Name);
+            Assert.Equal("secret", root.Password);
+            Assert.True(root.IsAuthenticatePassword(Unlock));
+            Assert.False(root.IsAuthenticatePassword("wrong"));
+
+            var item = new MutexItem(Path.Combine(local, "sub", "a.txt"), false);
+            Assert.Equal(Path.Combine(server, "sub", "a.txt"), item.ServerPath);
+            Assert.Equal(ftp.Root + "/sub/a.txt", item.FTPPath);
+            Assert.Equal(item.ServerPath, new MutexItem(item.FTPPath, false).ServerPath);
+            Assert.True(item.IsUsedFTP);
+            Assert.Equal(string.Empty, new MutexItem(Path.Combine(folder, "other.txt")).ServerPath);
+
+            // A second root inside the first one's folders conflicts.
+            var inner = new MutexRoot(new object[] { 0, "Inner", Path.Combine(server, "sub"), string.Empty, backup, string.Empty, null, Path.Combine(folder, "w2"), string.Empty, null });
+            Assert.False(inner.CheckConflictPath(true));
+        }
+
+        [Fact]
+        public void CheckoutCheckinDownloadCancelDeleteRestore()
+        {
+            AddRoot(server, string.Empty, backup, string.Empty, null);
+            File.WriteAllText(Path.Combine(server, "a.txt"), "v1");
+            var items = Item("a.txt");
+            string work = items[0].LocalPath;
+
+            Assert.True(manager.Checkout(items, null));
+            Assert.Equal("v1", Read(work));
+            Assert.True(items[0].IsCheckoutMySelf);
+            Assert.Equal(OverlayType.eSelfCheckout, items[0].GetOverlayType());
+
+            File.WriteAllText(work, "v2");
+            Assert.True(manager.Checkin(items, "edit", null));
+            Assert.Equal("v2", Read(items[0].ServerPath));
+            Assert.False(items[0].IsCheckout(null));
+            var history = new HistoryManager(typeof(MutexDB));
+            Assert.True(history.Load(items[0].ServerPath));
+            Assert.Equal(2, history.Items.Count);
+            Assert.Equal("edit", history.LastRevision.Comment);
+            Assert.Equal("v1", Read(history.Items[0].BackupPath));
+            Assert.StartsWith(backup, history.Items[0].BackupPath);
+
+            File.Delete(work);
+            Assert.True(manager.Download(items, null));
+            Assert.Equal("v2", Read(work));
+
+            Assert.True(manager.Checkout(items, null));
+            File.WriteAllText(work, "v3");
+            Assert.True(manager.CancelCheckout(items, false, null));
+            Assert.Equal("v2", Read(work));
+            Assert.False(items[0].IsCheckout(null));
+
+            Assert.True(manager.Delete(items, "gone", null));
+            Assert.False(File.Exists(items[0].ServerPath));
+            var recycle = new MutexRecycle(MutexDirManager.Roots[0]).GetFiles();
+            Assert.Equal(items[0].ServerPath, recycle.Single().ServerPath);
+            Assert.True(manager.Restore(recycle, "back", null));
+            Assert.Equal("v2", Read(items[0].ServerPath));
+            Assert.Empty(new MutexRecycle(MutexDirManager.Roots[0]).GetFiles());
+            Assert.Contains(work, manager.ProcessFiles);
+        }
+
+        [Fact]
+        public void CommandsRefuseOtherUsersCheckoutAndReadonly()
+        {
+            AddRoot(server, string.Empty, backup, string.Empty, null);
+            File.WriteAllText(Path.Combine(server, "b.txt"), "v1");
+            var items = Item("b.txt");
+            using (var db = new MutexDB())
+            {
+                Assert.True(db.SetMasterStatus(db.AddMaster(items[0].ServerPath), MutexStatus.eCheckout, "someone"));
+            }
+            items = Item("b.txt");
+            Assert.False(manager.Checkout(items, null));
+            File.WriteAllText(items[0].LocalPath, "mine");
+            Assert.False(manager.Checkin(items, "x", null));
+            Assert.Equal("v1", Read(items[0].ServerPath));
+            Assert.Equal(OverlayType.eOtherCheckout, items[0].GetOverlayType());
+            Assert.False(manager.CancelCheckout(items, false, null));
+            Assert.True(manager.CancelCheckout(items, true, null));
+            // A forced cancel leaves this user's work file alone.
+            Assert.Equal("mine", Read(items[0].LocalPath));
+
+            Assert.True(manager.Readonly(items, true, null));
+            Assert.True(Item("b.txt")[0].IsReadonly());
+            Assert.False(manager.Checkout(Item("b.txt"), null));
+            Assert.True(manager.Readonly(items, false, null));
+            Assert.True(manager.Checkout(Item("b.txt"), null));
+        }
+
+        [Fact]
+        public void NewFileIsAddedAndCheckinReadonlySetsTheShareFile()
+        {
+            AddRoot(server, string.Empty, backup, string.Empty, null);
+            TLSetting.System.MutexCheckinReadonly = true;
+            Directory.CreateDirectory(Path.Combine(local, "sub"));
+            File.WriteAllText(Path.Combine(local, "sub", "new.txt"), "n1");
+            var folderitem = new MutexItem(Path.Combine(local, "sub"));
+            Assert.Equal(OverlayType.ePlus, folderitem.GetFiles().Single().GetOverlayType());
+            Assert.True(manager.Checkin(new[] { folderitem }, "add", null));
+            var share = Path.Combine(server, "sub", "new.txt");
+            Assert.Equal("n1", Read(share));
+            Assert.True(new FileInfo(share).IsReadOnly);
+            var history = new HistoryManager(typeof(MutexDB));
+            Assert.True(history.Load(share));
+            Assert.Equal(WatcherChangeTypes.Created, history.LastRevision.Type);
+        }
+
+        [Fact]
+        public void FtpRootChecksInOverFtp()
+        {
+            var design = FTPIO.CombinePath(ftp.Root, "design");
+            Assert.True(FTPIO.CreateDirectory(design, "anonymous", "test@localhost"));
+            var source = Path.Combine(folder, "upload.txt");
+            File.WriteAllText(source, "f1");
+            Assert.True(FTPIO.UploadFile(source, FTPIO.CombinePath(design, "f.txt"), "anonymous", "test@localhost", null));
+            FTPIO.Initialize(true, true);
+            AddRoot(Path.Combine(ftp.Folder, "design"), design, FTPIO.CombinePath(ftp.Root, "backup"), "anonymous", "test@localhost");
+
+            var items = new[] { new MutexItem(Path.Combine(ftp.Folder, "design", "f.txt")) };
+            Assert.True(manager.Checkout(items, null));
+            Assert.Equal("f1", Read(items[0].LocalPath));
+            File.WriteAllText(items[0].LocalPath, "f2");
+            Assert.True(manager.Checkin(items, "ftp", null));
+            Assert.Equal("f2", Read(items[0].ServerPath));
+            Assert.Equal("f1", Read(Path.Combine(ftp.Folder, "backup", "f.txt", "1.txt")));
+        }
+
+        [Fact]
+        public void RevisionIsRestoredThroughHistoryManager()
+        {
+            AddRoot(server, string.Empty, backup, string.Empty, null);
+            File.WriteAllText(Path.Combine(server, "c.txt"), "v1");
+            var items = Item("c.txt");
+            Assert.True(manager.Checkout(items, null));
+            File.WriteAllText(items[0].LocalPath, "v2");
+            Assert.True(manager.Checkin(items, "edit", null));
+
+            var history = new HistoryManager(typeof(MutexDB));
+            Assert.True(history.Load(items[0].ServerPath));
+            var first = history.Items[0];
+            Assert.False(manager.Delete(new[] { history.LastRevision }, null));
+
+            var restored = first.Restore();
+            Assert.NotNull(restored);
+            Assert.Equal("v1", Read(items[0].ServerPath));
+            Assert.Equal(first.ID, restored.Source.ID);
+            Assert.Equal(3, restored.Owner.Items.Count);
+            Assert.Equal("v2", Read(restored.Owner.Items[1].BackupPath));
+
+            var download = Path.Combine(folder, "save");
+            Assert.True(manager.Download(new[] { restored.Owner.Items[1] }, download, null));
+            Assert.Equal("v2", Read(Path.Combine(download, "c.txt")));
+            Assert.True(manager.Delete(new[] { restored.Owner.Items[1] }, null));
+            Assert.True(history.Load(items[0].ServerPath));
+            Assert.Equal(2, history.Items.Count);
+        }
+
+        [Fact]
+        public void SettingsLoadAndSaveTheDatabaseValues()
+        {
+            var system = TLSetting.System;
+            system.OwnSearchEnable = false;
+            Assert.True(PathIO.SaveXmlFile(Const.SystemSetting, typeof(SystemSettingData), system, out string message), message);
+            Assert.True(PathIO.SaveXmlFile(Const.UserSetting, typeof(UserSettingData), TLSetting.User, out message), message);
+            using (var db = new MutexDB())
+            {
+                Assert.True(db.SetSettingValue(DatabaseSetting.eHistoryMaxCount, "7"));
+                Assert.True(db.SetSettingValue(DatabaseSetting.eCheckinReadonly, "True"));
+            }
+            Assert.True(TLSetting.Load());
+            Assert.Equal(7, TLSetting.System.MutexHistoryMaxCount);
+            Assert.True(TLSetting.System.MutexCheckinReadonly);
+
+            TLSetting.System.MutexHistoryMaxCount = 9;
+            Assert.True(TLSetting.Save(false, false));
+            using (var db = new MutexDB())
+            {
+                Assert.True(db.GetSettingValue(DatabaseSetting.eHistoryMaxCount, out string value));
+                Assert.Equal("9", value);
+            }
+        }
+    }
+}
