@@ -157,6 +157,12 @@ namespace ObmeLix.Tests
             Assert.Equal("v2", Read(items[0].ServerPath));
             Assert.Empty(new MutexRecycle(MutexDirManager.Roots[0]).GetFiles());
             Assert.Contains(work, manager.ProcessFiles);
+
+            Assert.True(manager.Delete(items, "again", null));
+            Assert.True(manager.Erasure(new MutexRecycle(MutexDirManager.Roots[0]).GetFiles(), null));
+            Assert.Empty(new MutexRecycle(MutexDirManager.Roots[0]).GetFiles());
+            Assert.Empty(Directory.GetFiles(backup, "*", SearchOption.AllDirectories));
+            Assert.False(HistoryManager.ExistMaster(typeof(MutexDB), items[0].ServerPath));
         }
 
         [Fact]
@@ -253,13 +259,20 @@ namespace ObmeLix.Tests
             Assert.True(manager.Delete(new[] { restored.Owner.Items[1] }, null));
             Assert.True(history.Load(items[0].ServerPath));
             Assert.Equal(2, history.Items.Count);
+
+            var last = new List<Revision>();
+            using (var db = new MutexDB())
+            {
+                Assert.True(db.GetLastRevisions(ref last));
+            }
+            Assert.Equal(history.LastRevision.ID, last.Single().ID);
         }
 
         [Fact]
         public void SettingsLoadAndSaveTheDatabaseValues()
         {
             var system = TLSetting.System;
-            system.OwnSearchEnable = false;
+            system.OwnSearchEnable = true;
             Assert.True(PathIO.SaveXmlFile(Const.SystemSetting, typeof(SystemSettingData), system, out string message), message);
             Assert.True(PathIO.SaveXmlFile(Const.UserSetting, typeof(UserSettingData), TLSetting.User, out message), message);
             using (var db = new MutexDB())
@@ -278,6 +291,19 @@ namespace ObmeLix.Tests
                 Assert.True(db.GetSettingValue(DatabaseSetting.eHistoryMaxCount, out string value));
                 Assert.Equal("9", value);
             }
+        }
+
+        [Fact]
+        public void HistoryFoldersAreKeptInTheHistoryDatabase()
+        {
+            TLSetting.HistoryDir.Includes.Add(new StringPair(local, string.Empty));
+            TLSetting.HistoryDir.Excludes.Add(new StringPair(Path.Combine(local, "temp"), string.Empty));
+            Assert.True(TLSetting.HistoryDir.Save());
+            TLSetting.HistoryDir.Includes.Clear();
+            Assert.True(TLSetting.HistoryDir.Load());
+            Assert.True(TLSetting.HistoryDir.Exists(Path.Combine(local, "a.txt")));
+            Assert.False(TLSetting.HistoryDir.Exists(Path.Combine(local, "temp", "a.txt")));
+            Assert.False(TLSetting.HistoryDir.Exists(Path.Combine(server, "a.txt")));
         }
     }
 }

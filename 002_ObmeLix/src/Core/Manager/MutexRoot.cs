@@ -41,7 +41,7 @@ namespace ObmeLix.Core.Manager
 
         public override string Password
         {
-            get { return this.password == null ? string.Empty : Utility.DecryptString(this.password, this.hash); }
+            get { return this.password == null || this.password.Length == 0 ? string.Empty : Utility.DecryptString(this.password, this.hash); }
             set { this.password = string.IsNullOrEmpty(value) ? null : Utility.EncryptString(value, this.hash); }
         }
 
@@ -68,8 +68,10 @@ namespace ObmeLix.Core.Manager
             {
                 using (var db = new Database.Mutex())
                 {
+                    // No FTP password is stored as empty data: SQL Server takes no untyped NULL into
+                    // an image column.
                     return db.SaveRoot(new object[] { this.id, this.Name, this.ServerPath, this.FTPPath, this.BackupPath,
-                        this.UserName, this.password, this.LocalPath, this.Comment, this.hash });
+                        this.UserName, this.password ?? new byte[0], this.LocalPath, this.Comment, this.hash });
                 }
             }
             catch (Exception ex)
