@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 
 using ObmeLix.Common;
-using ObmeLix.Setting;
 
 namespace ObmeLix.Core.Manager
 {

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 
-using ObmeLix.Common;
 
 namespace ObmeLix.Core.Manager
 {
