@@ -116,7 +116,7 @@ namespace ObmeLix.Core.Database
             if (Execute("INSERT INTO REVISION(MASTER, NUMBER, TYPE, DATE, PATH, USERNAME, COMMENT, SIZE) VALUES(@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7)",
                 master, number, (int)type, date, path, username, comment, size) <= 0)
                 return 0;
-            return Convert.ToInt64(Scalar("SELECT MAX(ID) FROM REVISION WHERE MASTER = @p0", master) ?? 0L);
+            return Convert.ToInt64(Scalar(connect.SQLQueryGetLastAddedID.Replace("@tablename", "@p0"), "REVISION") ?? 0L);
         }
 
         public bool AddRestore(long master, long revision, long source)

@@ -19,7 +19,7 @@ namespace ObmeLix.Core.Manager
         public MutexSearch(object window, MutexItem current, string text, bool checkoutOnly, bool uncheckin = false)
         {
             this.current = current;
-            this.root = current?.IsValid == true ? (MutexRoot)(current is MutexRoot ? current : MutexDirManager.FindRoot(current.ServerPath)) : null;
+            this.root = MutexDirManager.FindRoot(current?.ServerPath);
             this.text = text ?? string.Empty;
             this.checkoutOnly = checkoutOnly;
             this.uncheckin = uncheckin;

@@ -174,8 +174,8 @@ namespace ObmeLix.Core.Manager
 
         private Revision Neighbour(int offset)
         {
-            int index = this.Owner.Items.IndexOf(this) + offset;
-            return index >= 0 && index < this.Owner.Items.Count && this.Owner.Items.Contains(this) ? this.Owner.Items[index] : null;
+            int index = this.Owner.Items.IndexOf(this);
+            return index < 0 || index + offset < 0 || index + offset >= this.Owner.Items.Count ? null : this.Owner.Items[index + offset];
         }
     }
 }
