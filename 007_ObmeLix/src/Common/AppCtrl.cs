@@ -96,7 +96,7 @@ namespace ObmeLix.Common
 				// Lets other processes running under the local Users group connect to this port.
 				props.Add("authorizedGroup", "Users");//システムサービスからは"Users"
 				Channel = new IpcServerChannel(props, null);
-				ChannelServices.RegisterChannel(Channel, true);
+				ChannelServices.RegisterChannel(Channel, Channel is ISecurableChannel);
 				//■登録したチャンネルで使用するオブジェクトの登録
 				return RemotingServices.Marshal(remoteobj, remoteobj.GetType().ToString(), remoteobj.GetType()) != null;
 			}
@@ -119,7 +119,7 @@ namespace ObmeLix.Common
 			{
 				//■チャンネルの登録
 				Channel = new IpcClientChannel();
-				ChannelServices.RegisterChannel(Channel, true);
+				ChannelServices.RegisterChannel(Channel, Channel is ISecurableChannel);
 				MarshalByRefObject obj = null;
 				// Polls for up to about 30 s (300 × 100 ms) while the server instance is still
 				// registering its channel.

@@ -105,7 +105,7 @@ namespace ObmeLix.Wrapper
 				}
 				// The as-cast leaves tlNative null if the created object lacks the interface;
 				// callers use ?. to skip the call then.
-				tlNative = Activator.CreateInstance(Type.GetTypeFromProgID("ZallevelObmeLix.TLNative")) as TLNativeLib.ITLNative;
+				tlNative = Microsoft.VisualBasic.Interaction.CreateObject("ZallevelObmeLix.TLNative") as TLNativeLib.ITLNative;
 			}
 			catch (Exception ex)
 			{

@@ -64,10 +64,10 @@ namespace ObmeLix.DocumentManager
 
         protected SwDocumentMgr.SwDMApplication4 swDocumentManager;
         /// <summary>
-        /// The class factory is created from a fixed COM class ID when the field is initialised,
+        /// The class factory is created by its ProgId when the field is initialised,
         /// before the constructor body runs.
         /// </summary>
-        protected SwDocumentMgr.SwDMClassFactory swClassFact = (SwDocumentMgr.SwDMClassFactory)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("00AB5D8D-2B8F-416B-9761-92FACC8872BE")));
+        protected SwDocumentMgr.SwDMClassFactory swClassFact = (SwDocumentMgr.SwDMClassFactory)Microsoft.VisualBasic.Interaction.CreateObject("SwDocumentMgr.SwDMClassFactory");
 
         const string LICENCE_CODE32 = "YOUR_32BIT_LICENSE_KEY";
         const string LICENCE_CODE64 = "YOUR_64BIT_LICENSE_KEY";

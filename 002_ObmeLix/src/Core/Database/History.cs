@@ -165,6 +165,21 @@ namespace ObmeLix.Core.Database
             return rows?.Select(row => Convert.ToInt64(row[0])).ToList() ?? new List<long>();
         }
 
+        /// <summary>
+        /// リビジョンと前のリビジョンの比較結果（FILECOMPARE）
+        /// </summary>
+        public List<TLDiffText> GetCompares(long master, long revision)
+        {
+            var rows = Query("SELECT STATUS, TEXTDATA, BINDATA FROM FILECOMPARE WHERE MASTER = @p0 AND REVISION = @p1", master, revision);
+            return rows?.Select(row => new TLDiffText(Convert.ToInt64(row[0]), row[1] as string, row[2])).ToList() ?? new List<TLDiffText>();
+        }
+
+        public bool AddCompares(long master, long revision, IEnumerable<TLDiffText> texts)
+        {
+            Execute("DELETE FROM FILECOMPARE WHERE MASTER = @p0 AND REVISION = @p1", master, revision);
+            return texts.All(text => Execute("INSERT INTO FILECOMPARE(MASTER, REVISION, STATUS, TEXTDATA, BINDATA) VALUES(@p0, @p1, @p2, @p3, @p4)", master, revision, (int)text.Status, text.Text, text.Data as byte[]) > 0);
+        }
+
         public bool DeleteRevision(long id)
         {
             bool ret = Execute("DELETE FROM RESTOREREV WHERE REVISION = @p0 OR SOURCE = @p0", id) >= 0;

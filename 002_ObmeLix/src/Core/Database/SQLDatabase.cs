@@ -99,6 +99,11 @@ namespace ObmeLix.Core.Database
         /// </summary>
         protected List<object[]> Query(string sql, params object[] values)
         {
+            return Query(sql, values.Select((value, index) => new KeyValuePair<string, object>("@p" + index, value)));
+        }
+
+        protected List<object[]> Query(string sql, IEnumerable<KeyValuePair<string, object>> values)
+        {
             return Run(sql, values, command =>
             {
                 var rows = new List<object[]>();
@@ -117,6 +122,14 @@ namespace ObmeLix.Core.Database
 
         private T Run<T>(string sql, object[] values, Func<DbCommand, T> action) where T : class
         {
+            return Run(sql, values.Select((value, index) => new KeyValuePair<string, object>("@p" + index, value)), action);
+        }
+
+        /// <summary>
+        /// Runs the SQL with named parameters, as the search conditions write them.
+        /// </summary>
+        protected T Run<T>(string sql, IEnumerable<KeyValuePair<string, object>> values, Func<DbCommand, T> action) where T : class
+        {
             return connect.ExecuteCommand<T>(null, command =>
             {
                 // No command means no connection: the retry ends with null.
@@ -124,11 +137,11 @@ namespace ObmeLix.Core.Database
                     return null;
                 command.CommandText = sql;
                 command.CommandTimeout = SQLConnect.Timeout;
-                for (int index = 0; index < values.Length; index++)
+                foreach (var value in values)
                 {
                     var parameter = command.CreateParameter();
-                    parameter.ParameterName = "@p" + index;
-                    parameter.Value = values[index] ?? DBNull.Value;
+                    parameter.ParameterName = value.Key;
+                    parameter.Value = value.Value ?? DBNull.Value;
                     command.Parameters.Add(parameter);
                 }
                 return action(command);

@@ -1,4 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.Linq;
 
 using ObmeLix.Common;
 using ObmeLix.Setting;
@@ -11,6 +15,9 @@ namespace ObmeLix.Core.Database
     /// </summary>
     public class Search : SQLDatabase
     {
+        // 全文テーブル（検索条件が参照する名前）
+        public const string AllTextTable = "Andor.SearchManager.AllText";
+
         public Search()
             : base(CreateConnect(DatabaseType.eSQLite, TLSetting.System.IndexDatabasePath, null, false, null, null))
         { }
@@ -26,8 +33,8 @@ namespace ObmeLix.Core.Database
         /// </summary>
         public Dictionary<string, long> GetIndexDates()
         {
-            var dates = new Dictionary<string, long>(System.StringComparer.OrdinalIgnoreCase);
-            (Query("SELECT PATH, DATE FROM MASTER") ?? new List<object[]>()).ForEach(row => dates[(string)row[0]] = row[1] == null ? 0 : System.Convert.ToInt64(row[1]));
+            var dates = new Dictionary<string, long>(StringComparer.OrdinalIgnoreCase);
+            (Query("SELECT PATH, DATE FROM MASTER") ?? new List<object[]>()).ForEach(row => dates[(string)row[0]] = row[1] == null ? 0 : Convert.ToInt64(row[1]));
             return dates;
         }
 
@@ -40,7 +47,70 @@ namespace ObmeLix.Core.Database
 
         public bool DeleteIndex(string path)
         {
-            return Execute("DELETE FROM MASTER WHERE PATH = @p0", path) >= 0;
+            return DeleteIndexDatas(path) && Execute("DELETE FROM MASTER WHERE PATH = @p0", path) >= 0;
+        }
+
+        /// <summary>
+        /// プロパティ・全文テーブルの有無
+        /// </summary>
+        public bool ExistIndexProperty(string name)
+        {
+            object created = Scalar(connect.SQLQueryIsCreated.Replace("@name", "@p0"), name);
+            return created != null && Convert.ToInt32(created) != 0;
+        }
+
+        /// <summary>
+        /// Indexes one file: its MASTER row, one row a property in the table named after the
+        /// property, and its text in the full-text table the search conditions read. Dates are
+        /// compared as file times and numbers as numbers; other values by their normalised text.
+        /// </summary>
+        public bool SetIndex(string path, long ticks, IEnumerable<StringPair> datas, string text)
+        {
+            if (!DeleteIndexDatas(path) || !SetIndexDate(path, ticks)) return false;
+            bool ret = SetIndexData(path, AllTextTable, connect.SQLFormatCreateIndexFullText.Select(ddl => string.Format(ddl, AllTextTable)).ToArray(), text, connect.Normalize(text));
+            foreach (var data in datas.Where(data => data.Key != Const.Properties.SearchContents))
+            {
+                DateTime date;
+                long number;
+                DbType type = DbType.String;
+                object normalize = connect.Normalize(data.Value);
+                if (DateTime.TryParseExact(data.Value, "yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+                {
+                    type = DbType.DateTime;
+                    normalize = date.ToFileTime();
+                }
+                else if (long.TryParse(data.Value, out number))
+                {
+                    type = DbType.Int64;
+                    normalize = number;
+                }
+                ret = SetIndexData(path, data.Key, connect.GetSQLQueryCreateIndxProperty(data.Key, type), data.Value, normalize) && ret;
+            }
+            return ret;
+        }
+
+        private bool SetIndexData(string path, string name, string[] ddl, object value, object normalize)
+        {
+            if (!CreateTable(name, ddl)) return false;
+            return Execute(string.Format("INSERT INTO `{0}`(ID, VALUE, NORMALIZE) SELECT ID, @p1, @p2 FROM MASTER WHERE PATH = @p0", name), path, value, normalize) > 0;
+        }
+
+        /// <summary>
+        /// ファイルのプロパティ・全文を削除
+        /// </summary>
+        public bool DeleteIndexDatas(string path)
+        {
+            var tables = Query("SELECT name FROM sqlite_master WHERE type = 'table' AND name NOT IN ('MASTER', 'INDEXDIRECTORY', 'sqlite_sequence')");
+            if (tables == null) return false;
+            return tables.All(row => Execute(string.Format("DELETE FROM `{0}` WHERE ID IN (SELECT ID FROM MASTER WHERE PATH = @p0)", row[0]), path) >= 0);
+        }
+
+        /// <summary>
+        /// 検索条件のSQLを実行し、ファイルパスを取得
+        /// </summary>
+        public List<string> SearchIndex(string sql, IEnumerable<KeyValuePair<string, object>> props)
+        {
+            return Query(sql, props)?.Select(row => (string)row[0]).ToList();
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 using ObmeLix.Common;
 
@@ -7,7 +8,7 @@ namespace ObmeLix.Core.Manager
 {
     /// <summary>
     /// The own search index of the files under SearchDirManager's folders: each indexed file's row
-    /// in the index MASTER with the last write time it was indexed at.
+    /// in the index MASTER with the last write time it was indexed at, its properties and its text.
     /// </summary>
     public class SearchManagerIndex
     {
@@ -15,9 +16,31 @@ namespace ObmeLix.Core.Manager
         private readonly HashSet<string> remain = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>
+        /// The text that the last Create stored for its file.
+        /// </summary>
+        public static string IndexText { get; private set; } = string.Empty;
+
+        /// <summary>
         /// True while files indexed before are not yet seen again by the running build.
         /// </summary>
         public bool HasRemain { get { lock (this.remain) return this.remain.Count > 0; } }
+
+        /// <summary>
+        /// ファイルのプロパティとテキストをインデックスに登録
+        /// </summary>
+        public static bool Create(string path)
+        {
+            IndexText = string.Empty;
+            DateTime date;
+            if (!PathIO.ExistsFile(path) || !PathIO.GetLastWriteTime(path, out date)) return false;
+
+            var datas = Wrapper.Property.GetIndexDatas(path).ToList();
+            IndexText = datas.Where(data => data.Key == Const.Properties.SearchContents).JoinString("\n", data => data.Value);
+            using (var db = new Database.Search())
+            {
+                return db.CreateTable() && db.SetIndex(path, date.Ticks, datas, IndexText);
+            }
+        }
 
         /// <summary>
         /// 索引済みファイルを読み込み、ビルドで未確認のファイルとして保持
@@ -42,22 +65,21 @@ namespace ObmeLix.Core.Manager
         public void Insert(string path)
         {
             lock (this.remain) this.remain.Remove(path);
-            DateTime date;
-            long ticks;
-            if (this.cache != null && PathIO.GetLastWriteTime(path, out date) && this.cache.TryGetValue(path, out ticks) && ticks == date.Ticks)
-                return;
-            Update(path, true);
+            Update(path, false);
         }
 
+        /// <summary>
+        /// flag true indexes the file again even when its last write time is the indexed one.
+        /// </summary>
         public void Update(string path, bool flag)
         {
             DateTime date;
+            long ticks;
             if (!PathIO.GetLastWriteTime(path, out date)) return;
-            using (var db = new Database.Search())
-            {
-                if (db.SetIndexDate(path, date.Ticks) && this.cache != null)
-                    this.cache[path] = date.Ticks;
-            }
+            if (!flag && this.cache != null && this.cache.TryGetValue(path, out ticks) && ticks == date.Ticks)
+                return;
+            if (Create(path) && this.cache != null)
+                this.cache[path] = date.Ticks;
         }
 
         public void Delete(string path)

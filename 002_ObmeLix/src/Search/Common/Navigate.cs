@@ -1,5 +1,3 @@
-using Microsoft.WindowsAPICodePack.Taskbar;
-using Microsoft.WindowsAPICodePack.Shell;
 using System.Security.AccessControl;
 using System.Security.Cryptography.X509Certificates;
 using ObmeLix.Common;
@@ -7,7 +5,6 @@ using ObmeLix.Search.Data;
 using SHDocVw;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
-using MS.WindowsAPICodePack.Internal;
 using System.Text;
 using System.Threading;
 using System.Collections.Generic;
@@ -15,7 +12,6 @@ using System;
 using System.Linq;
 using System.Diagnostics;
 using System.Windows;
-using ToggleSwitch;
 
 
 namespace ObmeLix.Search.Common

@@ -1,0 +1,7 @@
+namespace ObmeLix.Search.Common
+{
+    public enum MSResultType
+    {
+        eNormal
+    }
+}

@@ -1,0 +1,9 @@
+namespace ObmeLix.Search
+{
+	public enum MSConditionClassType
+	{
+		eAndCondition,
+		eOrCondition,
+		eLeafCondition
+	}
+}

@@ -1,0 +1,178 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using ObmeLix.Common;
+using ObmeLix.Core.Manager;
+using ObmeLix.Remote;
+using ObmeLix.Search.Common;
+using ObmeLix.Search.Engine;
+using ObmeLix.Setting;
+using Xunit;
+using HistoryDB = ObmeLix.Core.Database.History;
+
+namespace ObmeLix.Tests
+{
+    /// <summary>
+    /// The own search index built by SearchDirManager and searched by the engines, the indexer
+    /// program, and the change history with its compare.
+    /// </summary>
+    public class SearchIndexTests : IDisposable
+    {
+        private readonly string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "obmelix-" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly string docs;
+
+        public SearchIndexTests()
+        {
+            Environment.CurrentDirectory = folder;
+            docs = Directory.CreateDirectory(Path.Combine(folder, "docs")).FullName;
+            File.WriteAllText(Path.Combine(docs, "a.txt"), "alpha beta\nsecond line\n");
+            File.WriteAllText(Path.Combine(docs, "b.txt"), "gamma");
+            Configure();
+        }
+
+        private void Configure()
+        {
+            SystemSettingData.Initialize(ref TLSetting.System);
+            TLSetting.System.SearchEnable = true;
+            TLSetting.System.OwnSearchEnable = true;
+            TLSetting.System.IndexRoutineBuild = false;
+            TLSetting.System.IndexDatabasePath = Path.Combine(folder, "LocalIndex.db");
+        }
+
+        public void Dispose()
+        {
+            Environment.CurrentDirectory = Path.GetTempPath();
+            Directory.Delete(folder, true);
+        }
+
+        private static bool WaitFor(Func<bool> done)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!done() && watch.Elapsed < TimeSpan.FromSeconds(30)) System.Threading.Thread.Sleep(200);
+            return done();
+        }
+
+        private void Build()
+        {
+            TLSetting.SearchDir = new SearchDirManager(false);
+            TLSetting.SearchDir.Includes.Add(new StringPair(docs, string.Empty));
+            Assert.True(TLSetting.SearchDir.Save());
+            Assert.True(TLSetting.SearchDir.StartBuild());
+            Assert.True(WaitFor(() => TLSetting.SearchDir.IndexData.Status == IndexStatus.eComplete));
+        }
+
+        [Fact]
+        public void KeywordSearchOnTheOwnIndex()
+        {
+            Build();
+            // As TLLibSearch runs the own engine.
+            var engine = new SearchManagerEngine();
+            Assert.True(engine.Enable && engine.IsSearchable(new[] { docs }) && engine.CheckExistPropertyTables(string.Empty));
+            Assert.False(engine.IsSearchable(new[] { folder }));
+            Assert.True(engine.SearchFromSWAddin(new[] { docs }, "BETA", string.Empty, Const.Properties.FileName, true, 10));
+            Assert.Equal(new[] { Path.Combine(docs, "a.txt") }, engine.Results);
+
+            Assert.True(engine.SearchFromSWAddin(new[] { docs }, "beta", string.Empty, Const.Properties.FileName, true, 10, true));
+            Assert.Equal(new[] { Path.Combine(docs, "b.txt") }, engine.Results);
+
+            // A property keyword, sorted by the column.
+            Assert.True(engine.CheckExistPropertyTables(Const.Properties.FileName));
+            Assert.True(engine.SearchFromSWAddin(new[] { docs }, ".TXT", Const.Properties.FileName, Const.Properties.FileName, false, 10));
+            Assert.Equal(new[] { "b.txt", "a.txt" }, engine.Results.Select(Path.GetFileName));
+        }
+
+        [Fact]
+        public void RangeAndGroupConditionsRunOnTheIndex()
+        {
+            Build();
+            var engine = new SearchManagerEngine();
+            var size = new RangeCondition(true, Const.Properties.Size, "5", PropertyItemFormat.eNumValue, SearchFilter.eSFilter_Greater);
+            var group = new GroupCondition(Const.Properties.FileName, PropertyItemFormat.eText);
+            Assert.True(engine.CheckExistPropertyTables(new[] { group }, new SearchCondition[] { size }));
+            Assert.True(engine.GroupBy(new[] { group }, new SearchCondition[] { size }, new[] { new SearchDirectory(docs, true) }));
+            Assert.Equal(new[] { "a.txt" }, engine.Results);
+
+            var today = new RangeCondition(true, Const.Properties.DateModified, DateTime.Today.ToString("yyyy/MM/dd"), PropertyItemFormat.eCalender, SearchFilter.eSFilter_GreaterEqual);
+            Assert.True(engine.GroupBy(new[] { group }, new SearchCondition[] { today }, new[] { new SearchDirectory(docs, true) }));
+            Assert.Equal(new[] { "a.txt", "b.txt" }, engine.Results.OrderBy(name => name));
+
+            // A file removed from the index is no longer found.
+            TLSetting.SearchDir.SearchManagerIndex.Delete(Path.Combine(docs, "a.txt"));
+            Assert.True(engine.GroupBy(new[] { group }, new SearchCondition[] { size }, new[] { new SearchDirectory(docs, true) }));
+            Assert.Empty(engine.Results);
+        }
+
+        [Fact]
+        public void IndexerServesItsStateOverIpc()
+        {
+            // The settings and index folders that the indexer loads.
+            Assert.True(PathIO.SaveXmlFile(Const.SystemSetting, typeof(SystemSettingData), TLSetting.System, out string message), message);
+            TLSetting.SearchDir = new SearchDirManager(false);
+            TLSetting.SearchDir.Includes.Add(new StringPair(docs, string.Empty));
+            Assert.True(TLSetting.SearchDir.Save());
+            var info = new ProcessStartInfo(Path.Combine(Path.GetDirectoryName(typeof(Utility).Assembly.Location), "TLIndexer.exe"), IndexerCommand.eStartSearch.Text())
+            {
+                UseShellExecute = false,
+                WorkingDirectory = folder,
+            };
+            using (var indexer = Process.Start(info))
+            {
+                try
+                {
+                    var app = new AppCtrl(TLIndexData.Server);
+                    var data = (TLIndexData)app.RegisterChannel(typeof(TLIndexData));
+                    // The proxy answers once the indexer has opened its channel.
+                    Assert.True(WaitFor(() =>
+                    {
+                        try { return data.Status == IndexStatus.eComplete; }
+                        catch (System.Runtime.Remoting.RemotingException) { return false; }
+                    }));
+                    app.UnregisterChannel();
+                    var engine = new SearchManagerEngine();
+                    Assert.True(engine.SearchFromSWAddin(new[] { docs }, "gamma", string.Empty, string.Empty, true, 10));
+                    Assert.Equal(new[] { Path.Combine(docs, "b.txt") }, engine.Results);
+                }
+                finally
+                {
+                    indexer.Kill();
+                }
+            }
+        }
+
+        [Fact]
+        public void ChangesAreKeptAndComparedInTheHistory()
+        {
+            TLSetting.System.HistoryEnable = true;
+            TLSetting.System.HistoryBackupPath = Path.Combine(folder, "backup");
+            TLSetting.System.HistoryTimeSpan = 0;
+            TLSetting.System.HistoryWaitTime = 0;
+            TLSetting.System.HistoryMaxCount = 100;
+            var history = new HistoryDirManager(true);
+            history.Includes.Add(new StringPair(docs, string.Empty));
+            Assert.True(history.Save() && history.Load());
+            Assert.True(history.Watch(TLSetting.System.IndexInternalBufferSize));
+
+            string path = Path.Combine(docs, "c.txt");
+            var manager = new HistoryManager(typeof(HistoryDB));
+            foreach (var text in new[] { "one\ntwo\n", "one\nTWO\n", "one\nthree\n" })
+            {
+                int count = manager.Load(path) ? manager.Items.Count : 0;
+                File.WriteAllText(path, text);
+                Assert.True(WaitFor(() => manager.Load(path) && manager.Items.Last().Number > count && File.Exists(manager.LastRevision.BackupPath)));
+            }
+            // A change may raise more than one event; the revisions of the last two contents.
+            System.Threading.Thread.Sleep(1000);
+            Assert.True(manager.Load(path));
+            Assert.Equal("one\nthree\n", File.ReadAllText(manager.LastRevision.BackupPath));
+            var before = manager.Items.Last(rev => File.ReadAllText(rev.BackupPath) == "one\nTWO\n");
+
+            var compare = new CompareManager(before, manager.LastRevision);
+            Assert.False(compare.LoadDB(typeof(HistoryDB)));
+            Assert.True(compare.Analyze());
+            Assert.Equal("one\nTWO\n", string.Concat(compare.Texts.Where(diff => diff.Status != DiffStatus.eAdd).Select(diff => diff.Text)));
+            Assert.Equal("one\nthree\n", string.Concat(compare.Texts.Where(diff => diff.Status != DiffStatus.eDelete).Select(diff => diff.Text)));
+            Assert.Equal(before.EqualID(manager.LastRevision.Before), new CompareManager(before, manager.LastRevision).LoadDB(typeof(HistoryDB)));
+        }
+    }
+}
