@@ -269,6 +269,21 @@ namespace ObmeLix.Tests
         }
 
         [Fact]
+        public void ReferencesComeThroughThePlugins()
+        {
+            AddRoot(server, string.Empty, backup, string.Empty, null);
+            // A stand-in SOLIDWORKS assembly and a CADSUPER drawing, each referencing a part.
+            string part = Path.Combine(server, "bracket.SLDPRT"), drawing = Path.Combine(server, "frame.CSD");
+            File.WriteAllText(part, "<document />");
+            File.WriteAllText(Path.Combine(server, "frame.SLDASM"), "<document><reference path=\"" + part + "\" /></document>");
+            File.WriteAllText(drawing, part);
+
+            Assert.Equal(new[] { part }, Item("frame.SLDASM")[0].GetReferenceItems(true).Select(item => item.ServerPath));
+            Assert.Equal(new[] { part }, Item("frame.CSD")[0].GetAllReferenceItems(true).Select(item => item.ServerPath));
+            Assert.Empty(Item("bracket.SLDPRT")[0].GetReferenceItems(true));
+        }
+
+        [Fact]
         public void SettingsLoadAndSaveTheDatabaseValues()
         {
             var system = TLSetting.System;

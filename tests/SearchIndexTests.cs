@@ -83,6 +83,18 @@ namespace ObmeLix.Tests
         }
 
         [Fact]
+        public void ScopeCheckPassesWithoutWindowsSearch()
+        {
+            // As the settings window saves with IndexShowExplorer: Windows Search is not here, so
+            // its scopes read as empty and no folder conflicts.
+            TLSetting.System.IndexShowExplorer = true;
+            TLSetting.SearchDir = new SearchDirManager(false);
+            TLSetting.SearchDir.Includes.Add(new StringPair(docs, string.Empty));
+            Assert.True(TLSetting.SearchDir.CheckConflict());
+            Assert.Empty(new WindowsIndexData().GetLocalFolders());
+        }
+
+        [Fact]
         public void RangeAndGroupConditionsRunOnTheIndex()
         {
             Build();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 using ObmeLix.Common;
 using ObmeLix.Setting;
@@ -106,11 +107,22 @@ namespace ObmeLix.Core.Database
         }
 
         /// <summary>
-        /// 検索条件のSQLを実行し、ファイルパスを取得
+        /// Runs the SQL of the search conditions and returns the first column. The conditions
+        /// write '*' as the wildcard of LIKE; values compared with NORMALIZE are normalised as the
+        /// index stores them, folder paths escaped. count 0 returns all rows.
         /// </summary>
-        public List<string> SearchIndex(string sql, IEnumerable<KeyValuePair<string, object>> props)
+        public List<string> SearchIndex(string sql, Dictionary<string, string> props, int count)
         {
-            return Query(sql, props)?.Select(row => (string)row[0]).ToList();
+            // The names hold hash codes, which may be negative: each becomes @p<n>, longest first.
+            var values = new List<KeyValuePair<string, object>>();
+            foreach (var prop in props.OrderByDescending(prop => prop.Key.Length))
+            {
+                sql = sql.Replace("@" + prop.Key, "@p" + values.Count);
+                values.Add(new KeyValuePair<string, object>("@p" + values.Count,
+                    (prop.Key.StartsWith("dir") ? connect.EscapePath(prop.Value) : connect.Normalize(prop.Value)).Replace("*", "%")));
+            }
+            sql = Regex.Replace(sql, @"LIKE @p\d+", match => match.Value + connect.EscapeChar);
+            return Query(count > 0 ? connect.SQLSelectCount(count, sql) : sql, values)?.Select(row => Convert.ToString(row[0])).ToList();
         }
     }
 }

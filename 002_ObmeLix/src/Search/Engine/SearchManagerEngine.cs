@@ -76,7 +76,7 @@ namespace ObmeLix.Search.Engine
 				sql += string.Format(" ORDER BY `{0}`.NORMALIZE {1}", column, isAcending ? "ASC" : "DESC");
 			}
 			sql = string.Format(sql, joins.Values.JoinString(" "));
-			return Run(count > 0 ? new Core.Database.SQLite().SQLSelectCount(count, sql) : sql, props);
+			return Run(sql, props, count);
 		}
 
 		//フォルダと条件のWHERE文（条件のテーブルはLEFT JOINに加える）
@@ -98,26 +98,11 @@ namespace ObmeLix.Search.Engine
 			return where;
 		}
 
-		/// <summary>
-		/// Runs the query on the index. The conditions write '*' as the wildcard of LIKE; values
-		/// compared with NORMALIZE are normalised as the index stores them.
-		/// </summary>
-		private bool Run(string sql, Dictionary<string, string> props)
+		private bool Run(string sql, Dictionary<string, string> props, int count = 0)
 		{
 			this.Results.Clear();
-			using (var db = new Core.Database.Search())
-			using (var connect = new Core.Database.SQLite()) {
-				if (!db.CreateTable())
-					return false;
-				// The names hold hash codes, which may be negative: each becomes @p<n>, longest first.
-				var values = new List<KeyValuePair<string, object>>();
-				foreach (var prop in props.OrderByDescending(prop => prop.Key.Length)) {
-					sql = sql.Replace("@" + prop.Key, "@p" + values.Count);
-					values.Add(new KeyValuePair<string, object>("@p" + values.Count,
-						(prop.Key.StartsWith("dir") ? connect.EscapePath(prop.Value) : connect.Normalize(prop.Value)).Replace("*", "%")));
-				}
-				sql = Regex.Replace(sql, @"LIKE @p\d+", match => match.Value + connect.EscapeChar);
-				var paths = db.SearchIndex(sql, values);
+			using (var db = new Core.Database.Search()) {
+				var paths = db.CreateTable() ? db.SearchIndex(sql, props, count) : null;
 				if (paths == null) {
 					this.ErrorMessage = Error.GetMessageText(true);
 					return false;
