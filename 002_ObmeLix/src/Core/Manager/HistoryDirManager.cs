@@ -115,7 +115,7 @@ namespace ObmeLix.Core.Manager
                     return;
                 }
 
-                long size = deleted ? 0 : new System.IO.FileInfo(path).Length;
+                long size = deleted ? 0 : new FileInfo(path).Length;
                 if (db.AddRevision(db.AddMaster(path), type, DateTime.Now, path, Environment.UserName, string.Empty, size) == 0) return;
             }
 

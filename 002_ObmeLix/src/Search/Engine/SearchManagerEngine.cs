@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -70,13 +69,12 @@ namespace ObmeLix.Search.Engine
 		{
 			var props = new Dictionary<string, string>();
 			var joins = new Dictionary<string, string>();
-			var sql = "SELECT DISTINCT MASTER.PATH FROM MASTER {0} WHERE " + GetWhere(conditions, dirs, ref joins, ref props);
+			var where = GetWhere(conditions, dirs, ref joins, ref props);
 			if (string.IsNullOrEmpty(column) == false && CheckExistPropertyTables(column) && SystemProperty.IsFullTextSystemProperty(column) == false) {
 				joins[column] = string.Format("LEFT JOIN `{0}` ON MASTER.ID = `{0}`.ID", column);
-				sql += string.Format(" ORDER BY `{0}`.NORMALIZE {1}", column, isAcending ? "ASC" : "DESC");
+				where += string.Format(" ORDER BY `{0}`.NORMALIZE {1}", column, isAcending ? "ASC" : "DESC");
 			}
-			sql = string.Format(sql, joins.Values.JoinString(" "));
-			return Run(sql, props, count);
+			return Run("SELECT DISTINCT MASTER.PATH FROM MASTER " + joins.Values.JoinString(" ") + " WHERE " + where, props, count);
 		}
 
 		//フォルダと条件のWHERE文（条件のテーブルはLEFT JOINに加える）
