@@ -177,7 +177,7 @@ namespace ObmeLix.Tests
             System.Threading.Thread.Sleep(1000);
             Assert.True(manager.Load(path));
             Assert.Equal("one\nthree\n", File.ReadAllText(manager.LastRevision.BackupPath));
-            var before = manager.Items.Last(rev => File.ReadAllText(rev.BackupPath) == "one\nTWO\n");
+            var before = manager.Items.Last(rev => File.Exists(rev.BackupPath) && File.ReadAllText(rev.BackupPath) == "one\nTWO\n");
 
             var compare = new CompareManager(before, manager.LastRevision);
             Assert.False(compare.LoadDB(typeof(HistoryDB)));
