@@ -44,10 +44,10 @@ namespace ObmeLix.Core.Database
         /// </summary>
         protected bool CreateTable(string table, string[] queries)
         {
-            object created = Scalar(connect.SQLQueryIsCreated.Replace("@name", "@p0"), table);
+            bool? created = ExistTable(table);
             if (created == null)
                 return false;
-            if (Convert.ToInt32(created) != 0)
+            if (created == true)
                 return true;
             foreach (var query in queries)
             {
@@ -55,6 +55,15 @@ namespace ObmeLix.Core.Database
                     return false;
             }
             return true;
+        }
+
+        /// <summary>
+        /// Whether the table exists, or null when the database cannot answer.
+        /// </summary>
+        protected bool? ExistTable(string table)
+        {
+            object created = Scalar(connect.SQLQueryIsCreated.Replace("@name", "@p0"), table);
+            return created == null ? (bool?)null : Convert.ToInt32(created) != 0;
         }
 
         /// <summary>

@@ -56,8 +56,7 @@ namespace ObmeLix.Core.Database
         /// </summary>
         public bool ExistIndexProperty(string name)
         {
-            object created = Scalar(connect.SQLQueryIsCreated.Replace("@name", "@p0"), name);
-            return created != null && Convert.ToInt32(created) != 0;
+            return ExistTable(name) == true;
         }
 
         /// <summary>

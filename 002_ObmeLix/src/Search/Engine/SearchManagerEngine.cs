@@ -59,10 +59,15 @@ namespace ObmeLix.Search.Engine
 
 		public override bool SearchFromSWAddin(string[] folderPath, string keyword, string propertyName, string columnpropName, bool isAcending, int count, bool notflg = false)
 		{
-			SearchCondition condition = (string.IsNullOrEmpty(propertyName) || SystemProperty.IsFullTextSystemProperty(propertyName))
-				? (SearchCondition)new QuickCondition(true, notflg, propertyName, PropertyItemFormat.eWordMatch, keyword)
-				: new PropertyCondition(true, notflg, propertyName, keyword);
-			return Search(new[] { condition }, folderPath, columnpropName, isAcending, count);
+			return Search(new[] { KeywordCondition(keyword, propertyName, notflg) }, folderPath, columnpropName, isAcending, count);
+		}
+
+		//キーワード検索の条件（プロパティ指定なしは全文）
+		internal static SearchCondition KeywordCondition(string keyword, string propertyName, bool notflg)
+		{
+			if (string.IsNullOrEmpty(propertyName) || SystemProperty.IsFullTextSystemProperty(propertyName))
+				return new QuickCondition(true, notflg, propertyName, PropertyItemFormat.eWordMatch, keyword);
+			return new PropertyCondition(true, notflg, propertyName, keyword);
 		}
 
 		private bool Search(SearchCondition[] conditions, IEnumerable<string> dirs, string column, bool isAcending, int count)
@@ -140,7 +145,7 @@ namespace ObmeLix.Search.Engine
 		/// <summary>
 		/// A keyword in one property's value (the task pane's property search).
 		/// </summary>
-		internal class PropertyCondition : SearchCondition
+		private class PropertyCondition : SearchCondition
 		{
 			public PropertyCondition(bool andflg, bool notflg, string property, string value)
 				: base(andflg, notflg, property, value, PropertyItemFormat.eText, SearchFilter.eSFilter_Contain)

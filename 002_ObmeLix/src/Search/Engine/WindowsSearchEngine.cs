@@ -32,13 +32,10 @@ namespace ObmeLix.Search.Engine
 
 		public override bool SearchFromSWAddin(string[] folderPath, string keyword, string propertyName, string columnpropName, bool isAcending, int count, bool notflg = false)
 		{
-			SearchCondition condition = (string.IsNullOrEmpty(propertyName) || SystemProperty.IsFullTextSystemProperty(propertyName))
-				? (SearchCondition)new QuickCondition(true, notflg, propertyName, PropertyItemFormat.eWordMatch, keyword)
-				: new SearchManagerEngine.PropertyCondition(true, notflg, propertyName, keyword);
 			var order = string.IsNullOrEmpty(columnpropName) ? string.Empty : string.Format(" ORDER BY {0} {1}", columnpropName, isAcending ? "ASC" : "DESC");
 			var top = count > 0 ? string.Format("TOP {0} ", count) : string.Empty;
 			var dirs = folderPath.Where(dir => string.IsNullOrEmpty(dir) == false).Select(dir => new SearchDirectory(dir, true)).ToArray();
-			return Run(GetSelect(new[] { condition }, dirs, top) + order);
+			return Run(GetSelect(new[] { SearchManagerEngine.KeywordCondition(keyword, propertyName, notflg) }, dirs, top) + order);
 		}
 
 		private static string GetSelect(IEnumerable<SearchCondition> conditions, SearchDirectory[] dirs, string top)
