@@ -178,6 +178,12 @@ namespace ObmeLix.Tests
             Assert.True(manager.Load(path));
             Assert.Equal("one\nthree\n", File.ReadAllText(manager.LastRevision.BackupPath));
             var before = manager.Items.Last(rev => File.Exists(rev.BackupPath) && File.ReadAllText(rev.BackupPath) == "one\nTWO\n");
+            // The folder's history (HistoryDirectoryWindow) reads the files under the folder.
+            using (var db = new HistoryDB())
+            {
+                Assert.Equal(new[] { path }, db.GetMasters(docs).Select(row => (string)row[1]));
+                Assert.Empty(db.GetMasters(Path.Combine(folder, "backup")));
+            }
 
             var compare = new CompareManager(before, manager.LastRevision);
             Assert.False(compare.LoadDB(typeof(HistoryDB)));

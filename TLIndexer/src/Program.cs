@@ -11,14 +11,23 @@ namespace TLIndexer
 	/// <summary>
 	/// インデクサー: the own search index (build, watch and routine rebuild of SearchDirManager)
 	/// and the change history of HistoryDirManager's folders, with the index state published as
-	/// TLIndexData over IPC. /StopSearch serves the state without building.
+	/// TLIndexData over IPC. /StopSearch serves the state without building; /Test opens the
+	/// indexer's test window instead.
 	/// </summary>
 	public static class Program
 	{
+		[STAThread]
 		public static int Main(string[] args)
 		{
 			try
 			{
+				Func<IndexerCommand, bool> has = command => args.Any(arg => string.Compare(arg, command.Text(), true) == 0);
+				if (has(IndexerCommand.eTest))
+				{
+					TLSetting.Load();
+					return ShowTest();
+				}
+
 				var app = new AppCtrl(TLIndexData.Server);
 				if (!app.IsServer) return 0;
 
@@ -29,7 +38,7 @@ namespace TLIndexer
 
 				var search = new SearchDirManager(true);
 				if (!app.RegisterChannel(search.IndexData)) return 1;
-				if (!args.Any(arg => string.Compare(arg, IndexerCommand.eStopSearch.Text(), true) == 0) && search.Load())
+				if (!has(IndexerCommand.eStopSearch) && search.Load())
 				{
 					search.StartBuild();
 					search.Watch(TLSetting.System.IndexInternalBufferSize);
@@ -43,6 +52,11 @@ namespace TLIndexer
 				Log.WriteLine(ex.ToString());
 				return 1;
 			}
+		}
+
+		private static int ShowTest()
+		{
+			return new System.Windows.Application().Run(new ObmeLix.UI.Test.IndexerTestWindow());
 		}
 	}
 }

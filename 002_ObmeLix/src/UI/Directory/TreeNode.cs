@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media.Imaging;
 using ObmeLix.Common;
-using ObmeLix.Common.Const;
+using static ObmeLix.Common.Const;
 using ObmeLix.Core.Manager;
 
 namespace ObmeLix.UI.Directory

@@ -68,7 +68,7 @@ namespace ObmeLix.UI.History
             // succeeded.
             if (bgworker.IsBusy && DialogResult != true)
             {
-                var res = Common.Message.ShowQuestion(this, "処理を中断しますか？", true);
+                var res = ObmeLix.Common.Message.ShowQuestion(this, "処理を中断しますか？", true);
 
                 // The state is checked again after the modal question, because the job may have
                 // finished while the question was open.
@@ -77,12 +77,12 @@ namespace ObmeLix.UI.History
                     if (res)
                     {
                         CancelButton.IsEnabled = false;
-                        Common.Utility.SetEnableCloseButton(this, false);
+                        ObmeLix.Common.Utility.SetEnableCloseButton(this, false);
 
                         bgworker.CancelAsync();
                         // Blocks until the worker stops, pumping events so that its completion
                         // handler can run; -1 appears to mean no timeout.
-                        Common.Utility.WaitEvents(() => bgworker.IsBusy, -1);
+                        ObmeLix.Common.Utility.WaitEvents(() => bgworker.IsBusy, -1);
                     }
                     else
                     {
@@ -149,7 +149,7 @@ namespace ObmeLix.UI.History
                                 vm.ItemProgress = 0;
                             }
 
-                            Common.Error.Show(null, null, null);
+                            ObmeLix.Common.Error.Show(null, null, null);
                             return;
                         }
                     }
@@ -165,7 +165,7 @@ namespace ObmeLix.UI.History
             }
             catch (Exception ex)
             {
-                Common.Log.WriteLine(ex.ToString());
+                ObmeLix.Common.Log.WriteLine(ex.ToString());
             }
         }
 
@@ -259,7 +259,7 @@ namespace ObmeLix.UI.History
                 // collection contains.
                 if (!Setting.TLSetting.System.SolidWorksEnable) return Visibility.Collapsed;
 
-                return Collection.Any(item => Common.PathIO.IsSupportedReference(item.MasterPath)) ? Visibility.Visible : Visibility.Collapsed;
+                return Collection.Any(item => ObmeLix.Common.PathIO.IsSupportedReference(item.MasterPath)) ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 

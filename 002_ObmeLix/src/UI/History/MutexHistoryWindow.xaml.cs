@@ -48,7 +48,7 @@ namespace ObmeLix.UI.History
 			WindowStartupLocation = WindowStartupLocation.CenterScreen;
 
 			// History for this window is read through the Mutex table type, not the file one.
-			this._manager = new HistoryManager(typeof(Mutex));
+			this._manager = new HistoryManager(typeof(Core.Database.Mutex));
 
 			// Only this constructor loads settings; the other two constructors use whatever is
 			// already loaded. A failed load is reported, but construction still continues.
@@ -75,7 +75,7 @@ namespace ObmeLix.UI.History
 			this.Owner = parent;
 			WindowStartupLocation = WindowStartupLocation.CenterScreen;
 
-			this._manager = new HistoryManager(typeof(Mutex));
+			this._manager = new HistoryManager(typeof(Core.Database.Mutex));
 
 			this.item = item;
 
@@ -277,7 +277,7 @@ namespace ObmeLix.UI.History
 		{
 			try {
 				// 元に戻すダイアログを表示
-				RestoreWindow window = new RestoreWindow(this, rev);
+				Mutex.RestoreWindow window = new Mutex.RestoreWindow(this, rev);
 				bool? result = window.ShowDialog();
 				if (result == true) {
 					// 通常の復元

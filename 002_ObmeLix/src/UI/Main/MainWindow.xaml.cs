@@ -85,8 +85,8 @@ namespace ObmeLix.UI.Main
             {
                 if (parentwnd != IntPtr.Zero)
                 {   // エクスプローラの設定ウィンドウ(TOP)だった場合
-                    Common.Native.SetWindowPos(Common.Native.GetParent(parentwnd), -1, 0, 0, 0, 0, 3);   // -1:一番前に表示
-                    Search.Common.Navigate.RefreshExplorer(parentwnd);   // [履歴追加]のメニュー表示を更新するため。
+                    ObmeLix.Common.Native.SetWindowPos(ObmeLix.Common.Native.GetParent(parentwnd), -1, 0, 0, 0, 0, 3);   // -1:一番前に表示
+                    ObmeLix.Search.Common.Navigate.RefreshExplorer(parentwnd);   // [履歴追加]のメニュー表示を更新するため。
                 }
 
                 // If the save fails, the error is shown but the window still closes.
@@ -123,7 +123,7 @@ namespace ObmeLix.UI.Main
         {
             if (parentwnd != IntPtr.Zero)
             {   // エクスプローラの設定ウィンドウ(TOP)だった場合
-                Common.Native.SetWindowPos(Common.Native.GetParent(parentwnd), -2, 0, 0, 0, 0, 3);   // -2:常にNOTOPMOST
+                ObmeLix.Common.Native.SetWindowPos(ObmeLix.Common.Native.GetParent(parentwnd), -2, 0, 0, 0, 0, 3);   // -2:常にNOTOPMOST
             }
         }
 

@@ -11,7 +11,6 @@ using ObmeLix.Common;
 using ObmeLix.Setting;
 using ObmeLix.Core.Manager;
 using System.Windows.Media;
-using ObmeLix.UI.MainFrame;
 
 namespace ObmeLix.UI.Mutex
 {
@@ -195,7 +194,7 @@ namespace ObmeLix.UI.Mutex
                 //親ウィンドウをアクティブするために最前面ウインドウではない設定にする
                 Native.SetWindowPos(Native.GetParent(parentwnd), HWND_NOTOPMOST, 0, 0, 0, 0, SWP_NOSIZE | SWP_NOMOVE);
                 //右ペインの再表示と背後の親ウィンドウのリロード
-                Search.Common.Navigate.RefreshExplorer(parentwnd);
+                ObmeLix.Search.Common.Navigate.RefreshExplorer(parentwnd);
             }
             // AfterOpen opens the items after every close, including a cancelled run.
             if (AfterOpen)

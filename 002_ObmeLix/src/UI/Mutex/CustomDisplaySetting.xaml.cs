@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.ServiceProcess;
 using ObmeLix.Setting;
-using ObmeLix.UI.ToolsSetting;
-using ObmeLix.Data;
 
 namespace ObmeLix.UI.Mutex
 {

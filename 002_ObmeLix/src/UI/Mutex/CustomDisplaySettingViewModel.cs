@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.ServiceProcess;
 using ObmeLix.Setting;
-using ObmeLix.UI.ToolsSetting;
 
 namespace ObmeLix.UI.Mutex
 {

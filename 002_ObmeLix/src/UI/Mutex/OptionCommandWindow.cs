@@ -13,7 +13,6 @@ using Microsoft.VisualBasic.FileIO;
 using ObmeLix.Common;
 using ObmeLix.Setting;
 using ObmeLix.Core.Manager;
-using ObmeLix.Database;
 
 namespace ObmeLix.UI.Mutex
 {

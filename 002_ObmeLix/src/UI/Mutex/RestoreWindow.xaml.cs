@@ -21,6 +21,17 @@ namespace ObmeLix.UI.Mutex
             this.DataContext = new RestoreViewModel(this, items);
         }
 
+        private Revision rev = null;
+
+        /// <summary>
+        /// Dialog that restores the given revision as the file's latest revision.
+        /// </summary>
+        public RestoreWindow(Window parent, Revision rev)
+            : this(parent, new MutexItem[] { new MutexItem(rev.MasterPath) })
+        {
+            this.rev = rev;
+        }
+
         protected override TextBox LogText {
             get {
                 return logtext;
@@ -69,7 +80,7 @@ namespace ObmeLix.UI.Mutex
 
                 // The comment is passed with every item in the list; the worker carries progress
                 // and cancellation.
-                if (mutexmgr.Restore(viewmodel.ViewCollection.Select(item => item.Item).ToArray(), viewmodel.Comment, bgworker)) {
+                if (rev != null ? mutexmgr.Restore(rev, viewmodel.Comment, bgworker) != null : mutexmgr.Restore(viewmodel.ViewCollection.Select(item => item.Item).ToArray(), viewmodel.Comment, bgworker)) {
                     e.Result = true;
                 }
 

@@ -25,7 +25,7 @@ namespace ObmeLix.UI.Main.AppInfo
             }
             catch (Exception ex)
             {
-                Common.Message.ShowError(Window.GetWindow(this), ex.Message);
+                ObmeLix.Common.Message.ShowError(Window.GetWindow(this), ex.Message);
             }
         }
     }

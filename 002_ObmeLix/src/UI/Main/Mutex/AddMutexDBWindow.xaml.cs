@@ -15,27 +15,27 @@ namespace ObmeLix.UI.Main.Mutex
 
             var vm = new AddMutexDBViewModel()
             {
-                SelectedDatabaseType = Setting.TLSetting.System.MutexDBType,
+                SelectedDatabaseType = ObmeLix.Setting.TLSetting.System.MutexDBType,
             };
             // Only the stored type's fields are loaded. Fields for the other type keep the view
             // model's empty defaults.
-            switch (Setting.TLSetting.System.MutexDBType)
+            switch (ObmeLix.Setting.TLSetting.System.MutexDBType)
             {
-                case Common.DatabaseType.eSQLite:
-                    vm.DBFilePath = Setting.TLSetting.System.MutexDataSource;
+                case ObmeLix.Common.DatabaseType.eSQLite:
+                    vm.DBFilePath = ObmeLix.Setting.TLSetting.System.MutexDataSource;
                     break;
 
-                case Common.DatabaseType.eSQLServer:
-                    vm.DBServerName = Setting.TLSetting.System.MutexDataSource;
-                    vm.IntegratedSecurity = Setting.TLSetting.System.MutexIntegratedSecurity;
-                    vm.InitialCatalog = Setting.TLSetting.System.MutexInitialCatalog;
-                    vm.UserID = Setting.TLSetting.System.MutexUserID;
+                case ObmeLix.Common.DatabaseType.eSQLServer:
+                    vm.DBServerName = ObmeLix.Setting.TLSetting.System.MutexDataSource;
+                    vm.IntegratedSecurity = ObmeLix.Setting.TLSetting.System.MutexIntegratedSecurity;
+                    vm.InitialCatalog = ObmeLix.Setting.TLSetting.System.MutexInitialCatalog;
+                    vm.UserID = ObmeLix.Setting.TLSetting.System.MutexUserID;
                     // The stored password is hex text, decrypted with the UTF-8 bytes of the
                     // stored initial catalog as key. This must match the encryption in
                     // ButtonAdd_Click. An empty stored value fills the box with empty text and
                     // skips decryption.
-                    this.password.Password = string.IsNullOrEmpty(Setting.TLSetting.System.MutexPassword) ? string.Empty :
-                        Common.Utility.DecryptString(Common.Utility.HexToByte(Setting.TLSetting.System.MutexPassword), System.Text.Encoding.UTF8.GetBytes(Setting.TLSetting.System.MutexInitialCatalog));
+                    this.password.Password = string.IsNullOrEmpty(ObmeLix.Setting.TLSetting.System.MutexPassword) ? string.Empty :
+                        ObmeLix.Common.Utility.DecryptString(ObmeLix.Common.Utility.HexToByte(ObmeLix.Setting.TLSetting.System.MutexPassword), System.Text.Encoding.UTF8.GetBytes(ObmeLix.Setting.TLSetting.System.MutexInitialCatalog));
                     break;
             }
             this.DataContext = vm;
@@ -50,10 +50,10 @@ namespace ObmeLix.UI.Main.Mutex
                 if (dc != null)
                 {
                     // The dialog opens in the folder holding the current path.
-                    string initpath = Common.PathIO.GetParentPath(dc.DBFilePath);
+                    string initpath = ObmeLix.Common.PathIO.GetParentPath(dc.DBFilePath);
                     string comment = "ファイル管理に使用するデータベースの読込元ファイルパスを指定してください";
                     var fpath = string.Empty;
-                    if (Common.UtilityEx.ShowFileOpenDialog(this, comment, initpath, "db", out fpath))
+                    if (ObmeLix.Common.UtilityEx.ShowFileOpenDialog(this, comment, initpath, "db", out fpath))
                     {
                         dc.DBFilePath = fpath;
                     }
@@ -61,7 +61,7 @@ namespace ObmeLix.UI.Main.Mutex
             }
             catch (Exception ex)
             {
-                Common.Message.ShowError(Window.GetWindow(this), ex.Message);
+                ObmeLix.Common.Message.ShowError(Window.GetWindow(this), ex.Message);
             }
         }
 
@@ -73,21 +73,21 @@ namespace ObmeLix.UI.Main.Mutex
                 var dc = this.DataContext as AddMutexDBViewModel;
                 if (dc != null)
                 {
-                    string initpath = Common.PathIO.GetParentPath(dc.DBFilePath);
+                    string initpath = ObmeLix.Common.PathIO.GetParentPath(dc.DBFilePath);
                     string comment = "ファイル管理に使用するデータベースの保存先ファイルパスを指定してください";
                     var fpath = string.Empty;
-                    if (Common.UtilityEx.ShowFileSaveDialog(this, comment, initpath, "db", out fpath))
+                    if (ObmeLix.Common.UtilityEx.ShowFileSaveDialog(this, comment, initpath, "db", out fpath))
                     {
                         dc.DBFilePath = fpath;
                         // Any existing file at the chosen path is removed, so CreateTable builds
                         // the database afresh when Add is pressed.
-                        Common.PathIO.DeleteFile(dc.DBFilePath, false);
+                        ObmeLix.Common.PathIO.DeleteFile(dc.DBFilePath, false);
                     }
                 }
             }
             catch (Exception ex)
             {
-                Common.Message.ShowError(Window.GetWindow(this), ex.Message);
+                ObmeLix.Common.Message.ShowError(Window.GetWindow(this), ex.Message);
             }
         }
 
@@ -96,7 +96,7 @@ namespace ObmeLix.UI.Main.Mutex
         {
             try
             {
-                Common.Utility.SetCursor(this, System.Windows.Input.Cursors.Wait);
+                ObmeLix.Common.Utility.SetCursor(this, System.Windows.Input.Cursors.Wait);
 
                 var dc = this.DataContext as AddMutexDBViewModel;
                 if (dc == null)
@@ -106,9 +106,9 @@ namespace ObmeLix.UI.Main.Mutex
 
                 // Rejects any value that is not a defined DatabaseType member before the per-type
                 // checks run.
-                if (!Enum.IsDefined(typeof(Common.DatabaseType), dc.SelectedDatabaseType))
+                if (!Enum.IsDefined(typeof(ObmeLix.Common.DatabaseType), dc.SelectedDatabaseType))
                 {
-                    Common.Message.ShowError(this, "データベースの種類を選択してください。");
+                    ObmeLix.Common.Message.ShowError(this, "データベースの種類を選択してください。");
                     return;
                 }
 
@@ -118,11 +118,11 @@ namespace ObmeLix.UI.Main.Mutex
                 var password = string.Empty;
 
                 // Every defined type other than SQLite takes the server branch.
-                if (dc.SelectedDatabaseType == Common.DatabaseType.eSQLite)
+                if (dc.SelectedDatabaseType == ObmeLix.Common.DatabaseType.eSQLite)
                 {
                     if (string.IsNullOrEmpty(dc.DBFilePath))
                     {
-                        Common.Message.ShowError(this, "データベースのファイルパスを指定してください。");
+                        ObmeLix.Common.Message.ShowError(this, "データベースのファイルパスを指定してください。");
                         return;
                     }
                     dataSource = dc.DBFilePath;
@@ -131,12 +131,12 @@ namespace ObmeLix.UI.Main.Mutex
                 {
                     if (string.IsNullOrEmpty(dc.DBServerName))
                     {
-                        Common.Message.ShowError(this, "データベースのサーバー名を指定してください。");
+                        ObmeLix.Common.Message.ShowError(this, "データベースのサーバー名を指定してください。");
                         return;
                     }
                     if (string.IsNullOrEmpty(dc.InitialCatalog))
                     {
-                        Common.Message.ShowError(this, "データベースの名前を指定してください。");
+                        ObmeLix.Common.Message.ShowError(this, "データベースの名前を指定してください。");
                         return;
                     }
                     dataSource = dc.DBServerName;
@@ -151,7 +151,7 @@ namespace ObmeLix.UI.Main.Mutex
                     {
                         if (string.IsNullOrEmpty(dc.UserID))
                         {
-                            Common.Message.ShowError(this, "データベースのユーザー名を指定してください。");
+                            ObmeLix.Common.Message.ShowError(this, "データベースのユーザー名を指定してください。");
                             return;
                         }
                         userID = dc.UserID;
@@ -165,29 +165,29 @@ namespace ObmeLix.UI.Main.Mutex
                 {
                     if (!db.CreateTable())
                     {
-                        Common.Error.Show(this, "登録に失敗しました。", null);
+                        ObmeLix.Common.Error.Show(this, "登録に失敗しました。", null);
                         return;
                     }
                 }
-                Setting.TLSetting.System.MutexDBType = dc.SelectedDatabaseType;
-                Setting.TLSetting.System.MutexDataSource = dataSource;
-                Setting.TLSetting.System.MutexInitialCatalog = initialCatalog;
-                Setting.TLSetting.System.MutexIntegratedSecurity = dc.IntegratedSecurity;
-                Setting.TLSetting.System.MutexUserID = userID;
+                ObmeLix.Setting.TLSetting.System.MutexDBType = dc.SelectedDatabaseType;
+                ObmeLix.Setting.TLSetting.System.MutexDataSource = dataSource;
+                ObmeLix.Setting.TLSetting.System.MutexInitialCatalog = initialCatalog;
+                ObmeLix.Setting.TLSetting.System.MutexIntegratedSecurity = dc.IntegratedSecurity;
+                ObmeLix.Setting.TLSetting.System.MutexUserID = userID;
                 // The key is the UTF-8 bytes of initialCatalog, so the constructor can decrypt
                 // only while the catalog is unchanged. SQLite leaves both password and catalog
                 // empty, so an empty string is stored.
-                Setting.TLSetting.System.MutexPassword = string.IsNullOrEmpty(password) ? string.Empty : Common.Utility.ByteToHex(Common.Utility.EncryptString(password, System.Text.Encoding.UTF8.GetBytes(initialCatalog)));
-                Setting.TLSetting.System.ClearSQLServerPassword();
+                ObmeLix.Setting.TLSetting.System.MutexPassword = string.IsNullOrEmpty(password) ? string.Empty : ObmeLix.Common.Utility.ByteToHex(ObmeLix.Common.Utility.EncryptString(password, System.Text.Encoding.UTF8.GetBytes(initialCatalog)));
+                ObmeLix.Setting.TLSetting.System.ClearSQLServerPassword();
                 this.DialogResult = true;
             }
             catch (Exception ex)
             {
-                Common.Message.ShowError(this, ex.Message);
+                ObmeLix.Common.Message.ShowError(this, ex.Message);
             }
             finally
             {
-                Common.Utility.SetCursor(this, null);
+                ObmeLix.Common.Utility.SetCursor(this, null);
             }
         }
     }
@@ -198,7 +198,7 @@ namespace ObmeLix.UI.Main.Mutex
     /// </summary>
     public class AddMutexDBViewModel : ViewModelBase
     {
-        private Common.DatabaseType databaseType = Common.DatabaseType.eSQLite;
+        private ObmeLix.Common.DatabaseType databaseType = ObmeLix.Common.DatabaseType.eSQLite;
         private string dbfilepath = string.Empty;
         private string dbservername = string.Empty;
         private bool integratedSecurity = false;
@@ -214,7 +214,7 @@ namespace ObmeLix.UI.Main.Mutex
         /// <summary>
         /// データベースの種類
         /// </summary>
-        public Common.DatabaseType SelectedDatabaseType
+        public ObmeLix.Common.DatabaseType SelectedDatabaseType
         {
             get
             {
@@ -239,7 +239,7 @@ namespace ObmeLix.UI.Main.Mutex
         {
             get
             {
-                return this.databaseType == Common.DatabaseType.eSQLite ?
+                return this.databaseType == ObmeLix.Common.DatabaseType.eSQLite ?
                     Visibility.Visible : Visibility.Collapsed;
             }
         }
@@ -251,7 +251,7 @@ namespace ObmeLix.UI.Main.Mutex
         {
             get
             {
-                return this.databaseType == Common.DatabaseType.eSQLServer ?
+                return this.databaseType == ObmeLix.Common.DatabaseType.eSQLServer ?
                     Visibility.Visible: Visibility.Collapsed;
             }
         }

@@ -33,7 +33,7 @@ namespace ObmeLix.UI.Main.Mutex
                 {
                     long value = 0;
                     var pt = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\ZALLEVEL\SearchManager2", "Local", 0);
-                    return Common.Utility.GetObjectValue(pt, out value) ? value != 0 : false;
+                    return ObmeLix.Common.Utility.GetObjectValue(pt, out value) ? value != 0 : false;
                 }
                 catch
                 {
@@ -84,7 +84,7 @@ namespace ObmeLix.UI.Main.Mutex
                 {
                     string comment = "ファイル管理する共有フォルダーのパスを指定してください";
                     var fpath = string.Empty;
-                    if (Common.UtilityEx.ShowFolderBrowserDialog(this, comment, dc.ServerPath, out fpath))
+                    if (ObmeLix.Common.UtilityEx.ShowFolderBrowserDialog(this, comment, dc.ServerPath, out fpath))
                     {
                         dc.ServerPath = fpath;
                     }
@@ -92,7 +92,7 @@ namespace ObmeLix.UI.Main.Mutex
             }
             catch (Exception ex)
             {
-                Common.Message.ShowError(this, ex.Message);
+                ObmeLix.Common.Message.ShowError(this, ex.Message);
             }
         }
 
@@ -106,7 +106,7 @@ namespace ObmeLix.UI.Main.Mutex
                 {
                     string comment = "ファイル管理で使用する作業フォルダーのパスを指定してください";
                     var fpath = string.Empty;
-                    if (Common.UtilityEx.ShowFolderBrowserDialog(this, comment, dc.LocalPath, out fpath))
+                    if (ObmeLix.Common.UtilityEx.ShowFolderBrowserDialog(this, comment, dc.LocalPath, out fpath))
                     {
                         dc.LocalPath = fpath;
                     }
@@ -114,7 +114,7 @@ namespace ObmeLix.UI.Main.Mutex
             }
             catch (Exception ex)
             {
-                Common.Message.ShowError(this, ex.Message);
+                ObmeLix.Common.Message.ShowError(this, ex.Message);
             }
         }
 
@@ -128,7 +128,7 @@ namespace ObmeLix.UI.Main.Mutex
                 {
                     string comment = "ファイル管理で履歴保存するバックアップフォルダーのパスを指定してください";
                     var fpath = string.Empty;
-                    if (Common.UtilityEx.ShowFolderBrowserDialog(this, comment, dc.BackupPath, out fpath))
+                    if (ObmeLix.Common.UtilityEx.ShowFolderBrowserDialog(this, comment, dc.BackupPath, out fpath))
                     {
                         dc.BackupPath = fpath;
                     }
@@ -136,7 +136,7 @@ namespace ObmeLix.UI.Main.Mutex
             }
             catch (Exception ex)
             {
-                Common.Message.ShowError(this, ex.Message);
+                ObmeLix.Common.Message.ShowError(this, ex.Message);
             }
         }
 
@@ -152,28 +152,28 @@ namespace ObmeLix.UI.Main.Mutex
                     if (dc.UnlockVisibility == Visibility.Visible &&
                         string.IsNullOrEmpty(this.unlock1.Password))
                     {
-                        Common.Message.ShowError(this, "ロック解除パスワードを入力してください");
+                        ObmeLix.Common.Message.ShowError(this, "ロック解除パスワードを入力してください");
                         return;
                     }
                     // This runs in edit mode too. There both hidden boxes stay empty, so the check
                     // passes.
                     if (this.unlock1.Password != this.unlock2.Password)
                     {
-                        Common.Message.ShowError(this, "パスワードの再入力が一致していません");
+                        ObmeLix.Common.Message.ShowError(this, "パスワードの再入力が一致していません");
                         return;
                     }
                     
                     // 名前バリデーション
                     if (string.IsNullOrEmpty(dc.ItemName))
                     {
-                        Common.Message.ShowError(this, "名前を入力してください。");
+                        ObmeLix.Common.Message.ShowError(this, "名前を入力してください。");
                         return;
                     }
 
                     // 共有フォルダーバリデーション
                     if (string.IsNullOrEmpty(dc.ServerPath))
                     {
-                        Common.Message.ShowError(this, "共有フォルダーパスを入力してください。");
+                        ObmeLix.Common.Message.ShowError(this, "共有フォルダーパスを入力してください。");
                         return;
                     }
                     // Read once and reused for the backup path check below.
@@ -181,16 +181,16 @@ namespace ObmeLix.UI.Main.Mutex
                     if (!enableLocaldir)
                     {
                         // A mapped network drive or a UNC path is accepted.
-                        if (!Common.PathIO.IsRemoteDrive(dc.ServerPath) &&
-                            !Common.PathIO.IsUncPath(dc.ServerPath))
+                        if (!ObmeLix.Common.PathIO.IsRemoteDrive(dc.ServerPath) &&
+                            !ObmeLix.Common.PathIO.IsUncPath(dc.ServerPath))
                         {
-                            Common.Message.ShowError(this, "共有フォルダーには、ネットワークパスを入力してください。");
+                            ObmeLix.Common.Message.ShowError(this, "共有フォルダーには、ネットワークパスを入力してください。");
                             return;
                         }
                     }
-                    if (!Common.PathIO.ExistsFolder(dc.ServerPath))
+                    if (!ObmeLix.Common.PathIO.ExistsFolder(dc.ServerPath))
                     {
-                        Common.Message.ShowError(this, string.Format("共有フォルダー({0})が存在しません。", dc.ServerPath));
+                        ObmeLix.Common.Message.ShowError(this, string.Format("共有フォルダー({0})が存在しません。", dc.ServerPath));
                         return;
                     }
                     if (dc.IsUsedFTP)
@@ -198,41 +198,41 @@ namespace ObmeLix.UI.Main.Mutex
                         // 履歴の保存先バリデーション
                         if (string.IsNullOrEmpty(dc.FTPPath))
                         {
-                            Common.Message.ShowError(this, "共有フォルダーのFTPサイトを入力してください。");
+                            ObmeLix.Common.Message.ShowError(this, "共有フォルダーのFTPサイトを入力してください。");
                             return;
                         }
 
                         if (string.IsNullOrEmpty(dc.BackupPath))
                         {
-                            Common.Message.ShowError(this, "履歴の保存先のFTPサイトを入力してください。");
+                            ObmeLix.Common.Message.ShowError(this, "履歴の保存先のFTPサイトを入力してください。");
                             return;
                         }
-                        if (!Common.FTPIO.IsFTPPath(dc.FTPPath))
+                        if (!ObmeLix.Common.FTPIO.IsFTPPath(dc.FTPPath))
                         {
-                            Common.Message.ShowError(this, string.Format("共有フォルダーのFTPサイトのURLを入力してください。\n{0}", dc.FTPPath));
+                            ObmeLix.Common.Message.ShowError(this, string.Format("共有フォルダーのFTPサイトのURLを入力してください。\n{0}", dc.FTPPath));
                             return;
                         }
-                        if (!Common.FTPIO.IsFTPPath(dc.BackupPath))
+                        if (!ObmeLix.Common.FTPIO.IsFTPPath(dc.BackupPath))
                         {
-                            Common.Message.ShowError(this, string.Format("履歴の保存先のFTPサイトのURLを入力してください。\n{0}", dc.BackupPath));
+                            ObmeLix.Common.Message.ShowError(this, string.Format("履歴の保存先のFTPサイトのURLを入力してください。\n{0}", dc.BackupPath));
                             return;
                         }
                         // An exact string comparison, so spellings that differ in any character
                         // count as different sites.
                         if (object.Equals(dc.FTPPath, dc.BackupPath))
                         {
-                            Common.Message.ShowError(this, "共有フォルダーのFTPサイトと履歴の保存先のFTPサイトに同じURLを入力しないでください。");
+                            ObmeLix.Common.Message.ShowError(this, "共有フォルダーのFTPサイトと履歴の保存先のFTPサイトに同じURLを入力しないでください。");
                             return;
                         }
                         // One user name and password are used for both FTP sites.
-                        if (!Common.FTPIO.ExistsFolder(dc.FTPPath, dc.UserName, this.password.Password))
+                        if (!ObmeLix.Common.FTPIO.ExistsFolder(dc.FTPPath, dc.UserName, this.password.Password))
                         {
-                            Common.Message.ShowError(this, string.Format("共有フォルダーのFTPサイト({0})にアクセスできません。", dc.FTPPath));
+                            ObmeLix.Common.Message.ShowError(this, string.Format("共有フォルダーのFTPサイト({0})にアクセスできません。", dc.FTPPath));
                             return;
                         }
-                        if (!Common.FTPIO.ExistsFolder(dc.BackupPath, dc.UserName, this.password.Password))
+                        if (!ObmeLix.Common.FTPIO.ExistsFolder(dc.BackupPath, dc.UserName, this.password.Password))
                         {
-                            Common.Message.ShowError(this, string.Format("履歴の保存先のFTPサイト({0})にアクセスできません。", dc.BackupPath));
+                            ObmeLix.Common.Message.ShowError(this, string.Format("履歴の保存先のFTPサイト({0})にアクセスできません。", dc.BackupPath));
                             return;
                         }
                     }
@@ -241,39 +241,39 @@ namespace ObmeLix.UI.Main.Mutex
                         // 履歴の保存先バリデーション
                         if (string.IsNullOrEmpty(dc.BackupPath))
                         {
-                            Common.Message.ShowError(this, "履歴の保存先のフォルダーパスを入力してください。");
+                            ObmeLix.Common.Message.ShowError(this, "履歴の保存先のフォルダーパスを入力してください。");
                             return;
                         }
                         if (object.Equals(dc.ServerPath, dc.BackupPath))
                         {
-                            Common.Message.ShowError(this, "共有フォルダーと履歴の保存先に同じフォルダーパスを入力しないでください。");
+                            ObmeLix.Common.Message.ShowError(this, "共有フォルダーと履歴の保存先に同じフォルダーパスを入力しないでください。");
                             return;
                         }
                         if (!enableLocaldir)
                         {
-                            if (!Common.PathIO.IsRemoteDrive(dc.BackupPath) &&
-                                !Common.PathIO.IsUncPath(dc.BackupPath))
+                            if (!ObmeLix.Common.PathIO.IsRemoteDrive(dc.BackupPath) &&
+                                !ObmeLix.Common.PathIO.IsUncPath(dc.BackupPath))
                             {
-                                Common.Message.ShowError(this, "履歴の保存先のフォルダーには、ネットワークパスを入力してください。");
+                                ObmeLix.Common.Message.ShowError(this, "履歴の保存先のフォルダーには、ネットワークパスを入力してください。");
                                 return;
                             }
                         }
-                        if (!Common.PathIO.ExistsFolder(dc.BackupPath))
+                        if (!ObmeLix.Common.PathIO.ExistsFolder(dc.BackupPath))
                         {
-                            Common.Message.ShowError(this, string.Format("履歴の保存先({0})が存在しません。", dc.BackupPath));
+                            ObmeLix.Common.Message.ShowError(this, string.Format("履歴の保存先({0})が存在しません。", dc.BackupPath));
                             return;
                         }
                     }
 
                     // 作業フォルダーバリデーション
-                    if (!Common.PathIO.IsLocalDrive(dc.LocalPath))
+                    if (!ObmeLix.Common.PathIO.IsLocalDrive(dc.LocalPath))
                     {
-                        Common.Message.ShowError(this, "作業フォルダーには、ローカルフォルダーのパスを入力してください。");
+                        ObmeLix.Common.Message.ShowError(this, "作業フォルダーには、ローカルフォルダーのパスを入力してください。");
                         return;
                     }
-                    if (!Common.PathIO.ExistsFolder(dc.LocalPath))
+                    if (!ObmeLix.Common.PathIO.ExistsFolder(dc.LocalPath))
                     {
-                        Common.Message.ShowError(this, string.Format("作業フォルダー({0})が存在しません。", dc.LocalPath));
+                        ObmeLix.Common.Message.ShowError(this, string.Format("作業フォルダー({0})が存在しません。", dc.LocalPath));
                         return;
                     }
 
@@ -296,7 +296,7 @@ namespace ObmeLix.UI.Main.Mutex
                         // The SHA-256 hash of the unlock password is stored with the item. It is
                         // also the key that encrypts the FTP password. Without FTP the hash of
                         // whatever the box holds is still stored.
-                        byte[] unlockHash = Common.Utility.CreateSHA256Hash(this.unlock1.Password);
+                        byte[] unlockHash = ObmeLix.Common.Utility.CreateSHA256Hash(this.unlock1.Password);
 
                         if (dc.IsUsedFTP)
                         {
@@ -304,7 +304,7 @@ namespace ObmeLix.UI.Main.Mutex
                             // MutexRoot reads.
                             this.currentitem = new MutexRoot(new object[] { (int)0, dc.ItemName,
                                 dc.ServerPath, dc.FTPPath, dc.BackupPath,
-                                dc.UserName, Common.Utility.EncryptString(this.password.Password, unlockHash),
+                                dc.UserName, ObmeLix.Common.Utility.EncryptString(this.password.Password, unlockHash),
                                 dc.LocalPath,
                                 dc.Comment, unlockHash});
                         }
@@ -327,20 +327,20 @@ namespace ObmeLix.UI.Main.Mutex
                     // paths named in the two messages.
                     if (!this.currentitem.CheckConflictPath(true))
                     {
-                        Common.Message.ShowError(this, string.Format("{0} は、既に登録されているか、登録済みフォルダーと競合するフォルダーです。", this.currentitem.ServerPath));
+                        ObmeLix.Common.Message.ShowError(this, string.Format("{0} は、既に登録されているか、登録済みフォルダーと競合するフォルダーです。", this.currentitem.ServerPath));
                         // Cleared so the next click rebuilds the item from the form.
                         this.currentitem = null;
                         return;
                     }
                     if (!this.currentitem.CheckConflictPath(false))
                     {
-                        Common.Message.ShowError(this, string.Format("{0} は、既に登録されているか、登録済みフォルダーと競合するフォルダーです。", this.currentitem.LocalPath));
+                        ObmeLix.Common.Message.ShowError(this, string.Format("{0} は、既に登録されているか、登録済みフォルダーと競合するフォルダーです。", this.currentitem.LocalPath));
                         this.currentitem = null;
                         return;
                     }
                     if (!this.currentitem.Save())
                     {
-                        Common.Error.Show(this, "登録に失敗しました。", null);
+                        ObmeLix.Common.Error.Show(this, "登録に失敗しました。", null);
                         this.currentitem = null;
                         return;
                     }
@@ -350,7 +350,7 @@ namespace ObmeLix.UI.Main.Mutex
                     // saved.
                     if (!MutexDirManager.Load())
                     {
-                        Common.Error.Show(null, null, null);
+                        ObmeLix.Common.Error.Show(null, null, null);
                     }
 
                     this.DialogResult = true;
@@ -358,7 +358,7 @@ namespace ObmeLix.UI.Main.Mutex
             }
             catch (Exception ex)
             {
-                Common.Message.ShowError(this, ex.Message);
+                ObmeLix.Common.Message.ShowError(this, ex.Message);
             }
         }
     }
@@ -462,7 +462,7 @@ namespace ObmeLix.UI.Main.Mutex
             {
                 // A trailing separator is always appended to the shared and work folder paths, but
                 // not to the backup or FTP paths.
-                this.server = Common.PathIO.AddLastSeparator(value);
+                this.server = ObmeLix.Common.PathIO.AddLastSeparator(value);
                 RaisePropertyChanged("ServerPath");
             }
         }
@@ -522,7 +522,7 @@ namespace ObmeLix.UI.Main.Mutex
             }
             set
             {
-                this.local = Common.PathIO.AddLastSeparator(value);
+                this.local = ObmeLix.Common.PathIO.AddLastSeparator(value);
                 RaisePropertyChanged("LocalPath");
             }
         }

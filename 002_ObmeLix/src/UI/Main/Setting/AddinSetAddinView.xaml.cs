@@ -9,11 +9,6 @@ using System.Windows.Input;
 using System.Windows.Media.Effects;
 using ObmeLix.Common;
 using ObmeLix.Setting;
-using ObmeLix.UI.DataBase;
-using ObmeLix.UI.Explorer;
-using ObmeLix.UI.Explorer.MainGrid;
-using ObmeLix.UI.Main.Function;
-using ObmeLix.UI.Main.Setting.DataBase;
 
 namespace ObmeLix.UI.Main.Setting
 {
@@ -189,7 +184,7 @@ namespace ObmeLix.UI.Main.Setting
                         if(!view.CheckEnableSolidWorks())
                             return;
 
-                        if (Message.ShowShieldQuestion(view, "ユーザー定義プロパティの登録", "ユーザー定義プロパティをレジストリ登録します。\nよろしいですか？", "エクスプローラーに反映させるには、エクスプローラーを再起動する必要があります。", caption_ok: "登録する", caption_cancel: "キャンセル"))
+                        if (Message.ShowShieldQuestion(view, "ユーザー定義プロパティの登録", "ユーザー定義プロパティをレジストリ登録します。\nよろしいですか？", "エクスプローラーに反映させるには、エクスプローラーを再起動する必要があります。", yestext: "登録する", notext: "キャンセル"))
                         {
                             // Registration of the properties for Explorer takes effect only after
                             // Explorer restarts, as the prompt says.

@@ -8,11 +8,8 @@ using System.Windows.Documents;
 using WPF.JoshSmith.Controls;
 using WPF.JoshSmith.ServiceProviders.UI;
 
-using ObmeLix.Main;
 using ObmeLix.Common;
-using ObmeLix.External.SOLIDWORKS.ApiProcesses.Hidden;
 using ObmeLix.Setting;
-using ObmeLix.UI.Controls;
 using DataFormats = System.Windows.DataFormats;
 using DragDropEffects = System.Windows.DragDropEffects;
 using DragEventArgs = System.Windows.DragEventArgs;
