@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using System.Windows.Documents;
 using System.Windows.Input;
 using ObmeLix.Common;
 using ObmeLix.Core.Manager;
@@ -31,10 +29,6 @@ namespace ObmeLix.UI.Mutex.Panel
             { Const.Properties.MutexComment, new string[] { "コメント", "Comment" } },
             { Const.Properties.ItemFolderPathDisplay, new string[] { "フォルダー", "FolderPath" } },
         };
-
-        // 列見出し部分：ソートインジケータ
-        private GridViewColumnHeader listViewSortCol = null;
-        private SortAdorner listViewSortAdorner = null;
 
         public MutexListPanel(MutexItem item)
         {
@@ -135,7 +129,6 @@ namespace ObmeLix.UI.Mutex.Panel
                     load();
                 }
 
-                this.ClearSortColumn();
                 viewmodel.Items = new ObservableCollection<MutexListItem>(rows ?? new List<MutexListItem>());
             }
             finally
@@ -285,53 +278,6 @@ namespace ObmeLix.UI.Mutex.Panel
                 Log.WriteLine(ex.ToString());
                 Message.ShowError(window, ex.Message);
             }
-        }
-
-        /// <summary>
-        /// Clicking the same header again toggles the direction; a new header starts ascending. The
-        /// header Tag holds the property name to sort by.
-        /// </summary>
-        private void GridViewColumnHeaderClickedHandler(object sender, RoutedEventArgs e)
-        {
-            ListCollectionView dataView = CollectionViewSource.GetDefaultView(this.listview.ItemsSource) as ListCollectionView;
-            if (dataView == null)
-                return;
-
-            GridViewColumnHeader headerClicked = e.OriginalSource as GridViewColumnHeader;
-            if (headerClicked == null || headerClicked.Tag == null)
-                return;
-
-            string sortBy = headerClicked.Tag.ToString();
-
-            if (listViewSortCol != null)
-            {
-                AdornerLayer.GetAdornerLayer(listViewSortCol).Remove(listViewSortAdorner);
-                dataView.SortDescriptions.Clear();
-            }
-
-            ListSortDirection newDir = ListSortDirection.Ascending;
-            if (listViewSortCol == headerClicked && listViewSortAdorner.Direction == newDir)
-                newDir = ListSortDirection.Descending;
-
-            listViewSortCol = headerClicked;
-            listViewSortAdorner = new SortAdorner(listViewSortCol, newDir);
-            AdornerLayer.GetAdornerLayer(listViewSortCol).Add(listViewSortAdorner);
-            SortDescription sortDescription = new SortDescription(sortBy, newDir);
-            dataView.SortDescriptions.Add(sortDescription);
-            dataView.CustomSort = new MutexListItemCompare(sortDescription);
-        }
-
-        /// <summary>
-        /// Drops the arrow; the list that replaces the rows has no sort.
-        /// </summary>
-        private void ClearSortColumn()
-        {
-            if (listViewSortCol != null)
-            {
-                AdornerLayer.GetAdornerLayer(listViewSortCol)?.Remove(listViewSortAdorner);
-            }
-            listViewSortCol = null;
-            listViewSortAdorner = null;
         }
     }
 }
