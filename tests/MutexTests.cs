@@ -8,6 +8,7 @@ using ObmeLix.Core.Manager;
 using ObmeLix.Setting;
 using Xunit;
 using MutexDB = ObmeLix.Core.Database.Mutex;
+using TreeFolder = ObmeLix.Core.Manager.DirectoryInfo;
 
 namespace ObmeLix.Tests
 {
@@ -251,6 +252,8 @@ namespace ObmeLix.Tests
             Assert.Equal("v1", Read(items[0].ServerPath));
             Assert.Equal(first.ID, restored.Source.ID);
             Assert.Equal(3, restored.Owner.Items.Count);
+            // The history chart finds the revisions it shows among the owner's.
+            Assert.Same(first, restored.Owner.Items[0]);
             Assert.Equal("v2", Read(restored.Owner.Items[1].BackupPath));
 
             var download = Path.Combine(folder, "save");
@@ -319,6 +322,25 @@ namespace ObmeLix.Tests
             Assert.True(TLSetting.HistoryDir.Exists(Path.Combine(local, "a.txt")));
             Assert.False(TLSetting.HistoryDir.Exists(Path.Combine(local, "temp", "a.txt")));
             Assert.False(TLSetting.HistoryDir.Exists(Path.Combine(server, "a.txt")));
+        }
+
+        [Fact]
+        public void FolderChecksOfTheSelectionTreeChangeTheFolderLists()
+        {
+            Directory.CreateDirectory(Path.Combine(local, "temp"));
+            var dirs = new HistoryDirManager();
+            var work = new TreeFolder(local, dirs);
+            var temp = work.Items.Single();
+            work.Enable = true;
+            Assert.True(temp.Enable);
+            temp.Enable = false;
+            Assert.Equal(new[] { local }, dirs.Includes.Select(item => item.Key));
+            Assert.Equal(new[] { temp.Path }, dirs.Excludes.Select(item => item.Key));
+            temp.Enable = true;
+            Assert.Empty(dirs.Excludes);
+            work.Enable = false;
+            Assert.Empty(dirs.Includes);
+            Assert.False(temp.Enable);
         }
     }
 }

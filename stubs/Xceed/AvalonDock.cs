@@ -42,7 +42,12 @@ namespace Xceed.Wpf.AvalonDock
 			set
 			{
 				foreach (var content in Panes.SelectMany(pane => pane.Contents).Where(content => content.Content == value))
+				{
+					// Activating a hidden anchorable shows it.
+					if (content is LayoutAnchorable anchorable)
+						anchorable.IsVisible = true;
 					content.IsActive = content.IsSelected = true;
+				}
 			}
 		}
 

@@ -33,7 +33,7 @@ namespace ObmeLix.Core.Manager
             get
             {
                 return DriveInfo.GetDrives().Where(drive => drive.IsReady && drive.DriveType == DriveType.Fixed)
-                    .Select(drive => new DirectoryInfo(drive.RootDirectory.FullName));
+                    .Select(drive => new DirectoryInfo(drive.RootDirectory.FullName, this));
             }
         }
 

@@ -371,7 +371,11 @@ namespace ObmeLix.Core.Manager
             long revid = db.AddRevision(history.ID, lastrev.Type.HasFlag(WatcherChangeTypes.Deleted) ? WatcherChangeTypes.Created : WatcherChangeTypes.Changed,
                 DateTime.Now, history.Path, Environment.UserName, comment, size);
             if (revid == 0 || !db.AddRestore(history.ID, revid, source.ID)) return null;
-            return history.Load(history.Path) ? history.LastRevision : null;
+            // The new revision is added to the owner, so the revisions a window shows stay the owner's.
+            var row = db.GetRevisions(history.ID).LastOrDefault();
+            if (row == null) return null;
+            history.Items.Add(new Revision(history, row));
+            return history.LastRevision;
         }
 
         private bool Run(IEnumerable<MutexItem> items, BackgroundWorker bgworker, int start, int end, string command, Func<Database.Mutex, MutexItem, bool> action)
