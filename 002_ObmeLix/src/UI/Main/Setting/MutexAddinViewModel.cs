@@ -239,30 +239,11 @@ namespace ObmeLix.UI.Main.Setting
                 return CreateCommand(o =>
                 {
                     var view = o as MutexAddinView;
-                    if (view == null)
-                        return;
-
-                    var items = view.ExcludeItems.ItemsSource as ObservableCollection<FilePatternListItem>;
-                    if (string.IsNullOrEmpty(ExcludePattern))
+                    if (view != null && AddPattern(view, view.ExcludeItems.ItemsSource as ObservableCollection<FilePatternListItem>,
+                        ExcludePattern, pattern => new ExcludeFilePatternItem(pattern), () => SaveExcludeList(view)))
                     {
-                        Message.ShowWarning(view, "空文字は登録できません。");
-                    }
-                    else if (items.Any(item => string.Compare(item.FilePattern, ExcludePattern, true) == 0))
-                    {
-                        Message.ShowWarning(view, "既に登録されたファイルパターンです。");
-                    }
-                    else
-                    {
-                        items.Add(new ExcludeFilePatternItem(ExcludePattern));
-                        if (SaveExcludeList(view))
-                        {
-                            ExcludePattern = string.Empty;
-                            RaisePropertyChanged(nameof(ExcludePattern));
-                        }
-                        else
-                        {
-                            Message.ShowError(view, "保存に失敗しました。");
-                        }
+                        ExcludePattern = string.Empty;
+                        RaisePropertyChanged(nameof(ExcludePattern));
                     }
                 },
                 o =>
@@ -270,6 +251,31 @@ namespace ObmeLix.UI.Main.Setting
                     return true;
                 });
             }
+        }
+
+        /// <summary>
+        /// 入力したパターンを一覧に加えて保存します。空と登録済みのパターンは警告します。
+        /// </summary>
+        /// <returns>加えて保存したらTrue</returns>
+        private static bool AddPattern(MutexAddinView view, ObservableCollection<FilePatternListItem> items, string pattern,
+            Func<string, FilePatternListItem> create, Func<bool> save)
+        {
+            if (string.IsNullOrEmpty(pattern))
+            {
+                Message.ShowWarning(view, "空文字は登録できません。");
+            }
+            else if (items.Any(item => string.Compare(item.FilePattern, pattern, true) == 0))
+            {
+                Message.ShowWarning(view, "既に登録されたファイルパターンです。");
+            }
+            else
+            {
+                items.Add(create(pattern));
+                if (save())
+                    return true;
+                Message.ShowError(view, "保存に失敗しました。");
+            }
+            return false;
         }
 
         #endregion
@@ -307,29 +313,11 @@ namespace ObmeLix.UI.Main.Setting
                 return CreateCommand(o =>
                 {
                     var view = o as MutexAddinView;
-                    if (view == null)
-                        return;
-
-                    if (string.IsNullOrEmpty(HideComparePattern))
+                    if (view != null && AddPattern(view, HideCompareList, HideComparePattern,
+                        pattern => new HideCompareFilePatternItem(pattern), SaveHideCompareList))
                     {
-                        Message.ShowWarning(view, "空文字は登録できません。");
-                    }
-                    else if (HideCompareList.Any(item => string.Compare(item.FilePattern, HideComparePattern, true) == 0))
-                    {
-                        Message.ShowWarning(view, "既に登録されたファイルパターンです。");
-                    }
-                    else
-                    {
-                        HideCompareList.Add(new HideCompareFilePatternItem(HideComparePattern));
-                        if (SaveHideCompareList())
-                        {
-                            HideComparePattern = string.Empty;
-                            RaisePropertyChanged(nameof(HideComparePattern));
-                        }
-                        else
-                        {
-                            Message.ShowError(view, "保存に失敗しました。");
-                        }
+                        HideComparePattern = string.Empty;
+                        RaisePropertyChanged(nameof(HideComparePattern));
                     }
                 },
                 o =>
