@@ -6,6 +6,7 @@ using System.Linq;
 using ObmeLix.Common;
 using ObmeLix.Core.Manager;
 using ObmeLix.Setting;
+using ObmeLix.UI.Move;
 using Xunit;
 using MutexDB = ObmeLix.Core.Database.Mutex;
 using TreeFolder = ObmeLix.Core.Manager.DirectoryInfo;
@@ -341,6 +342,62 @@ namespace ObmeLix.Tests
             work.Enable = false;
             Assert.Empty(dirs.Includes);
             Assert.False(temp.Enable);
+        }
+
+        [Fact]
+        public void MoveWizardMovesAFileAndRewritesTheReferencesToIt()
+        {
+            AddRoot(server, string.Empty, backup, string.Empty, null);
+            // A CADSUPER part and a drawing that references the part's work copy, both added.
+            string part = Path.Combine(local, "bracket.CSP"), drawing = Path.Combine(local, "frame.CSD");
+            File.WriteAllText(part, "part");
+            File.WriteAllText(drawing, part);
+            Assert.True(manager.Checkin(new[] { new MutexItem(part), new MutexItem(drawing) }, "first", null));
+
+            // As WizardWindow gathers the items and the pages run them.
+            var source = new MutexDetailListItem(new MutexItem(part));
+            var used = source.Item.UsedItems.ToArray();
+            Assert.Equal(new[] { Path.Combine(server, "frame.CSD") }, used.Select(item => item.ServerPath));
+            string message;
+            Assert.True(source.SetDest(Path.Combine(local, "parts"), out message));
+            var moves = new Dictionary<MutexItem, MutexItem> { { source.Item, source.DestItem } };
+            Assert.True(manager.Checkout(used, null));
+            Assert.True(manager.Move(moves, "移動", null, 0, 50));
+            Assert.True(manager.ReplaceReferences(used, moves, null, 50, 100));
+            Assert.True(manager.Checkin(used, "参照", null));
+
+            Assert.False(File.Exists(source.Item.ServerPath) || File.Exists(part));
+            Assert.Equal("part", Read(source.DestItem.ServerPath));
+            Assert.Equal("part", Read(source.DestItem.LocalPath));
+            Assert.Equal(new[] { source.DestItem.LocalPath }, File.ReadAllLines(used[0].ServerPath));
+            // The old path's history ends with the rename, which branches to the new path.
+            var history = new HistoryManager(typeof(MutexDB));
+            Assert.True(history.Load(source.Item.ServerPath));
+            Assert.Equal(WatcherChangeTypes.Renamed, history.LastRevision.Type);
+            Assert.Equal(source.DestItem.ServerPath, history.LastRevision.Branchs.Single().Path);
+            Assert.Equal(used[0].ServerPath, source.DestItem.UsedItems.Single().ServerPath);
+        }
+
+        [Fact]
+        public void MoveDestinationIsRefusedWhenItCannotTakeTheFile()
+        {
+            AddRoot(server, string.Empty, backup, string.Empty, null);
+            File.WriteAllText(Path.Combine(server, "a.txt"), "a");
+            File.WriteAllText(Path.Combine(server, "b.txt"), "b");
+            var row = new MutexDetailListItem(Item("a.txt")[0]);
+            string message;
+
+            foreach (var name in new[] { "", "x/y.txt", "a.txt", "b.txt" })
+            {
+                row.NewName = name;
+                Assert.False(row.SetDest(local, out message));
+                Assert.Null(row.DestItem);
+            }
+            row.NewName = "c.txt";
+            Assert.False(row.SetDest(folder, out message));
+            Assert.Equal(string.Format("{0} は管理フォルダーではありません。", folder), message);
+            Assert.True(row.SetDest(local, out message));
+            Assert.Equal(Path.Combine(server, "c.txt"), row.DestItem.ServerPath);
         }
     }
 }

@@ -37,7 +37,7 @@ namespace ObmeLix.Interface
 			{
 				// The window is built with null rather than hwnd, so it has no owner; hwnd is used
 				// only to restore focus afterwards.
-				window = new MainWindow(null);
+				window = new MainWindow((Window)null);
                 return window.ShowDialog().GetValueOrDefault();
 			}
 			catch (Exception ex)

@@ -124,6 +124,11 @@ namespace ObmeLix.Core.Database
             return Execute("INSERT INTO RESTOREREV(MASTER, REVISION, SOURCE) VALUES(@p0, @p1, @p2)", master, revision, source) > 0;
         }
 
+        public bool AddBranch(long master, long revision, long branch)
+        {
+            return Execute("INSERT INTO BRANCHREV(MASTER, REVISION, BRANCH) VALUES(@p0, @p1, @p2)", master, revision, branch) > 0;
+        }
+
         public bool AddReference(long master, long revision, long refmaster, long refrevision)
         {
             return Execute("INSERT INTO REFERREV(MASTER, REVISION, REFMASTER, REFREVISION) VALUES(@p0, @p1, @p2, @p3)", master, revision, refmaster, refrevision) > 0;

@@ -10,8 +10,8 @@ namespace ObmeLix.Core.Manager
 {
     /// <summary>
     /// Runs the file-management commands on managed items: download, check out, check in, cancel,
-    /// delete, restore and erasure through the recycle bin, read-only, and the revision download,
-    /// restore and delete. Files move through FileManager, or FtpFileManager for FTP roots.
+    /// delete, restore and erasure through the recycle bin, read-only, move and rename, and the
+    /// revision download, restore and delete. Files move through FileManager, or FtpFileManager for FTP roots.
     /// Progress goes to the worker as the command windows read it: a log line with the total
     /// progress in tenths of a percent.
     /// </summary>
@@ -214,6 +214,54 @@ namespace ObmeLix.Core.Manager
                 var status = db.GetMasterStatus(item.ServerPath, out username);
                 status = isreadonly ? status | MutexStatus.eReadonly : status & ~MutexStatus.eReadonly;
                 return id != 0 && db.SetMasterStatus(id, status, string.IsNullOrEmpty(username) ? null : username);
+            });
+        }
+
+        /// <summary>
+        /// Moves or renames each file on the share and in the work folder. The old path's history
+        /// ends with a Renamed revision, which branches to the first revision at the new path.
+        /// </summary>
+        /// <param name="items">移動元と移動先</param>
+        /// <param name="command">「移動」または「名前の変更」（リビジョンのコメント）</param>
+        public bool Move(IDictionary<MutexItem, MutexItem> items, string command, BackgroundWorker bgworker, int start = 0, int end = 100)
+        {
+            return Run(items.Keys, bgworker, start, end, command, (db, item) =>
+            {
+                var dest = items[item];
+                if (!ExistsServer(item)) return false;
+                if (item.IsCheckout(null)) return Fail("{0} は {1} がチェックアウトしています。", item.ServerPath, item.GetCheckoutUserName());
+                if (dest.Exists(true)) return Fail("{0} は既に存在します。", dest.ServerPath);
+
+                var history = LoadHistory(db, item, true);
+                if (history == null) return false;
+                var fm = GetFileManager(item);
+                bool rename = PathIO.Equal(PathIO.GetParentPath(item.ServerPath), PathIO.GetParentPath(dest.ServerPath));
+                if (!fm.CreateDirectory(dest, true) || !(rename ? fm.RenameFile(bgworker, item, dest) : fm.MoveFile(bgworker, item, dest))) return false;
+                if (item.Exists(false) && (!fm.CreateDirectory(dest, false) || !PathIO.MoveFile(item.LocalPath, dest.LocalPath, bgworker))) return false;
+
+                long revid = db.AddRevision(history.ID, WatcherChangeTypes.Renamed, DateTime.Now, item.ServerPath, Environment.UserName, command, 0);
+                long destid = db.AddMaster(dest.ServerPath);
+                return revid != 0 && destid != 0 && db.AddBranch(history.ID, revid, destid)
+                    && db.AddRevision(destid, WatcherChangeTypes.Created, DateTime.Now, dest.ServerPath, Environment.UserName, command, dest.GetSize(true)) != 0;
+            });
+        }
+
+        /// <summary>
+        /// Rewrites the references to the moved files in the work file of each item, through the
+        /// plug-ins that replace references. The items must be checked out by the user.
+        /// </summary>
+        public bool ReplaceReferences(MutexItem[] items, IDictionary<MutexItem, MutexItem> moves, BackgroundWorker bgworker, int start = 0, int end = 100)
+        {
+            var pairs = moves.Select(pair => new StringPair(pair.Key.LocalPath, pair.Value.LocalPath)).ToList();
+            return Run(items, bgworker, start, end, "参照の置換", (db, item) =>
+            {
+                if (!item.IsCheckoutMySelf) return Fail("{0} はチェックアウトされていません。", item.ServerPath);
+                string errorref;
+                foreach (var addin in AddinManager.Searches.OfType<Addin.TLLibReplace>().Where(addin => addin.IsEnable(item.LocalPath)))
+                {
+                    if (!addin.ReplaceReferencePath(item.LocalPath, pairs, false, out errorref)) return Fail("{0} の参照 {1} を置換できません。", item.LocalPath, errorref);
+                }
+                return true;
             });
         }
 

@@ -58,14 +58,12 @@ namespace ObmeLix.UI.Move
             UsedItems = SrcItems.SelectMany(item => item.UsedItems).Where(item => item.IsValid).GroupBy(item => item.LocalPath.ToLower()).Select(group => group.First()).ToArray();
             // A referencing file that is itself a source is removed here, so no file is both moved
             // and treated as a referrer.
-            UsedItems = UsedItems.Where(item => !SrcItems.Any(src => Common.PathIO.Equal(src.LocalPath, item.LocalPath))).ToArray();
+            UsedItems = UsedItems.Where(item => !SrcItems.Any(src => ObmeLix.Common.PathIO.Equal(src.LocalPath, item.LocalPath))).ToArray();
             MoveItems = new Dictionary<Core.Manager.MutexItem, Core.Manager.MutexItem>();
 
-            // The wizard is built before isMoveFile is assigned, so page titles read during
-            // construction still see the default true.
-            this.DataContext = new WizardViewModel(this, move);
-
             isMoveFile = move;
+
+            this.DataContext = new WizardViewModel(this, move);
         }
 
         public WizardWindow(Window parent, IEnumerable<string> srcpaths, bool move)
@@ -81,14 +79,14 @@ namespace ObmeLix.UI.Move
             SrcItems = srcpaths.Select(path => new Core.Manager.MutexItem(path)).Where(item => item.IsValid).GroupBy(item => item.LocalPath.ToLower()).Select(group => group.First()).ToArray();
             UsedItems = SrcItems.SelectMany(item => item.UsedItems).Where(item => item.IsValid).GroupBy(item => item.LocalPath.ToLower()).Select(group => group.First()).ToArray();
             // Sources are excluded from the referencing list so each file has exactly one role.
-            UsedItems = UsedItems.Where(item => !SrcItems.Any(src => Common.PathIO.Equal(src.LocalPath, item.LocalPath))).ToArray();
+            UsedItems = UsedItems.Where(item => !SrcItems.Any(src => ObmeLix.Common.PathIO.Equal(src.LocalPath, item.LocalPath))).ToArray();
             MoveItems = new Dictionary<Core.Manager.MutexItem, Core.Manager.MutexItem>();
 
             // Unlike the handle-based constructor, the check-out page is added only when a source
             // path is a supported reference type, not from the move flag.
-            this.DataContext = new WizardViewModel(this, SrcItems.Any(item => Common.PathIO.IsSupportedReference(item.LocalPath)));
-
             isMoveFile = move;
+
+            this.DataContext = new WizardViewModel(this, SrcItems.Any(item => ObmeLix.Common.PathIO.IsSupportedReference(item.LocalPath)));
         }
 
         #endregion
@@ -142,7 +140,7 @@ namespace ObmeLix.UI.Move
 
         protected void CancelButton_Click(object sender, RoutedEventArgs e)
         {
-            if (Common.Message.ShowQuestion("ウィザードを終了します。よろしいですか？", true))
+            if (ObmeLix.Common.Message.ShowQuestion("ウィザードを終了します。よろしいですか？", true))
             {
                 DialogResult = false;
             }
