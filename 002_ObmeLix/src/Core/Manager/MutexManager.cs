@@ -11,9 +11,9 @@ namespace ObmeLix.Core.Manager
     /// <summary>
     /// Runs the file-management commands on managed items: download, check out, check in, cancel,
     /// delete, restore and erasure through the recycle bin, read-only, move and rename, and the
-    /// revision download, restore and delete. Files move through FileManager, or FtpFileManager for FTP roots.
-    /// Progress goes to the worker as the command windows read it: a log line with the total
-    /// progress in tenths of a percent.
+    /// revision download, restore and delete. Files move through FileManager, or FtpFileManager
+    /// for FTP roots. Progress goes to the worker as the command windows read it: a log line with
+    /// the total progress in tenths of a percent.
     /// </summary>
     public class MutexManager
     {

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -57,6 +58,14 @@ namespace ObmeLix.UI.Move
         protected string CommandName
         {
             get { return (Window.DataContext as WizardViewModel)?.TitlePage5; }
+        }
+
+        /// <summary>
+        /// 参照元のうち、自分がチェックアウトしているファイル（参照先を書き換えるファイル）
+        /// </summary>
+        protected MutexItem[] CheckedOutUsedItems
+        {
+            get { return Window.UsedItems.Where(item => item.IsCheckoutMySelf).ToArray(); }
         }
 
         public bool IsBusy

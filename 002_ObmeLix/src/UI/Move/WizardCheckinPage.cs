@@ -15,7 +15,7 @@ namespace ObmeLix.UI.Move
 
             DataContext = new WizardListViewModel(this, "参照元ファイルのチェックイン",
                 () => "参照先を書き換えた下記のファイルをチェックインします。",
-                () => Window.UsedItems.Where(item => item.IsCheckoutMySelf).Select(item => new MutexDetailListItem(item)));
+                () => CheckedOutUsedItems.Select(item => new MutexDetailListItem(item)));
         }
 
         protected override ListView ListView
@@ -38,7 +38,7 @@ namespace ObmeLix.UI.Move
 
         public override void OnNextButton(Frame frame, Page nextpage)
         {
-            var items = Window.UsedItems.Where(item => item.IsCheckoutMySelf).ToArray();
+            var items = CheckedOutUsedItems;
             var comment = string.Format("{0}による参照先の書き換え", CommandName);
             RunWorker(frame, nextpage, () => mutexmgr.Checkin(items, comment, bgworker));
         }

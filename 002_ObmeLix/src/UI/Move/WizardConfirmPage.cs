@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Windows.Controls;
 
 namespace ObmeLix.UI.Move
@@ -14,7 +13,7 @@ namespace ObmeLix.UI.Move
             InitializeComponent();
 
             DataContext = new WizardListViewModel(this, "実行内容の確認",
-                () => string.Format("下記のファイルの{0}を実行します。参照先を書き換えるファイル: {1} 件", CommandName, Window.UsedItems.Count(item => item.IsCheckoutMySelf)),
+                () => string.Format("下記のファイルの{0}を実行します。参照先を書き換えるファイル: {1} 件", CommandName, CheckedOutUsedItems.Length),
                 () => Window.WizardDestViewModel.Collection);
         }
 
@@ -27,7 +26,7 @@ namespace ObmeLix.UI.Move
         {
             var command = CommandName;
             RunWorker(frame, nextpage, () => mutexmgr.Move(Window.MoveItems, command, bgworker, 0, 50)
-                && mutexmgr.ReplaceReferences(Window.UsedItems.Where(item => item.IsCheckoutMySelf).ToArray(), Window.MoveItems, bgworker, 50, 100));
+                && mutexmgr.ReplaceReferences(CheckedOutUsedItems, Window.MoveItems, bgworker, 50, 100));
         }
     }
 }
