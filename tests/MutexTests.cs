@@ -5,8 +5,12 @@ using System.IO;
 using System.Linq;
 using ObmeLix.Common;
 using ObmeLix.Core.Manager;
+using ObmeLix.Interface;
 using ObmeLix.Setting;
 using ObmeLix.UI.Move;
+using Microsoft.VisualBasic;
+using TLServerLib;
+using TLSWSearchLib;
 using Xunit;
 using MutexDB = ObmeLix.Core.Database.Mutex;
 using TreeFolder = ObmeLix.Core.Manager.DirectoryInfo;
@@ -285,6 +289,78 @@ namespace ObmeLix.Tests
             Assert.Equal(new[] { part }, Item("frame.SLDASM")[0].GetReferenceItems(true).Select(item => item.ServerPath));
             Assert.Equal(new[] { part }, Item("frame.CSD")[0].GetAllReferenceItems(true).Select(item => item.ServerPath));
             Assert.Empty(Item("bracket.SLDPRT")[0].GetReferenceItems(true));
+        }
+
+        [Fact]
+        public void QueryApiAnswersThroughTheServerTheAddinCreates()
+        {
+            AddRoot(server, string.Empty, backup, string.Empty, null);
+            Directory.CreateDirectory(Path.Combine(server, "sub"));
+            File.WriteAllText(Path.Combine(server, "a.txt"), "v1");
+            var items = Item("a.txt");
+            Assert.True(manager.Checkout(items, null));
+            string share = items[0].ServerPath, work = items[0].LocalPath;
+            // Each call loads the settings file first.
+            Assert.True(PathIO.SaveXmlFile(Const.SystemSetting, typeof(SystemSettingData), TLSetting.System, out string message), message);
+
+            // As the add-in gets it, by ProgId (the class is loaded with its assembly).
+            Assert.NotNull(typeof(TLServer));
+            var tlserver = (ITLServer)Interaction.CreateObject("ZallevelObmeLix.TLServer");
+            tlserver.GetRootFolders(out object names, out object servers, out object locals, out bool ok);
+            Assert.True(ok);
+            Assert.Equal(new[] { "Design" }, names);
+            Assert.Equal(new[] { server }, servers);
+            Assert.Equal(new[] { local }, locals);
+            tlserver.GetSubFolders(local, out object folders);
+            Assert.Equal(new[] { Path.Combine(server, "sub") }, folders);
+            tlserver.GetSubFoldersEx(server, out folders, out object types);
+            Assert.Equal(new[] { (int)OverlayType.eNone }, types);
+            tlserver.GetSubFiles(server + "\\ ", out object files);
+            Assert.Equal(new[] { share }, files);
+
+            tlserver.IsCheckout(work, true, out bool checkout);
+            Assert.True(checkout);
+            tlserver.IsCheckout(share, false, out checkout);
+            Assert.False(checkout);
+            tlserver.GetStatusType(work, out long type, out ok);
+            Assert.True(ok);
+            Assert.Equal((long)OverlayType.eSelfCheckout, type);
+            tlserver.ServerToLocal(share, out string path);
+            Assert.Equal(work, path);
+            tlserver.LocalToServer(work, out path);
+            Assert.Equal(share, path);
+            tlserver.GetKeyDates(new[] { work }, out object keys, out object works, out object modified, out object sizes, out object users);
+            Assert.Equal(new[] { share }, keys);
+            Assert.Equal(new[] { work }, works);
+            Assert.Equal(new[] { 2L }, sizes);
+            Assert.Equal(new[] { Environment.UserName }, users);
+            tlserver.IsUsedFTP(share, out bool usedftp);
+            Assert.False(usedftp);
+            tlserver.ExistIndex(work, out bool indexed);
+            Assert.False(indexed);
+        }
+
+        [Fact]
+        public void KeywordSearchAnswersThroughTheServerTheAddinCreates()
+        {
+            AddRoot(server, string.Empty, backup, string.Empty, null);
+            File.WriteAllText(Path.Combine(server, "a.txt"), "alpha beta");
+            File.WriteAllText(Path.Combine(server, "b.txt"), "gamma");
+            TLSetting.System.SearchEnable = true;
+            TLSetting.System.OwnSearchEnable = true;
+            TLSetting.System.IndexRoutineBuild = false;
+            TLSetting.System.IndexDatabasePath = Path.Combine(folder, "LocalIndex.db");
+            Assert.True(PathIO.SaveXmlFile(Const.SystemSetting, typeof(SystemSettingData), TLSetting.System, out string message), message);
+            TLSetting.SearchDir = new SearchDirManager(false);
+            TLSetting.SearchDir.Includes.Add(new StringPair(server, string.Empty));
+            Assert.True(TLSetting.SearchDir.Save() && TLSetting.SearchDir.StartBuild());
+            for (int i = 0; i < 150 && TLSetting.SearchDir.IndexData.Status != IndexStatus.eComplete; i++) System.Threading.Thread.Sleep(200);
+
+            Assert.NotNull(typeof(TLSWSearch));
+            var search = (ITLSWSearch)Interaction.CreateObject("ZallevelObmeLix.TLSWSearch");
+            search.Search(new[] { server }, "beta", string.Empty, Const.Properties.FileName, true, out object files, out bool ok);
+            Assert.True(ok);
+            Assert.Equal(new[] { Path.Combine(server, "a.txt") }, files);
         }
 
         [Fact]

@@ -2,14 +2,12 @@ using System;
 using System.Windows;
 using System.Windows.Interop;
 using ObmeLix.Common;
-using ObmeLix.Common.Ex;
 using ObmeLix.License;
 using ObmeLix.Setting;
 using ObmeLix.UI.Directory;
 using ObmeLix.UI.History;
 using ObmeLix.Core.Manager;
 using ObmeLix.Core.Database;
-using LogicalNames = ObmeLix.USPS.LogicalNames;
 using System.Runtime.InteropServices;
 
 namespace ObmeLix.Interface

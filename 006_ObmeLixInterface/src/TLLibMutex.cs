@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Interop;
 using ObmeLix.Common;
-using ObmeLix.Common.Ex;
 using ObmeLix.Core.Database;
 using ObmeLix.Core.Manager;
 using ObmeLix.License;

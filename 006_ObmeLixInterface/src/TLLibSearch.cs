@@ -5,7 +5,6 @@ using ObmeLix.Common;
 using ObmeLix.Core.Manager;
 using ObmeLix.Search.Engine;
 
-using LogicalNames = ObmeLix.USPS.LogicalNames;
 using System.Runtime.InteropServices;
 using ObmeLix.Setting;
 

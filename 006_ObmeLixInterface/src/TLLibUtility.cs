@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Interop;
 using ObmeLix.Common;
-using ObmeLix.Common.Ex;
 using ObmeLix.License;
 using ObmeLix.Setting;
-using ObmeLix.UI.Network;
 using ObmeLix.UI.Main;
 
-using LogicalNames = ObmeLix.USPS.LogicalNames;
 using System.Runtime.InteropServices;
 
 namespace ObmeLix.Interface

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using ObmeLix.Common;
-using ObmeLix.Library;
 using ObmeLix.Interface;
 
 namespace TLMutex

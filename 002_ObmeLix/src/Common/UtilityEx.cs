@@ -78,5 +78,16 @@ namespace ObmeLix.Common
                 return true;
             }
         }
+
+        /// <summary>
+        /// ファイルのオーバーレイアイコンの種類を取得します。状態は開いているデータベースから読みます。
+        /// </summary>
+        /// <param name="username">自分のチェックアウトとみなすユーザー</param>
+        public static OverlayType GetOverlayType(Core.Database.Mutex mutex, string localpath, string serverpath, string username)
+        {
+            var item = new Core.Manager.MutexItem(serverpath);
+            item.Load(mutex);
+            return item.GetOverlayType(username);
+        }
     }
 }

@@ -6,7 +6,6 @@ using System.Windows.Interop;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
 using ObmeLix.Common;
-using ObmeLix.Common.PDM;
 using ObmeLix.Core.Manager;
 using ObmeLix.License;
 using ObmeLix.Setting;
@@ -162,7 +161,7 @@ namespace LorvaTo
                 if (!(open || auto) ||
                     items.Any(item => !item.Exists(false) || (item.Exists(true) && !item.IsCheckoutMySelf)))
                 {
-                    var wnd = new DownloadWindow(hwnd, filepaths)
+                    var wnd = new ObmeLix.UI.Mutex.DownloadWindow(hwnd, filepaths)
                     {
                         PreFileTransferEvent = (item) => {
                             List<string> closes = new List<string>();
@@ -384,7 +383,7 @@ namespace LorvaTo
         {
             try
             {
-                var wnd = new DeleteWindow(hwnd, paths);
+                var wnd = new ObmeLix.UI.Mutex.DeleteWindow(hwnd, paths);
                 TLLicense.Startup(wnd, new ProductType[] { ProductType.eNone });
                 return (bool)wnd.ShowDialog();
             }

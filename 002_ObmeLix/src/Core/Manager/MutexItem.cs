@@ -176,6 +176,12 @@ namespace ObmeLix.Core.Manager
 
         public OverlayType GetOverlayType()
         {
+            return GetOverlayType(Environment.UserName);
+        }
+
+        /// <param name="user">自分のチェックアウトとみなすユーザー</param>
+        public OverlayType GetOverlayType(string user)
+        {
             if (this.root == null || IsFolder) return OverlayType.eNone;
             var system = TLSetting.System;
             if (!Exists(true))
@@ -183,7 +189,7 @@ namespace ObmeLix.Core.Manager
             if (IsReadonly())
                 return system.MutexExpReadonlyOverlayIcon ? OverlayType.eReadonly : OverlayType.eNone;
             if (IsCheckout(null))
-                return system.MutexExpCheckoutOverlayIcon ? (IsCheckoutMySelf ? OverlayType.eSelfCheckout : OverlayType.eOtherCheckout) : OverlayType.eNone;
+                return system.MutexExpCheckoutOverlayIcon ? (IsCheckout(user) ? OverlayType.eSelfCheckout : OverlayType.eOtherCheckout) : OverlayType.eNone;
             DateTime server, local;
             GetLastModified(true, out server);
             if (!GetLastModified(false, out local) || server > local)
@@ -268,9 +274,17 @@ namespace ObmeLix.Core.Manager
             if (this.loaded || this.root == null || this.root == this) return;
             using (var db = new Database.Mutex())
             {
-                this.id = (int)db.GetMasterID(this.ServerPath);
-                this.status = db.GetMasterStatus(this.ServerPath, out this.username);
+                Load(db);
             }
+        }
+
+        /// <summary>
+        /// Reads the database state through a connection the caller keeps open.
+        /// </summary>
+        internal void Load(Database.Mutex db)
+        {
+            this.id = (int)db.GetMasterID(this.ServerPath);
+            this.status = db.GetMasterStatus(this.ServerPath, out this.username);
             this.loaded = true;
         }
 

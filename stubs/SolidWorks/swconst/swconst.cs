@@ -1,0 +1,17 @@
+// Stand-in for the SOLIDWORKS API constants (SolidWorks.Interop.swconst) that the project uses;
+// SOLIDWORKS is not rebuilt.
+namespace SolidWorks.Interop.swconst
+{
+	public enum swDocumentTypes_e
+	{
+		swDocNONE = 0,
+		swDocPART = 1,
+		swDocASSEMBLY = 2,
+		swDocDRAWING = 3,
+	}
+
+	public enum swActivateDocError_e
+	{
+		swDocNeedsRebuildWarning = 2,
+	}
+}
