@@ -2,7 +2,7 @@
 // calls. SOLIDWORKS is a whole CAD host and is not rebuilt: these are only the COM interfaces, with
 // the members the callers use, so that the code that drives a running SOLIDWORKS compiles and can
 // be run against a host that implements them. They are COM interfaces (ComImport), as in the real
-// interop, which is why a caller may pass a by-reference argument without `ref`.
+// interop.
 using System.Runtime.InteropServices;
 
 namespace SolidWorks.Interop.sldworks

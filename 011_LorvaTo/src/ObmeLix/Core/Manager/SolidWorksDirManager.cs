@@ -145,7 +145,7 @@ namespace ObmeLix.Core.Manager
                             if (!opendDocs.Any(open => string.Compare(open.GetPathName(), filepath, true) == 0))
                             {
                                 int errorCode = 0;
-                                swApp.ActivateDoc2(filename, true, errorCode);
+                                swApp.ActivateDoc2(filename, true, ref errorCode);
                                 if (errorCode == (int)swActivateDocError_e.swDocNeedsRebuildWarning) { ObmeLix.Common.Message.ShowError(hwnd, $"ファイルの表示に失敗しました。。\n{filepath}"); continue; }
                             }
 
