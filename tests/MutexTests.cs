@@ -354,7 +354,7 @@ namespace ObmeLix.Tests
             TLSetting.SearchDir = new SearchDirManager(false);
             TLSetting.SearchDir.Includes.Add(new StringPair(server, string.Empty));
             Assert.True(TLSetting.SearchDir.Save() && TLSetting.SearchDir.StartBuild());
-            for (int i = 0; i < 150 && TLSetting.SearchDir.IndexData.Status != IndexStatus.eComplete; i++) System.Threading.Thread.Sleep(200);
+            Assert.True(SearchIndexTests.WaitFor(() => TLSetting.SearchDir.IndexData.Status == IndexStatus.eComplete));
 
             Assert.NotNull(typeof(TLSWSearch));
             var search = (ITLSWSearch)Interaction.CreateObject("ZallevelObmeLix.TLSWSearch");

@@ -46,7 +46,7 @@ namespace ObmeLix.Tests
             Directory.Delete(folder, true);
         }
 
-        private static bool WaitFor(Func<bool> done)
+        internal static bool WaitFor(Func<bool> done)
         {
             var watch = Stopwatch.StartNew();
             while (!done() && watch.Elapsed < TimeSpan.FromSeconds(30)) System.Threading.Thread.Sleep(200);

@@ -20,7 +20,7 @@ namespace ObmeLix.License
         }
 
         /// <summary>
-        /// ライセンスのない製品があれば LicenseException を投げます。
+        /// ライセンスのない製品があれば LicenseException を投げます（Startup の本体。WPFの型を使わない）。
         /// </summary>
         public static void Check(ProductType[] products)
         {
