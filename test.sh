@@ -4,7 +4,7 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 export DEBIAN_FRONTEND=noninteractive
-packages="mono-devel xvfb xauth libsqlite3-0 vsftpd"
+packages="mono-devel xvfb xauth libsqlite3-0 vsftpd gcc libc6-dev"
 if ! dpkg -s $packages >/dev/null 2>&1; then
   apt-get update -qq
   apt-get install -y -qq --no-install-recommends $packages >/dev/null

@@ -43,13 +43,13 @@ namespace TLSWAddin
 
         private TLTaskPanel taskPaneHost;
         private int addinID;
-        private SystemSettingData system = null;
+        private SystemSettingData system;
         /// <summary>
         /// These COM objects are created once per process when the type is first used; GetTLServer
         /// and GetTLSWSearch replace them if a probe call fails.
         /// </summary>
-        private static TLServerLib.ITLServer tlServer = Activator.CreateInstance(Type.GetTypeFromProgID("ZallevelObmeLix.TLServer")) as TLServerLib.ITLServer;
-        private static TLSWSearchLib.ITLSWSearch tlSWSearch = Activator.CreateInstance(Type.GetTypeFromProgID("ZallevelObmeLix.TLSWSearch")) as TLSWSearchLib.ITLSWSearch;
+        private static TLServerLib.ITLServer tlServer = Microsoft.VisualBasic.Interaction.CreateObject("ZallevelObmeLix.TLServer") as TLServerLib.ITLServer;
+        private static TLSWSearchLib.ITLSWSearch tlSWSearch = Microsoft.VisualBasic.Interaction.CreateObject("ZallevelObmeLix.TLSWSearch") as TLSWSearchLib.ITLSWSearch;
         private static FileItemDataManager fidManager = new FileItemDataManager();
 
         private Hashtable openDocs;
@@ -432,7 +432,7 @@ namespace TLSWAddin
         /// </summary>
         public void RemoveCommandMgr()
         {
-            iCmdMgr.RemoveCommandGroup(1);
+            iCmdMgr.RemoveCommandGroup(564236);
         }
 
         /// <summary>
@@ -1569,7 +1569,7 @@ namespace TLSWAddin
         {
             try
             {
-                tlServer = Activator.CreateInstance(Type.GetTypeFromProgID("ZallevelObmeLix.TLServer")) as TLServerLib.ITLServer;
+                tlServer = Microsoft.VisualBasic.Interaction.CreateObject("ZallevelObmeLix.TLServer") as TLServerLib.ITLServer;
             }
             catch (Exception ex)
             {
@@ -1606,7 +1606,7 @@ namespace TLSWAddin
         {
             try
             {
-                tlSWSearch = Activator.CreateInstance(Type.GetTypeFromProgID("ZallevelObmeLix.TLSWSearch")) as TLSWSearchLib.ITLSWSearch;
+                tlSWSearch = Microsoft.VisualBasic.Interaction.CreateObject("ZallevelObmeLix.TLSWSearch") as TLSWSearchLib.ITLSWSearch;
             }
             catch (Exception ex)
             {

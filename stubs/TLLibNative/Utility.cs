@@ -1,7 +1,8 @@
 // Stand-in for the product's native wrapper TLLibNative.dll (not in the code base). It does the
 // work its callers in 007 Wrapper/Utility.cs describe on plain files: the SOLIDWORKS user-defined
 // property schema as a propdesc XML file, and a file's file-system properties by canonical name.
-// Windows Property System lookups have no counterpart here and answer "nothing".
+// Under Mono the Windows Property System is the stand-in stubs/propsys, whose catalogue lists only
+// column properties.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -15,10 +16,11 @@ namespace TLLibNative
 	{
 		private static readonly XNamespace Ns = "http://schemas.microsoft.com/windows/2006/propertydescription";
 
-		/// <summary>PROPDESC_SEARCHINFO_FLAGS of a property description; no property system here.</summary>
+		/// <summary>PROPDESC_SEARCHINFO_FLAGS of a property description: PDSIF_ISCOLUMN (2), since the
+		/// property-system stand-in (stubs/propsys) lists only column properties.</summary>
 		public int GetColumnIndexType(object iPropertyDescription)
 		{
-			return 0;
+			return 2;
 		}
 
 		public void Load()

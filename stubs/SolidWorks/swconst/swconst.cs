@@ -14,4 +14,16 @@ namespace SolidWorks.Interop.swconst
 	{
 		swDocNeedsRebuildWarning = 2,
 	}
+
+	public enum swCommandItemType_e
+	{
+		swToolbarItem = 2,
+	}
+
+	public enum swDocTemplateTypes_e
+	{
+		swDocTemplateTypePART = 1,
+		swDocTemplateTypeASSEMBLY = 2,
+		swDocTemplateTypeDRAWING = 4,
+	}
 }

@@ -1,0 +1,76 @@
+using System;
+using System.Collections;
+using System.Windows.Forms;
+using ObmeLix.Common;
+
+namespace TLSWAddin
+{
+    /// <summary>
+    /// ファイルリストの並べ替え (列のプロパティの値で比較する)
+    /// </summary>
+    public class ListViewItemComparer : IComparer
+    {
+        private SystemPropertyItem property;
+        private bool ascending = true;
+        private StrNatComparer comparer = new StrNatComparer(true);
+
+        /// <summary>コンストラクタ</summary>
+        /// <param name="property">並べ替えの基準のプロパティ (null ならファイル名)</param>
+        public ListViewItemComparer(SystemPropertyItem property)
+        {
+            this.property = property;
+        }
+
+        public SystemPropertyItem GetProperty()
+        {
+            return property;
+        }
+
+        /// <summary>
+        /// 同じ列なら昇順と降順を入れ替え、別の列なら昇順で並べ替える
+        /// </summary>
+        public void SetColumn(SystemPropertyItem property)
+        {
+            if (this.property != null && property != null && this.property.CanonicalName == property.CanonicalName)
+            {
+                ascending = !ascending;
+            }
+            else
+            {
+                this.property = property;
+                ascending = true;
+            }
+        }
+
+        public bool isAcending()
+        {
+            return ascending;
+        }
+
+        public int Compare(object x, object y)
+        {
+            FileItemData data1 = SwAddin.FidManger.FindCachFile((x as ListViewItem)?.Tag as string ?? string.Empty);
+            FileItemData data2 = SwAddin.FidManger.FindCachFile((y as ListViewItem)?.Tag as string ?? string.Empty);
+            if (data1 == null || data2 == null) return 0;
+            string name = property?.CanonicalName ?? "System.FileName";
+            int result;
+            if (name.Equals("System.DateModified", StringComparison.OrdinalIgnoreCase))
+            {
+                result = Nullable.Compare(data1.DateModefied, data2.DateModefied);
+            }
+            else if (name.Equals("System.FileName", StringComparison.OrdinalIgnoreCase))
+            {
+                result = comparer.Compare(data1.Name, data2.Name);
+            }
+            else if (name.Equals("Zallevel.SearchManager.MutexUser", StringComparison.OrdinalIgnoreCase))
+            {
+                result = comparer.Compare(data1.CheckoutUserName ?? string.Empty, data2.CheckoutUserName ?? string.Empty);
+            }
+            else
+            {
+                result = comparer.Compare(data1.GetPropValue(name), data2.GetPropValue(name));
+            }
+            return ascending ? result : -result;
+        }
+    }
+}
