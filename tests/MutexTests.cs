@@ -21,7 +21,7 @@ namespace ObmeLix.Tests
     /// The file-management jobs on a SQLite database and real folders, from where the command
     /// windows hand over to MutexManager.
     /// </summary>
-    public class MutexTests : IClassFixture<FtpServer>, IDisposable
+    public partial class MutexTests : IClassFixture<FtpServer>, IDisposable
     {
         private const string Unlock = "unlock";
         private readonly FtpServer ftp;

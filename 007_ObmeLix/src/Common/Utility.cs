@@ -151,7 +151,7 @@ namespace ObmeLix.Common
 
 		/// <summary>
 		/// 条件がTrueの間、待機します。
-		/// 呼び出し元のスレッドにDispatcherがあれば、待機中もそのキューを処理します。
+		/// 呼び出し元のスレッドにDispatcherがあれば、待機中もそのキューを処理します(WinFormsのスレッドならそのメッセージを処理します)。
 		/// </summary>
 		/// <param name="condition">待機を続ける条件</param>
 		/// <param name="timeoutSeconds">タイムアウト(秒)。-1はタイムアウトなし</param>
@@ -219,6 +219,12 @@ namespace ObmeLix.Common
 		/// </summary>
 		private static void DoDispatcherEvents()
 		{
+			// On a WinForms thread, such as the SOLIDWORKS add-in's, its messages are processed.
+			if (SynchronizationContext.Current is System.Windows.Forms.WindowsFormsSynchronizationContext)
+			{
+				System.Windows.Forms.Application.DoEvents();
+				return;
+			}
 			var dispatcher = Dispatcher.FromThread(Thread.CurrentThread);
 			if (dispatcher == null) return;
 
