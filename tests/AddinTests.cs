@@ -6,7 +6,6 @@ using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using ObmeLix.Common;
-using ObmeLix.Core.Manager;
 using ObmeLix.Interface;
 using ObmeLix.Setting;
 using SldWorksHost;
@@ -118,6 +117,21 @@ namespace ObmeLix.Tests
                 Assert.Equal(new[] { "bracket.SLDPRT", "frame.SLDASM" }, items.Select(item => item.Text));
                 Assert.Equal(System.Drawing.Color.Blue, items[0].ForeColor);
                 Assert.Equal(System.Drawing.Color.Red, items[1].ForeColor);
+
+                // The file menu follows the selected file: no working copy to check in, or a check-out to cancel.
+                var menu = list.ContextMenuStrip;
+                Func<string, bool> enabled = text => menu.Items.OfType<ToolStripMenuItem>().Single(item => item.Text == text).Enabled;
+                items[0].Selected = true;
+                menu.Show(list, 0, 0);
+                Assert.True(enabled("チェックアウト") && enabled("最新の取得"));
+                Assert.False(enabled("チェックイン") || enabled("チェックアウトの取り消し"));
+                menu.Close();
+                items[0].Selected = false;
+                items[1].Selected = true;
+                menu.Show(list, 0, 0);
+                Assert.True(enabled("チェックイン") && enabled("チェックアウトの取り消し"));
+                Assert.False(enabled("チェックアウト"));
+                menu.Close();
             }
             finally
             {
@@ -128,19 +142,8 @@ namespace ObmeLix.Tests
         [Fact]
         public void TaskPaneSearchBoxFindsAnIndexedFile()
         {
-            AddRoot(server, string.Empty, backup, string.Empty, null);
-            File.WriteAllText(Path.Combine(server, "a.txt"), "alpha beta");
-            File.WriteAllText(Path.Combine(server, "b.txt"), "gamma");
-            TLSetting.System.SearchEnable = true;
-            TLSetting.System.OwnSearchEnable = true;
-            TLSetting.System.IndexRoutineBuild = false;
-            TLSetting.System.IndexDatabasePath = Path.Combine(folder, "LocalIndex.db");
-            Assert.True(PathIO.SaveXmlFile(Const.SystemSetting, typeof(SystemSettingData), TLSetting.System, out string message), message);
-            TLSetting.SearchDir = new SearchDirManager(false);
-            TLSetting.SearchDir.Includes.Add(new StringPair(server, string.Empty));
-            TLSetting.SearchDir.Includes.Add(new StringPair(local, string.Empty));
-            Assert.True(TLSetting.SearchDir.Save() && TLSetting.SearchDir.StartBuild());
-            Assert.True(SearchIndexTests.WaitFor(() => TLSetting.SearchDir.IndexData.Status == IndexStatus.eComplete));
+            // The pane searches both the share and the work folder of the root.
+            IndexRoot(server, local);
 
             var form = ShowHost(out SwAddin addin);
             try

@@ -340,8 +340,8 @@ namespace ObmeLix.Tests
             Assert.False(indexed);
         }
 
-        [Fact]
-        public void KeywordSearchAnswersThroughTheServerTheAddinCreates()
+        /// <summary> A root whose share holds a.txt ("alpha beta") and b.txt, indexed in the given folders. </summary>
+        private void IndexRoot(params string[] includes)
         {
             AddRoot(server, string.Empty, backup, string.Empty, null);
             File.WriteAllText(Path.Combine(server, "a.txt"), "alpha beta");
@@ -352,9 +352,15 @@ namespace ObmeLix.Tests
             TLSetting.System.IndexDatabasePath = Path.Combine(folder, "LocalIndex.db");
             Assert.True(PathIO.SaveXmlFile(Const.SystemSetting, typeof(SystemSettingData), TLSetting.System, out string message), message);
             TLSetting.SearchDir = new SearchDirManager(false);
-            TLSetting.SearchDir.Includes.Add(new StringPair(server, string.Empty));
+            TLSetting.SearchDir.Includes.AddRange(includes.Select(include => new StringPair(include, string.Empty)));
             Assert.True(TLSetting.SearchDir.Save() && TLSetting.SearchDir.StartBuild());
             Assert.True(SearchIndexTests.WaitFor(() => TLSetting.SearchDir.IndexData.Status == IndexStatus.eComplete));
+        }
+
+        [Fact]
+        public void KeywordSearchAnswersThroughTheServerTheAddinCreates()
+        {
+            IndexRoot(server);
 
             Assert.NotNull(typeof(TLSWSearch));
             var search = (ITLSWSearch)Interaction.CreateObject("ZallevelObmeLix.TLSWSearch");
