@@ -53,23 +53,10 @@ namespace TLSWAddin
             FileItemData data2 = SwAddin.FidManger.FindCachFile((y as ListViewItem)?.Tag as string ?? string.Empty);
             if (data1 == null || data2 == null) return 0;
             string name = property?.CanonicalName ?? "System.FileName";
-            int result;
-            if (name.Equals("System.DateModified", StringComparison.OrdinalIgnoreCase))
-            {
-                result = Nullable.Compare(data1.DateModefied, data2.DateModefied);
-            }
-            else if (name.Equals("System.FileName", StringComparison.OrdinalIgnoreCase))
-            {
-                result = comparer.Compare(data1.Name, data2.Name);
-            }
-            else if (name.Equals("Zallevel.SearchManager.MutexUser", StringComparison.OrdinalIgnoreCase))
-            {
-                result = comparer.Compare(data1.CheckoutUserName ?? string.Empty, data2.CheckoutUserName ?? string.Empty);
-            }
-            else
-            {
-                result = comparer.Compare(data1.GetPropValue(name), data2.GetPropValue(name));
-            }
+            // Dates compare as dates; every other column compares its shown text naturally.
+            int result = name.Equals("System.DateModified", StringComparison.OrdinalIgnoreCase)
+                ? Nullable.Compare(data1.DateModefied, data2.DateModefied)
+                : comparer.Compare(data1.GetPropValue(name), data2.GetPropValue(name));
             return ascending ? result : -result;
         }
     }
