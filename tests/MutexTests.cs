@@ -381,17 +381,32 @@ namespace ObmeLix.Tests
                 Assert.True(db.SetSettingValue(DatabaseSetting.eHistoryMaxCount, "7"));
                 Assert.True(db.SetSettingValue(DatabaseSetting.eCheckinReadonly, "True"));
             }
+            // Nothing in the suite edits the linked extensions; a row as the database holds it.
+            using (var connection = new SQLiteConnection("Data Source=" + database))
+            using (var command = new SQLiteCommand("INSERT INTO LINKEDFILE(EXT1, EXT2) VALUES('.sldprt', '.slddrw')", connection))
+            {
+                connection.Open();
+                command.ExecuteNonQuery();
+            }
             Assert.True(TLSetting.Load());
             Assert.Equal(7, TLSetting.System.MutexHistoryMaxCount);
             Assert.True(TLSetting.System.MutexCheckinReadonly);
+            Assert.Equal(".slddrw", TLSetting.System.MutexExtensionLinkList.Single(pair => pair.Key == ".sldprt").Value);
 
+            // As the file-management settings page saves its exclude patterns.
             TLSetting.System.MutexHistoryMaxCount = 9;
+            TLSetting.System.MutexExcludeList = new List<string> { "*.bak" };
             Assert.True(TLSetting.Save(false, false));
             using (var db = new MutexDB())
             {
                 Assert.True(db.GetSettingValue(DatabaseSetting.eHistoryMaxCount, out string value));
                 Assert.Equal("9", value);
             }
+            TLSetting.System.MutexExcludeList.Clear();
+            Assert.True(TLSetting.Load());
+            Assert.Equal(new[] { "*.bak" }, TLSetting.System.MutexExcludeList);
+            Assert.True(TLSetting.IsExcludeForMutex(Path.Combine(server, "a.bak")));
+            Assert.False(TLSetting.IsExcludeForMutex(Path.Combine(server, "a.txt")));
         }
 
         [Fact]

@@ -83,6 +83,27 @@ namespace ObmeLix.Tests
         }
 
         [Fact]
+        public void BuildCountsAndWatchLeaveOutExcludedFiles()
+        {
+            File.WriteAllText(Path.Combine(docs, "~a.txt"), "beta");
+            Build();
+            var data = TLSetting.SearchDir.IndexData;
+            Assert.True(data.Crawled);
+            Assert.Equal(new[] { 2, 2 }, new[] { data.TotalCount, data.IndexedCount });
+
+            // As the indexer watches the folders it builds.
+            TLSetting.System.IndexWatchModified = true;
+            var watch = new SearchDirManager(true);
+            Assert.True(watch.Load() && watch.Watch(TLSetting.System.IndexInternalBufferSize));
+            File.WriteAllText(Path.Combine(docs, "c.tmp"), "beta");
+            File.WriteAllText(Path.Combine(docs, "d.txt"), "beta");
+            var engine = new SearchManagerEngine();
+            Assert.True(WaitFor(() => engine.SearchFromSWAddin(new[] { docs }, "beta", string.Empty, Const.Properties.FileName, true, 10)
+                && engine.Results.Contains(Path.Combine(docs, "d.txt"))));
+            Assert.Equal(new[] { "a.txt", "d.txt" }, engine.Results.Select(Path.GetFileName).OrderBy(name => name));
+        }
+
+        [Fact]
         public void ScopeCheckPassesWithoutWindowsSearch()
         {
             // As the settings window saves with IndexShowExplorer: Windows Search is not here, so

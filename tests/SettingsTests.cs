@@ -67,11 +67,37 @@ namespace ObmeLix.Tests
         }
 
         [Fact]
-        public void MissingSettingFileFailsWithMessage()
+        public void FirstRunSavesBothSettingFilesAndKeepsAnUnreadableOne()
         {
-            object obj = new SystemSettingData();
-            Assert.False(PathIO.LoadXmlFile(Path.Combine(folder, "none.config"), typeof(SystemSettingData), ref obj, out string message));
-            Assert.False(string.IsNullOrEmpty(message));
+            // A new install: no setting files, and the defaults of a new process.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
+            SystemSettingData.Initialize(ref TLSetting.System);
+            UserSettingData.Initialize(ref TLSetting.User);
+            Assert.StartsWith(folder, Const.UserSetting);
+            try
+            {
+                Assert.True(TLSetting.Load());
+                TLSetting.System.SearchHistoryCount = 7;
+                TLSetting.User.HistoryTotalCompareCount = 40;
+                Assert.True(TLSetting.Save(false, false));
+                Assert.True(File.Exists(Const.SystemSetting) && File.Exists(Const.UserSetting));
+
+                TLSetting.System.SearchHistoryCount = 0;
+                TLSetting.User.HistoryTotalCompareCount = 0;
+                Assert.True(TLSetting.Load());
+                Assert.Equal(7, TLSetting.System.SearchHistoryCount);
+                Assert.Equal(40, TLSetting.User.HistoryTotalCompareCount);
+
+                // A file that is there and cannot be read is not overwritten by the defaults.
+                File.WriteAllText(Const.SystemSetting, "broken");
+                Assert.False(TLSetting.Load());
+                Assert.False(TLSetting.Save(false, false));
+                Assert.Equal("broken", File.ReadAllText(Const.SystemSetting));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
+            }
         }
 
         [Fact]

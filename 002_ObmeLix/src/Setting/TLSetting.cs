@@ -581,6 +581,14 @@ namespace ObmeLix.Setting
 								System.MutexCheckinReadonly = checkinreadonly;
 							}
 						}
+
+						List<string> excludes;
+						if (mutex.GetExcludes(out excludes))
+							System.MutexExcludeList = excludes;
+
+						List<StringPair> links;
+						if (mutex.GetLinkedFiles(out links))
+							System.MutexExtensionLinkList = links;
 					}
 				}
 				return true;
@@ -603,8 +611,9 @@ namespace ObmeLix.Setting
 					{
 						bool flag1 = mutex.SetSettingValue(DatabaseSetting.eHistoryMaxCount, TLSetting.System.MutexHistoryMaxCount.ToString());
 						bool flag2 = mutex.SetSettingValue(DatabaseSetting.eCheckinReadonly, TLSetting.System.MutexCheckinReadonly.ToString());
-						// Both writes always run, even if the first one fails.
-						return flag1 && flag2;
+						bool flag3 = mutex.SetExcludes(TLSetting.System.MutexExcludeList);
+						// All writes always run, even if an earlier one fails.
+						return flag1 && flag2 && flag3;
 					}
 				}
 				return true;

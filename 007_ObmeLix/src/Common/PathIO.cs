@@ -413,14 +413,18 @@ namespace ObmeLix.Common
 		/// ファイルの更新日時を取得します。
 		/// </summary>
 		/// <param name="path">パス</param>
-		/// <param name="time">更新日時（失敗時はDateTime.MinValue）</param>
+		/// <param name="time">更新日時（ファイルが無ければ File.GetLastWriteTime と同じ 1601/1/1、失敗時はDateTime.MinValue）</param>
 		/// <returns>成功ならTrue</returns>
 		public static bool GetLastWriteTime(string path, out DateTime time)
 		{
 			time = DateTime.MinValue;
 			try
 			{
-				if (File.Exists(path) == false) return false;
+				if (File.Exists(path) == false)
+				{
+					time = DateTime.FromFileTime(0);
+					return false;
+				}
 				time = File.GetLastWriteTime(path);
 				return true;
 			}
@@ -848,14 +852,16 @@ namespace ObmeLix.Common
 		/// </summary>
 		/// <param name="path">パス</param>
 		/// <param name="type">オブジェクトの型</param>
-		/// <param name="obj">読み込んだオブジェクト（失敗時は変更しない）</param>
+		/// <param name="obj">読み込んだオブジェクト（ファイルが無い時、失敗時は変更しない）</param>
 		/// <param name="message">エラーメッセージ</param>
-		/// <returns>成功ならTrue</returns>
+		/// <returns>成功、またはファイルが無ければTrue</returns>
 		public static bool LoadXmlFile(string path, Type type, ref object obj, out string message)
 		{
 			message = string.Empty;
 			try
 			{
+				// 初回起動：ファイルが無ければ既定値のまま
+				if (File.Exists(path) == false) return true;
 				XmlSerializer serializer = new XmlSerializer(type);
 				using (StreamReader reader = new StreamReader(path))
 				{

@@ -9,7 +9,8 @@ namespace ObmeLix.Core.Database
 {
     /// <summary>
     /// File-management database: the history tables of History plus MANAGEMENT (the managed root
-    /// folders), SETTING and LINKEDFILE, on the dialect the settings name.
+    /// folders), SETTING and LINKEDFILE, on the dialect the settings name. FILEEXCLUDE holds the
+    /// exclude patterns of file management.
     /// </summary>
     public class Mutex : History
     {
@@ -51,6 +52,41 @@ namespace ObmeLix.Core.Database
             if (Execute("UPDATE SETTING SET VALUE = @p0 WHERE ID = @p1", value, (int)setting) > 0)
                 return true;
             return Execute("INSERT INTO SETTING(ID, VALUE) VALUES(@p0, @p1)", (int)setting, value) > 0;
+        }
+
+        #endregion
+        #region FILEEXCLUDE, LINKEDFILE
+
+        /// <summary>
+        /// 除外パターン（1行1パターン、PATH）
+        /// </summary>
+        public bool GetExcludes(out List<string> list)
+        {
+            var rows = Query("SELECT PATH FROM FILEEXCLUDE");
+            list = rows?.Select(row => (string)row[0]).ToList() ?? new List<string>();
+            return rows != null;
+        }
+
+        public bool SetExcludes(IEnumerable<string> patterns)
+        {
+            if (Execute("DELETE FROM FILEEXCLUDE") < 0)
+                return false;
+            bool ret = true;
+            foreach (var pattern in patterns)
+            {
+                ret = Execute("INSERT INTO FILEEXCLUDE(PATH) VALUES(@p0)", pattern) > 0 && ret;
+            }
+            return ret;
+        }
+
+        /// <summary>
+        /// 拡張子対応リスト（EXT1, EXT2）
+        /// </summary>
+        public bool GetLinkedFiles(out List<StringPair> list)
+        {
+            var rows = Query("SELECT EXT1, EXT2 FROM LINKEDFILE");
+            list = rows?.Select(row => new StringPair((string)row[0], (string)row[1])).ToList() ?? new List<StringPair>();
+            return rows != null;
         }
 
         #endregion

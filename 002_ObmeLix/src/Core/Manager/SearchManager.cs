@@ -255,6 +255,8 @@ namespace ObmeLix.Core.Manager
 
                 // バックグラウンド開始
                 this.IndexData.Status = IndexStatus.eBuild;
+                this.IndexData.TotalCount = this.IndexData.IndexedCount = 0;
+                this.IndexData.Crawled = false;
 
                 this.SearchManagerIndex.LoadCache();
                 foreach (var folderpath in paths)
@@ -268,6 +270,8 @@ namespace ObmeLix.Core.Manager
                     this.CreateFileIndex(bw, e, folderpath);
                 }
 
+                // 全フォルダーを巡回済み
+                this.IndexData.Crawled = !e.Cancel;
                 e.Result = true;
             }
             catch (System.Exception ex)
@@ -295,6 +299,9 @@ namespace ObmeLix.Core.Manager
             var files = PathIOEx.GetFiles(folderpath, (path) => TLSetting.IsExcludeForIndex(path), false);
             if (files != null)
             {
+                files = files.Where(filepath => !this.HasExclude(PathIO.GetFullPath(filepath))).ToArray();
+                this.IndexData.TotalCount += files.Length;
+
                 // ファイルに対して、対象パスの設定判定とインデックスの作成
                 foreach (var filepath in files)
                 {
@@ -307,11 +314,9 @@ namespace ObmeLix.Core.Manager
                             return;
                         }
 
-                        var fullpath = PathIO.GetFullPath(filepath);
-                        if (this.HasExclude(fullpath)) continue;
-
                         // インデックス登録
-                        this.SearchManagerIndex.Insert(fullpath);
+                        this.SearchManagerIndex.Insert(PathIO.GetFullPath(filepath));
+                        this.IndexData.IndexedCount++;
                     }
                     catch (System.Exception ex)
                     {
@@ -404,6 +409,18 @@ namespace ObmeLix.Core.Manager
         { }
 
         /// <summary>
+        /// ビルドと同じく、登録フォルダーより下のフォルダー名とファイル名で除外を判定
+        /// </summary>
+        private bool IsExcludeForIndex(string path)
+        {
+            for (var item = path; this.dirmgr.Includes.Any(pair => PathIO.IsSubFolder(pair.Key, item) && !PathIO.Equal(pair.Key, item)); item = PathIO.GetParentPath(item))
+            {
+                if (TLSetting.IsExcludeForIndex(item)) return true;
+            }
+            return false;
+        }
+
+        /// <summary>
         /// Drains the queue forever and never returns, so cancellation is not observed. When the
         /// queue is empty it sleeps one second between polls.
         /// </summary>
@@ -420,7 +437,7 @@ namespace ObmeLix.Core.Manager
                             // 作成
                             if (args.ChangeType.HasFlag(WatcherChangeTypes.Created))
                             {
-                                this.SearchManagerIndex.Update(args.FullPath, true);
+                                if (!this.IsExcludeForIndex(args.FullPath)) this.SearchManagerIndex.Update(args.FullPath, true);
                             }
                             // 削除
                             if (args.ChangeType.HasFlag(WatcherChangeTypes.Deleted))
@@ -436,12 +453,12 @@ namespace ObmeLix.Core.Manager
                                 this.SearchManagerIndex.Delete(rename?.OldFullPath);
 
                                 // 新名でのインデックスを作成
-                                this.SearchManagerIndex.Update(args.FullPath, true);
+                                if (!this.IsExcludeForIndex(args.FullPath)) this.SearchManagerIndex.Update(args.FullPath, true);
                             }
                             // ファイル更新
                             else if (args.ChangeType.HasFlag(WatcherChangeTypes.Changed))
                             {
-                                this.SearchManagerIndex.Update(args.FullPath, false);
+                                if (!this.IsExcludeForIndex(args.FullPath)) this.SearchManagerIndex.Update(args.FullPath, false);
                             }
                         }
                     }
