@@ -135,6 +135,9 @@ namespace ObmeLix.Tests
             Assert.Equal(OverlayType.eSelfCheckout, items[0].GetOverlayType());
 
             File.WriteAllText(work, "v2");
+            // Checking out again keeps the user's edit.
+            Assert.True(manager.Checkout(items, null));
+            Assert.Equal("v2", Read(work));
             Assert.True(manager.Checkin(items, "edit", null));
             Assert.Equal("v2", Read(items[0].ServerPath));
             Assert.False(items[0].IsCheckout(null));
@@ -215,6 +218,29 @@ namespace ObmeLix.Tests
             var history = new HistoryManager(typeof(MutexDB));
             Assert.True(history.Load(share));
             Assert.Equal(WatcherChangeTypes.Created, history.LastRevision.Type);
+        }
+
+        [Fact]
+        public void FolderCheckinAndDeletePassOverFilesTheyMayNotTake()
+        {
+            AddRoot(server, string.Empty, backup, string.Empty, null);
+            Directory.CreateDirectory(Path.Combine(server, "sub"));
+            File.WriteAllText(Path.Combine(server, "sub", "mine.txt"), "m1");
+            File.WriteAllText(Path.Combine(server, "sub", "other.txt"), "o1");
+            Assert.True(manager.Checkout(Item(Path.Combine("sub", "mine.txt")), null));
+            File.WriteAllText(Path.Combine(local, "sub", "mine.txt"), "m2");
+            Assert.True(manager.Checkin(Item("sub"), "folder", null));
+            Assert.Equal("m2", Read(Path.Combine(server, "sub", "mine.txt")));
+            Assert.False(HistoryManager.ExistMaster(typeof(MutexDB), Path.Combine(server, "sub", "other.txt")));
+
+            // Another user's check-out keeps that file, and so its folder, on the share.
+            using (var db = new MutexDB())
+            {
+                Assert.True(db.SetMasterStatus(db.AddMaster(Path.Combine(server, "sub", "other.txt")), MutexStatus.eCheckout, "someone"));
+            }
+            Assert.False(manager.Delete(Item("sub"), "gone", null));
+            Assert.False(File.Exists(Path.Combine(server, "sub", "mine.txt")));
+            Assert.Equal("o1", Read(Path.Combine(server, "sub", "other.txt")));
         }
 
         [Fact]
@@ -416,10 +442,14 @@ namespace ObmeLix.Tests
             TLSetting.HistoryDir.Excludes.Add(new StringPair(Path.Combine(local, "temp"), string.Empty));
             Assert.True(TLSetting.HistoryDir.Save());
             TLSetting.HistoryDir.Includes.Clear();
-            Assert.True(TLSetting.HistoryDir.Load());
-            Assert.True(TLSetting.HistoryDir.Exists(Path.Combine(local, "a.txt")));
-            Assert.False(TLSetting.HistoryDir.Exists(Path.Combine(local, "temp", "a.txt")));
-            Assert.False(TLSetting.HistoryDir.Exists(Path.Combine(server, "a.txt")));
+            TLSetting.HistoryDir.Excludes.Clear();
+            // TLHistory /file asks the library, which loads the settings and the history folders.
+            TLSetting.System.OwnSearchEnable = false;
+            Assert.True(PathIO.SaveXmlFile(Const.SystemSetting, typeof(SystemSettingData), TLSetting.System, out string message), message);
+            var library = new TLLibHistory();
+            Assert.True(library.ExistIndex(Path.Combine(local, "a.txt")));
+            Assert.False(library.ExistIndex(Path.Combine(local, "temp", "a.txt")));
+            Assert.False(library.ExistIndex(Path.Combine(server, "a.txt")));
         }
 
         [Fact]

@@ -51,7 +51,7 @@ namespace ObmeLix.Interface
                     return false;
                 }
 
-                window = new UI.History.MutexHistoryWindow(hwnd, path);
+                window = new UI.History.HistoryWindow(hwnd, path);
                 TLLicense.Startup(window, new[] { ProductType.eMutex });
 
                 return window.ShowDialog().GetValueOrDefault();
@@ -99,7 +99,7 @@ namespace ObmeLix.Interface
                 if (TLSetting.Load() == false)
                     return false;
 
-                return TLSetting.HistoryDir.Exists(filepath);
+                return TLSetting.HistoryDir.Load() && TLSetting.HistoryDir.Exists(filepath);
 			}
 			catch (Exception ex)
 			{

@@ -395,10 +395,13 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
 					var content = contents.FirstOrDefault(item => item.ContentId == id);
 					if (content == null)
 						content = element.Name == "Anchorable" ? (LayoutContent)new LayoutAnchorable { ContentId = id } : new LayoutDocument { ContentId = id };
-					if (!panes[index].Accepts(content) || !Restore(content))
+					if (!panes[index].Accepts(content))
 						continue;
 					(content.Parent as ILayoutPane)?.Items.Remove(content);
 					panes[index].Items.Add(content);
+					// The callback sees each content in its pane; a cancelled one leaves the layout.
+					if (!Restore(content))
+						panes[index].Items.Remove(content);
 				}
 			}
 		}

@@ -53,6 +53,8 @@ namespace ObmeLix.Core.Manager
         {
             return Run(GetAllFiles(items), bgworker, start, end, "チェックアウト", (db, item) =>
             {
+                // Files the user has checked out keep the user's changes.
+                if (item.IsCheckoutMySelf && item.Exists(false)) return true;
                 if (!ExistsServer(item)) return false;
                 if (item.IsReadonly()) return Fail("{0} は読み取り専用に設定されています。", item.ServerPath);
                 if (item.IsCheckout(null) && !item.IsCheckoutMySelf) return Fail("{0} は {1} がチェックアウトしています。", item.ServerPath, item.GetCheckoutUserName());
@@ -76,9 +78,11 @@ namespace ObmeLix.Core.Manager
         /// to the backup first and moved back if the upload cannot be put in place. A file not yet
         /// on the share is added.
         /// </summary>
+        /// <remarks>Of the files below a selected folder, only those the user has checked out and those
+        /// not yet on the share are checked in; a file selected by itself reports its error.</remarks>
         public bool Checkin(MutexItem[] items, string comment, BackgroundWorker bgworker, int start = 0, int end = 100)
         {
-            return Run(GetAllFiles(items), bgworker, start, end, "チェックイン", (db, item) =>
+            return Run(GetAllFiles(items, file => file.IsCheckoutMySelf || !file.Exists(true)), bgworker, start, end, "チェックイン", (db, item) =>
             {
                 if (!item.Exists(false)) return Fail("{0} が存在しません。", item.LocalPath);
                 bool onserver = item.Exists(true);
@@ -143,11 +147,13 @@ namespace ObmeLix.Core.Manager
 
         /// <summary>
         /// Moves the files into the backup as a deleted revision, so they stay in the recycle bin;
-        /// folders are removed from the share and the work folder afterwards.
+        /// folders are removed from the share and the work folder afterwards, each only when every
+        /// file below it was deleted.
         /// </summary>
         public bool Delete(MutexItem[] items, string comment, BackgroundWorker bgworker, int start = 0, int end = 100)
         {
-            bool ret = Run(GetAllFiles(items), bgworker, start, end, "削除", (db, item) =>
+            var files = GetAllFiles(items).ToList();
+            bool ret = Run(files, bgworker, start, end, "削除", (db, item) =>
             {
                 if (!ExistsServer(item)) return false;
                 if (item.IsReadonly()) return Fail("{0} は読み取り専用に設定されています。", item.ServerPath);
@@ -165,6 +171,7 @@ namespace ObmeLix.Core.Manager
             });
             foreach (var folder in items.Where(item => item.IsFolder && !(item is MutexRoot)).OrderByDescending(item => item.ServerPath.Length))
             {
+                if (files.Any(file => PathIO.IsSubFolder(folder.ServerPath, file.ServerPath) && !this.processfiles.Contains(file.LocalPath))) continue;
                 ret = GetFileManager(folder).DeleteDirectory(folder) && ret;
             }
             return ret;
@@ -374,9 +381,10 @@ namespace ObmeLix.Core.Manager
         }
 
         /// <summary>
-        /// The files of the items, folders expanded to every file below them.
+        /// The files of the items, folders expanded to every file below them that infolder, when
+        /// given, takes.
         /// </summary>
-        private static IEnumerable<MutexItem> GetAllFiles(IEnumerable<MutexItem> items)
+        private static IEnumerable<MutexItem> GetAllFiles(IEnumerable<MutexItem> items, Func<MutexItem, bool> infolder = null)
         {
             foreach (var item in items)
             {
@@ -385,7 +393,7 @@ namespace ObmeLix.Core.Manager
                     yield return item;
                     continue;
                 }
-                foreach (var file in GetAllFiles(item.GetFolders().Concat(item.GetFiles())))
+                foreach (var file in GetAllFiles(item.GetFolders().Concat(item.GetFiles())).Where(infolder ?? (file => true)))
                     yield return file;
             }
         }

@@ -279,7 +279,7 @@ namespace ObmeLix.UI.Mutex
                 var panel = content.Content as ObmeLix.UI.Mutex.Panel.MutexListPanel;
                 if (panel != null)
                 {
-                    var viewmodel = panel.DataContext as ObmeLix.UI.Mutex.Panel.MutexListPanelModel;
+                    var viewmodel = this.DataContext as ObmeLix.UI.Mutex.Panel.MutexListPanelModel;
                     if (viewmodel != null && !viewmodel.Current.IsSearch)
                     {
                         panel.Refresh();

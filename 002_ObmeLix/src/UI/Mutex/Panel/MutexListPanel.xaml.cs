@@ -251,22 +251,46 @@ namespace ObmeLix.UI.Mutex.Panel
         }
 
         /// <summary>
+        /// 元に戻すは、ごみ箱の表示中のみ
+        /// </summary>
+        private void ListView_ContextMenuOpening(object sender, ContextMenuEventArgs e)
+        {
+            this.restoreMenu.Visibility = this.CurrentItem?.IsRecycle == true ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        /// <summary>
         /// 読み取り専用の設定
         /// </summary>
         private void Readonly_Click(object sender, RoutedEventArgs e)
+        {
+            this.ShowCommand(false, (window, items) => new ReadonlyWindow(window, items));
+        }
+
+        /// <summary>
+        /// 元に戻す（ごみ箱）
+        /// </summary>
+        private void Restore_Click(object sender, RoutedEventArgs e)
+        {
+            this.ShowCommand(true, (window, items) => new RestoreWindow(window, items));
+        }
+
+        /// <summary>
+        /// 選択中のアイテムのコマンド画面を開く（recycle: ごみ箱の表示中か）
+        /// </summary>
+        private void ShowCommand(bool recycle, Func<MutexWindow, MutexItem[], BaseCommandWindow> create)
         {
             var window = Window.GetWindow(this) as MutexWindow;
             if (window == null) return;
 
             var current = this.CurrentItem;
-            if (current == null || current.IsRecycle) return;
+            if (current == null || current.IsRecycle != recycle) return;
 
             var items = window.GetSelectValidItems(false);
             if (items == null) return;
 
             try
             {
-                var win = new ReadonlyWindow(window, items.ToArray());
+                var win = create(window, items.ToArray());
                 var result = win.ShowDialog();
                 if (result ?? false)
                 {
