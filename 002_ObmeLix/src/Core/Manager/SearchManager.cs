@@ -299,8 +299,7 @@ namespace ObmeLix.Core.Manager
             var files = PathIOEx.GetFiles(folderpath, (path) => TLSetting.IsExcludeForIndex(path), false);
             if (files != null)
             {
-                files = files.Where(filepath => !this.HasExclude(PathIO.GetFullPath(filepath))).ToArray();
-                this.IndexData.TotalCount += files.Length;
+                this.IndexData.TotalCount += files.Count(filepath => !this.HasExclude(PathIO.GetFullPath(filepath)));
 
                 // ファイルに対して、対象パスの設定判定とインデックスの作成
                 foreach (var filepath in files)
@@ -314,8 +313,11 @@ namespace ObmeLix.Core.Manager
                             return;
                         }
 
+                        var fullpath = PathIO.GetFullPath(filepath);
+                        if (this.HasExclude(fullpath)) continue;
+
                         // インデックス登録
-                        this.SearchManagerIndex.Insert(PathIO.GetFullPath(filepath));
+                        this.SearchManagerIndex.Insert(fullpath);
                         this.IndexData.IndexedCount++;
                     }
                     catch (System.Exception ex)
@@ -409,15 +411,15 @@ namespace ObmeLix.Core.Manager
         { }
 
         /// <summary>
-        /// ビルドと同じく、登録フォルダーより下のフォルダー名とファイル名で除外を判定
+        /// ビルドと同じく、登録フォルダーより下のフォルダー名とファイル名で除外されるファイルは索引しない
         /// </summary>
-        private bool IsExcludeForIndex(string path)
+        private void Update(string path, bool flag)
         {
             for (var item = path; this.dirmgr.Includes.Any(pair => PathIO.IsSubFolder(pair.Key, item) && !PathIO.Equal(pair.Key, item)); item = PathIO.GetParentPath(item))
             {
-                if (TLSetting.IsExcludeForIndex(item)) return true;
+                if (TLSetting.IsExcludeForIndex(item)) return;
             }
-            return false;
+            this.SearchManagerIndex.Update(path, flag);
         }
 
         /// <summary>
@@ -437,7 +439,7 @@ namespace ObmeLix.Core.Manager
                             // 作成
                             if (args.ChangeType.HasFlag(WatcherChangeTypes.Created))
                             {
-                                if (!this.IsExcludeForIndex(args.FullPath)) this.SearchManagerIndex.Update(args.FullPath, true);
+                                this.Update(args.FullPath, true);
                             }
                             // 削除
                             if (args.ChangeType.HasFlag(WatcherChangeTypes.Deleted))
@@ -453,12 +455,12 @@ namespace ObmeLix.Core.Manager
                                 this.SearchManagerIndex.Delete(rename?.OldFullPath);
 
                                 // 新名でのインデックスを作成
-                                if (!this.IsExcludeForIndex(args.FullPath)) this.SearchManagerIndex.Update(args.FullPath, true);
+                                this.Update(args.FullPath, true);
                             }
                             // ファイル更新
                             else if (args.ChangeType.HasFlag(WatcherChangeTypes.Changed))
                             {
-                                if (!this.IsExcludeForIndex(args.FullPath)) this.SearchManagerIndex.Update(args.FullPath, false);
+                                this.Update(args.FullPath, false);
                             }
                         }
                     }
