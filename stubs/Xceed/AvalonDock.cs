@@ -3,7 +3,8 @@
 // code calls, and the XML layout serializer that 002 Setting/TLSetting.cs calls. The manager shows
 // the layout plainly: a panel splits into columns or rows and each pane is a TabControl; contents
 // do not float. The serializer saves the ContentId of each content, pane by pane, and on load
-// hands each saved content back through LayoutSerializationCallback in the saved order.
+// puts each saved content back into its pane, in the saved order, before it hands it to
+// LayoutSerializationCallback.
 using System;
 using System.Collections;
 using System.Collections.Generic;
