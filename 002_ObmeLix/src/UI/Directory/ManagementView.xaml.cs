@@ -142,6 +142,8 @@ namespace ObmeLix.UI.Directory
             if (pnt == null) { return; }
             TreeNode node = pnt.Content as TreeNode;
             if (node == null) { return; }
+            // A nested call during the refresh leaves the guard to the outer call.
+            if (updating) { return; }
 
             try
             {
@@ -155,8 +157,6 @@ namespace ObmeLix.UI.Directory
             }
             finally
             {
-                // Also cleared after a nested call that skipped the refresh, which ends the guard
-                // early; the outer call still clears it on exit.
                 updating = false;
             }
         }

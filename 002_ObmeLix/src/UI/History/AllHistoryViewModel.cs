@@ -39,8 +39,8 @@ namespace ObmeLix.UI.History
 
         private async void LoadHisotry(Type dbclass)
         {
-            // The list is filled on a worker thread; items must not be read by the view until the
-            // await below completes.
+            // The list is built on a worker thread and replaces items whole, so the view reads
+            // either the empty list or the full one.
             await System.Threading.Tasks.Task.Run(() =>
             {
                 try
@@ -51,14 +51,14 @@ namespace ObmeLix.UI.History
                         List<Revision> _list = new List<Revision>();
 
                         history.GetLastRevisions(ref _list);
-                        _list.ForEach(rev => items.Add(new HistoryListItem(rev)));
+                        items = _list.ConvertAll(rev => new HistoryListItem(rev));
                     }
                 }
                 catch (Exception e)
                 {
                     Log.WriteLine(e.ToString());
-                    // A failed load is logged and leaves the list empty or partly filled; no
-                    // exception reaches the caller.
+                    // A failed load is logged and leaves the list empty; no exception reaches the
+                    // caller.
                     Error.Message = e.Message;
                 }
             });

@@ -132,9 +132,10 @@ namespace ObmeLix.UI.History
                     }
                     else
                     {
-                        // DoWork must always set a bool Result; any other value throws here and
-                        // the exception is only logged.
-                        if ((bool)e.Result)
+                        // An exception from DoWork is shown as a failure; otherwise DoWork must
+                        // set a bool Result.
+                        if (e.Error != null) ObmeLix.Common.Error.Exception = e.Error;
+                        if (e.Error == null && (bool)e.Result)
                         {
                             DialogResult = true;
                         }

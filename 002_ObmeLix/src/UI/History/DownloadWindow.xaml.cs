@@ -58,9 +58,8 @@ namespace ObmeLix.UI.History
             DownloadViewModel vm = this.DataContext as DownloadViewModel;
             if (vm == null) return;
 
-            // SaveFolderPath is seldom empty because it adds the revision's DateName to the stored
-            // folder.
-            if (String.IsNullOrEmpty(vm.SaveFolderPath))
+            // The stored folder is checked, since SaveFolderPath adds the revision's DateName to it.
+            if (String.IsNullOrEmpty(RegSettingData.RevisionSaveAsPath))
             {
                 Message.ShowError(this, "保存先パスを入力してください");
                 return;

@@ -99,6 +99,8 @@ namespace ObmeLix.UI.History
                         SerchAnch = e.Model as Xceed.Wpf.AvalonDock.Layout.LayoutAnchorable;
                     else if (e.Model.ContentId == treeAnch.ContentId)
                         treeAnch = e.Model as Xceed.Wpf.AvalonDock.Layout.LayoutAnchorable;
+                    else if (e.Model.ContentId == cmpAnch.ContentId)
+                        cmpAnch = e.Model as Xceed.Wpf.AvalonDock.Layout.LayoutAnchorable;
                 }
                 else if (e.Model is Xceed.Wpf.AvalonDock.Layout.LayoutDocument)
                 {
@@ -561,9 +563,10 @@ namespace ObmeLix.UI.History
             //フロート状態の時はフロートウィンドウから検索
             foreach (var window in dockingManager.FloatingWindows)
             {
-                // This assumes every floating window holds documents. An anchorable floating
-                // window makes model null.
+                // Only document floating windows are searched. An anchorable floating window casts
+                // to null and is skipped.
                 var model = window.Model as Xceed.Wpf.AvalonDock.Layout.LayoutDocumentFloatingWindow;
+                if (model == null) continue;
                 foreach (var content in model.Children)
                 {
                     var lc = (LayoutContent)content;

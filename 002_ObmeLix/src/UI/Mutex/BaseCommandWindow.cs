@@ -274,9 +274,8 @@ namespace ObmeLix.UI.Mutex
             }
         }
         /// <summary>
-        /// A cancelled run or a true result closes the window. A false result unlocks the UI, shows
-        /// the errors and keeps it open. If DoWork threw, reading e.Result throws and the exception
-        /// is only logged.
+        /// A cancelled run or a true result closes the window. A false result or an exception from
+        /// DoWork unlocks the UI, shows the errors and keeps it open.
         /// </summary>
         protected void BackgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
@@ -291,7 +290,8 @@ namespace ObmeLix.UI.Mutex
                     }
                     else
                     {
-                        if ((bool)e.Result)
+                        if (e.Error != null) Error.Exception = e.Error;
+                        if (e.Error == null && (bool)e.Result)
                         {
                             this.DialogResult = true;
                         }

@@ -119,7 +119,8 @@ namespace ObmeLix.UI.Mutex
                         DialogResult = true;
                     }
                     else {
-                        if ((bool)e.Result) {
+                        if (e.Error != null) Error.Exception = e.Error;
+                        if (e.Error == null && (bool)e.Result) {
                             DialogResult = true;
                         }
                         else {

@@ -223,7 +223,7 @@ namespace ObmeLix.UI.Main.Mutex
             set
             {
                 this.databaseType = value;
-                RaisePropertyChanged("DatabaseType");
+                RaisePropertyChanged("SelectedDatabaseType");
                 // These three visibilities all depend on databaseType, so each is notified when it
                 // changes.
                 RaisePropertyChanged("SQLiteVisibility");
