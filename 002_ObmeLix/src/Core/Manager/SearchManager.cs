@@ -353,7 +353,7 @@ namespace ObmeLix.Core.Manager
         private void BackgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // バックグラウンド終了
-            if ((e.Cancelled == false) && (e.Result is bool) && ((bool)e.Result == true))
+            if ((e.Error == null) && (e.Cancelled == false) && (e.Result is bool) && ((bool)e.Result == true))
             {
                 this.IndexData.Status = IndexStatus.eComplete;
                 this.DelayRestartBuild();
