@@ -55,6 +55,8 @@ namespace ObmeLix.Tests
             Assert.Equal(text("12"), string.Concat(diffs.Where(d => d.Status != DiffStatus.eDelete).Select(d => d.Text)));
             // Only the changed digit of the qty cell differs.
             Assert.Equal(new[] { "0", "2" }, diffs.Where(d => d.Status != DiffStatus.eEqual).Select(d => d.Text).OrderBy(t => t));
+            // An upper-case extension, which the list accepts, is read in the same format.
+            Assert.Equal(diffs.Select(d => d.Text), Office(true).Compare(Book("c.XLSX", 10), Book("d.xlsx", 12)).Select(d => d.Text));
         }
 
         [Fact]

@@ -28,8 +28,8 @@ namespace ObmeLix.Office
 				if (string.IsNullOrEmpty(text2))
 					text2 = string.Empty;
 
-				// Two empty texts, including two unreadable files, give null rather than an empty
-				// diff.
+				// Two empty texts give null rather than an empty diff; an unreadable file gives null
+				// through the catch below.
 				if (string.IsNullOrEmpty(text1) && string.IsNullOrEmpty(text2))
 					return null;
 
@@ -51,9 +51,8 @@ namespace ObmeLix.Office
 				using (var file = System.IO.File.Open(filepath, System.IO.FileMode.Open, System.IO.FileAccess.Read))
 				{
 					NPOI.SS.UserModel.IWorkbook book = null;
-					// Any path not ending in lower-case "x" is read as the legacy binary format;
-					// an upper-case ".XLSX" takes that branch.
-					if (!filepath.EndsWith("x"))
+					// Any path not ending in "x", in either case, is read as the legacy binary format.
+					if (!filepath.EndsWith("x", StringComparison.OrdinalIgnoreCase))
 						book = new NPOI.HSSF.UserModel.HSSFWorkbook(file);
 					else
 						book = new NPOI.XSSF.UserModel.XSSFWorkbook(file);
@@ -118,7 +117,7 @@ namespace ObmeLix.Office
 			{
 				Common.Log.WriteLine(exception.ToString());
 				Common.Error.Message = exception.Message;
-				return string.Empty;
+				throw;
 			}
 		}
 
@@ -196,12 +195,13 @@ namespace ObmeLix.Office
 
 											if (t1 != t2)
 											{
-												var range = cell1;
+												// Past sheet1's used range the note goes on its empty cell.
+												var range = cell1 ?? sheet1.Cells[row, col];
 												// Notes on a merged area go to its top-left cell,
 												// where Excel shows them.
-												if (cell1.MergeCells is bool && (bool)cell1.MergeCells)
+												if (range.MergeCells is bool && (bool)range.MergeCells)
 												{
-													range = sheet1.Cells[cell1.MergeArea.Row, cell1.MergeArea.Column];
+													range = sheet1.Cells[range.MergeArea.Row, range.MergeArea.Column];
 												}
 
 												// In the note, Del shows text from filepath1's book
