@@ -72,6 +72,8 @@ namespace ObmeLix.Tests
             Assert.False(new TLLibSWReplace().ReplaceReferencePath(assembly, new[] { new StringPair(part, missing) }, true, out string errorref));
             Assert.Equal(missing, errorref);
             Assert.Equal(before, File.ReadAllBytes(assembly));
+            // The part stays while the unchanged document still references it.
+            Assert.True(File.Exists(part));
         }
     }
 }

@@ -351,14 +351,15 @@ namespace ObmeLix.DocumentManager
                     {
                         var doc = OpenDocument(filepath);
                         if (doc == null) return false;
-                        List<string> refpathlist = new List<string>();
-                        // An empty search option is used, so only references resolvable without
-                        // extra search paths are considered.
-                        GetReferenceList(doc, swDocumentManager.GetSearchOptionObject(), ref refpathlist);
-                        if (refpathlist.Count == 0) return true;
                         try
                         {
+                            List<string> refpathlist = new List<string>();
+                            // An empty search option is used, so only references resolvable without
+                            // extra search paths are considered.
+                            GetReferenceList(doc, swDocumentManager.GetSearchOptionObject(), ref refpathlist);
+                            if (refpathlist.Count == 0) return true;
                             List<string> replacepaths = new List<string>();
+                            List<string> deletepaths = new List<string>();
                             foreach (var refpath in refpathlist)
                             {
                                 var refname = PathIO.GetFileName(refpath);
@@ -369,10 +370,7 @@ namespace ObmeLix.DocumentManager
                                     if (string.IsNullOrEmpty(info.Key) || string.IsNullOrEmpty(info.Value))
                                         continue;
                                     doc.ReplaceReference(refpath, info.Value);//置換
-                                    if (PathIO.ExistsFile(info.Key))
-                                    {
-                                        PathIO.DeleteFile(info.Key, true);//置換対象ファイルが残っていたら削除
-                                    }
+                                    deletepaths.Add(info.Key);
                                     replacepaths.Add(info.Value);
                                 }
                             }
@@ -403,6 +401,14 @@ namespace ObmeLix.DocumentManager
                             }
                             // 「現在有効」なファイルに保存した文書を上書き
                             File.Copy(savedfilepath, filepath, true);
+                            // The old files go only once the rewritten document has replaced the original.
+                            foreach (var key in deletepaths)
+                            {
+                                if (PathIO.ExistsFile(key))
+                                {
+                                    PathIO.DeleteFile(key, true);//置換対象ファイルが残っていたら削除
+                                }
+                            }
                             // This runs only after the copy succeeds, and it restores the time
                             // read before the document was opened.
                             if (restoreLastWriteTime)
