@@ -327,9 +327,9 @@ namespace ObmeLix.Interface
 					MutexStatus mutexStatus = mutex.GetMasterStatus(item.ServerPath, out userName);
 					if (mutexStatus.HasFlag(MutexStatus.eCheckout) == false)
 						return false;
-					// With cuurentuser set, the checkout user must match the Windows user name
-					// exactly; the comparison is case-sensitive.
-					if (cuurentuser && String.Compare(Environment.UserName, userName) != 0)
+					// With cuurentuser set, the checkout user must match the Windows user name,
+					// ignoring case as Windows does.
+					if (cuurentuser && String.Compare(Environment.UserName, userName, true) != 0)
 						return false;
 					return true;
 				}

@@ -416,10 +416,6 @@ namespace ObmeLix.Core.Manager
                                 {
                                     closeFiles.Add(dep.Value);
                                     reOpendirs.Add(dep.Value);
-                                    // Stops at the first new referencing document for this item;
-                                    // further documents that use the same item are not added on
-                                    // this pass.
-                                    break;
                                 }
                             }
                         }
