@@ -148,7 +148,7 @@ namespace ObmeLix.Core.Manager
         public bool IsCheckout(string user)
         {
             Load();
-            return this.status.HasFlag(MutexStatus.eCheckout) && (user == null || string.Compare(user, this.username) == 0);
+            return this.status.HasFlag(MutexStatus.eCheckout) && (user == null || string.Compare(user, this.username, true) == 0);
         }
 
         public string GetCheckoutUserName()
