@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -107,6 +108,15 @@ namespace ObmeLix.Tests
                 var list = Find<ListView>(form.TaskPane, "FileListView");
                 Assert.True(Pump(() => tree.Nodes.Count == 1));
                 Assert.Equal("Design", tree.Nodes[0].Text);
+                // The folder menu with no folder selected loads the pane again, in place of what it shows.
+                var images = tree.ImageList;
+                var properties = Find<ComboBox>(form.TaskPane, "SeachArrangeComboBox").Items;
+                int count = properties.Count;
+                tree.ContextMenuStrip.Show(tree, 0, 0);
+                Assert.True(Pump(() => tree.ImageList != images));
+                tree.ContextMenuStrip.Close();
+                Assert.Equal(new[] { "Design" }, tree.Nodes.Cast<TreeNode>().Select(node => node.Text));
+                Assert.Equal(count, properties.Count);
                 tree.Nodes[0].Expand();
                 Assert.Equal(new[] { "sub" }, tree.Nodes[0].Nodes.Cast<TreeNode>().Select(node => node.Text));
 
@@ -154,11 +164,28 @@ namespace ObmeLix.Tests
                 var list = Find<ListView>(form.TaskPane, "FileListView");
                 Assert.True(Pump(() => list.Items.Count > 0));
                 Assert.Equal(new[] { "a.txt" }, list.Items.Cast<ListViewItem>().Select(item => item.Text));
+
+                // Enter in the box searches as the button does.
+                Find<Button>(form.TaskPane, "SearchTextBoxClearButton").PerformClick();
+                Assert.Empty(list.Items);
+                var box = Find<TextBox>(form.TaskPane, "SearchTextBox");
+                box.Text = "beta";
+                typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { new KeyPressEventArgs('\r') });
+                typeof(Control).GetMethod("OnKeyUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { new KeyEventArgs(Keys.Return) });
+                Assert.True(Pump(() => list.Items.Count > 0));
             }
             finally
             {
                 form.Close();
             }
+        }
+
+        [Fact]
+        public void ServerLookupCreatesTheServerAgainAfterAFailedCreation()
+        {
+            Assert.NotNull(typeof(TLServer));
+            typeof(SwAddin).GetField("tlServer", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Assert.NotNull(SwAddin.GetTLServer());
         }
 
         [Fact]

@@ -86,9 +86,9 @@ namespace TLSWAddin
             string[] users = checkoutData as string[];
 
             // null when nobody holds the file; otherwise true only when the holder equals the
-            // Windows login name in a case-sensitive compare.
+            // Windows login name, ignoring letter case as Windows does.
             IsCheckout = !string.IsNullOrEmpty(users[0])
-                ? string.Compare(users[0], Environment.UserName) == 0
+                ? string.Compare(users[0], Environment.UserName, true) == 0
                 : default(bool?);
 
             // Each flag needs a non-empty entry whose file exists on disk. The first array feeds

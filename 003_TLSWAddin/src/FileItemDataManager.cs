@@ -161,7 +161,7 @@ namespace TLSWAddin
                         }
 
                         fd.RevisionDateModefied = modifiedDateTime;
-                        if (isExistLocal1) fd.LocalDateModefied = localDateTime;
+                        if (isExistDateTime) fd.LocalDateModefied = localDateTime;
                         fd.RefreshOverlayIconType();
                     }
                     finally

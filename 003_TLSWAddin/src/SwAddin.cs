@@ -274,8 +274,8 @@ namespace TLSWAddin
             {
                 // The settings are saved and background work is cancelled before the view is
                 // deleted. Any failure during teardown is swallowed so that unloading continues.
-                taskPaneHost.SaveSetting();
-                taskPaneHost.CancelAsync(true);
+                taskPaneHost?.SaveSetting();
+                taskPaneHost?.CancelAsync(true);
                 taskPaneHost = null;
 
                 if (taskPneView != null)
@@ -1593,7 +1593,10 @@ namespace TLSWAddin
             }
             catch
             {
-                Marshal.ReleaseComObject(tlServer);
+                if (tlServer != null)
+                {
+                    Marshal.ReleaseComObject(tlServer);
+                }
                 CreateTLServer();
                 return tlServer;
             }

@@ -199,6 +199,7 @@ namespace TLSWAddin
                     // that gives 180 pixels.
                     SeachArrangeComboBox.DropDownWidth = (int)(SeachArrangeComboBox.Font.Size * maxLength);
                 }
+                SeachArrangeComboBox.Items.Clear();
                 SeachArrangeComboBox.Items.AddRange(properties.ToArray());
                 SeachArrangeComboBox.DisplayMember = "DisplayName";
                 string searchPropertyName = RegSettingData.SearchPropertyNameForSWAddin;
@@ -261,8 +262,8 @@ namespace TLSWAddin
         }
 
         /// <summary>
-        /// Enter starts a search only if no KeyPress arrived since the previous KeyUp. This handler
-        /// is also wired to the panel's own KeyUp.
+        /// Enter starts a search only if no KeyPress other than Enter's own arrived since the
+        /// previous KeyUp. This handler is also wired to the panel's own KeyUp.
         /// </summary>
         private void SearchTextBox_KeyUp(object sender, KeyEventArgs e)
         {
@@ -283,11 +284,12 @@ namespace TLSWAddin
         }
 
         /// <summary>
-        /// Any character typed into the box blocks the next KeyUp from searching.
+        /// Any character typed into the box, other than Enter itself, blocks the next KeyUp from
+        /// searching.
         /// </summary>
         private void SearchTextBox_KeyPress(object sender, KeyPressEventArgs e)
         {
-            IsEnableEnterKey = false;
+            if (e.KeyChar != (char)Keys.Return) IsEnableEnterKey = false;
         }
 
         private void AllSearchButton_Click(object sender, EventArgs e)
@@ -409,10 +411,10 @@ namespace TLSWAddin
                         : string.Format("検索結果 : {0}件", filelist.Length);
                     if (swAddin != null)
                     {
-                        // The message about switching to the detail table is added only when the
-                        // count exceeds ThumnailLimitCount, matching the fallback in
-                        // FileListView_Refresh.
-                        msg += count > ThumnailLimitCount ? "\u3000ファイル数が多い為、サムネイル表示から詳細表示に切り替わりました。" : "";
+                        // The message about switching to the detail table is added only when a
+                        // thumbnail mode is selected and the shown, capped list exceeds
+                        // ThumnailLimitCount, matching the fallback in FileListView_Refresh.
+                        msg += displayMode != DisplayMode.eDetail && Math.Min(count, SearchResultLimitCount) > ThumnailLimitCount ? "\u3000ファイル数が多い為、サムネイル表示から詳細表示に切り替わりました。" : "";
                         swAddin.SetStatusMessage(msg, false);
                     }
                 }
@@ -650,6 +652,7 @@ namespace TLSWAddin
                     string[] servers = tmpsrvs as string[];
                     string[] locals = tmplcls as string[];
                     string errrpath = string.Empty;
+                    treeView.Nodes.Clear();
                     for (int i = 0; i < names.Length; i++)
                     {
                         bool exist = PathIO.ExistsFolder(servers[i]);
@@ -937,7 +940,7 @@ namespace TLSWAddin
                 Bitmap overlay = Common.UtilityEx.GetOverlayImage(type, DisplayMode.eSmall);
                 if (overlay != null)
                 {
-                    Image thumbnail = overlay.GetThumbnailImage(16, 16, null, IntPtr.Zero);
+                    using (Image thumbnail = overlay.GetThumbnailImage(16, 16, null, IntPtr.Zero))
                     using (Graphics graphics = Graphics.FromImage(result))
                     {
                         graphics.DrawImage(thumbnail, new Rectangle(0, 0, thumbnail.Width, thumbnail.Height));
@@ -1042,8 +1045,11 @@ namespace TLSWAddin
             int oldIndex = e.OldDisplayIndex;
             int newIndex = e.NewDisplayIndex;
             ColumnHeaderInfo header = new ColumnHeaderInfo(headersInfo[oldIndex]);
-            headersInfo.RemoveAt(oldIndex);
-            headersInfo.Insert(newIndex, header);
+            lock (headersInfo)
+            {
+                headersInfo.RemoveAt(oldIndex);
+                headersInfo.Insert(newIndex, header);
+            }
             // Clearing the items makes the item count differ, so IsChengedFileList reports a
             // change and the columns are rebuilt in the new order.
             FileListView.Items.Clear();
@@ -1076,8 +1082,11 @@ namespace TLSWAddin
             // Keeps the name and the stored Width and passes the current column width as the third
             // value. GetDetailsColumnHeaders reads WidthForSW and uses 100 when it is 0.
             ColumnHeaderInfo header = new ColumnHeaderInfo(headersInfo[index].CanonicalName, headersInfo[index].Width, view.Columns[index].Width);
-            headersInfo.RemoveAt(index);
-            headersInfo.Insert(index, header);
+            lock (headersInfo)
+            {
+                headersInfo.RemoveAt(index);
+                headersInfo.Insert(index, header);
+            }
         }
 
         /// <summary>
@@ -1959,10 +1968,14 @@ namespace TLSWAddin
                     // Files shown as checked out by another user, or marked for refresh, have
                     // their property values fetched again rather than reused.
                     bool isRefreshNeeded = data.OverlayIconType == OverlayType.eOtherCheckout || data.OverlayIconType == OverlayType.eRefresh;
-                    // headersInfo is read on the worker thread. Reordering columns meanwhile only
-                    // affects which values are fetched, since the progress handler writes by the
-                    // current column tags.
-                    string[] names = headersInfo.Select(header => header.CanonicalName).ToArray();
+                    // headersInfo is read on the worker thread, under the lock the column handlers
+                    // take to change it. Reordering columns meanwhile only affects which values
+                    // are fetched, since the progress handler writes by the current column tags.
+                    string[] names;
+                    lock (headersInfo)
+                    {
+                        names = headersInfo.Select(header => header.CanonicalName).ToArray();
+                    }
                     if (data.GetPropertyValue(names, isRefreshNeeded))
                     {
                         worker.ReportProgress(i, data);
