@@ -122,6 +122,16 @@ namespace ObmeLix.Tests
         }
 
         [Fact]
+        public void FailedSaveReportsTheDatabaseError()
+        {
+            AddRoot(server, string.Empty, backup, string.Empty, null);
+            Error.Init();
+            var again = new MutexRoot(new object[] { 0, "Again", server, string.Empty, backup, string.Empty, null, Path.Combine(folder, "w2"), string.Empty, null });
+            Assert.False(again.Save());
+            Assert.Contains("UNIQUE", Error.GetMessageText());
+        }
+
+        [Fact]
         public void CheckoutCheckinDownloadCancelDeleteRestore()
         {
             AddRoot(server, string.Empty, backup, string.Empty, null);

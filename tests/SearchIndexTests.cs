@@ -137,6 +137,23 @@ namespace ObmeLix.Tests
         }
 
         [Fact]
+        public void WindowsSearchRangeWritesNumbersWithAPoint()
+        {
+            SystemProperty.TypeProperties["System.Photo.FNumber"] = System.Runtime.InteropServices.VarEnum.VT_R8;
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var range = new RangeCondition(true, "System.Photo.FNumber", "2,8", PropertyItemFormat.eNumValue, SearchFilter.eSFilter_GreaterEqual);
+                Assert.Equal("System.Photo.FNumber>=2.8", range.GetWindowsSearchQuery(false));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void IndexerServesItsStateOverIpc()
         {
             // The settings and index folders that the indexer loads.

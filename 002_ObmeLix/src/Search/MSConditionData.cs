@@ -55,9 +55,9 @@ namespace ObmeLix.Search
 					if (value.GetType() == typeof(string))
 					{
 						string text = value as string;
-						// Only a null or empty string produces an EnumConditionData. A non-empty
+						// Only a non-empty string produces an EnumConditionData. A null or empty
 						// string, like any other value type, ends in null.
-						if (string.IsNullOrEmpty(text))
+						if (!string.IsNullOrEmpty(text))
 						{
 							return new EnumConditionData(item.Property, item.filter, text);
 						}

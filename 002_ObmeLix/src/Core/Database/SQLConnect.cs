@@ -110,9 +110,9 @@ namespace ObmeLix.Core.Database
         }
 
         /// <summary>
-        /// Retries the whole create-and-run step while it throws; each failure is logged and a
-        /// fresh command is built. If no attempt succeeds before WaitEvents stops, result stays
-        /// null and the cast yields default(T) for reference types but throws for value types.
+        /// Retries the whole create-and-run step while it throws; each failure is logged, kept in
+        /// Error.Message for the caller, and a fresh command is built. If no attempt succeeds
+        /// before WaitEvents stops, the result is default(T).
         /// </summary>
         public T ExecuteCommand<T>(DbTransaction transaction, Func<DbCommand, T> action)
         {
@@ -131,10 +131,11 @@ namespace ObmeLix.Core.Database
                 catch (Exception e)
                 {
                     Log.WriteLine(e.ToString());
+                    Error.Message = e.Message;
                     return true;
                 }
             }, 60);
-            return (T)result;
+            return result == null ? default(T) : (T)result;
         }
 
         /// <summary>

@@ -50,8 +50,7 @@ namespace ObmeLix.Core.Manager
 
         internal override bool DeleteTempFile(MutexItem item, string appendname)
         {
-            // Unlike the other FTP calls here, this one passes ServerPath rather than FTPPath.
-            return FTPIO.DeleteFile(item.ServerPath + appendname, item.UserName, item.Password);
+            return FTPIO.DeleteFile(item.FTPPath + appendname, item.UserName, item.Password);
         }
 
         /// <summary>
@@ -195,7 +194,7 @@ namespace ObmeLix.Core.Manager
 
         internal override bool RollbackRevFile(BackgroundWorker bgworker, MutexItem item, Revision lastrev)
         {
-            return FTPIO.MoveFile(lastrev.BackupPath, item.ServerPath, item.UserName, item.Password, bgworker);
+            return FTPIO.MoveFile(lastrev.BackupPath, item.FTPPath, item.UserName, item.Password, bgworker);
         }
         #endregion
     }

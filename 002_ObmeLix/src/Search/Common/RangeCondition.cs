@@ -175,7 +175,7 @@ namespace ObmeLix.Search.Common
 				} else {
 					query  = this.OverFlg ? "{0} {1}>{2}" : "{0} {1}<{2}";
 				}
-				return string.Format(query, logical ? ( this.AndFlg ? "AND" : "OR" ) : "", this.Property, dvalue).Trim();
+				return string.Format(query, logical ? ( this.AndFlg ? "AND" : "OR" ) : "", this.Property, dvalue.ToString(System.Globalization.CultureInfo.InvariantCulture)).Trim();
 
 			default:
 				//time型、バージョン型、string型

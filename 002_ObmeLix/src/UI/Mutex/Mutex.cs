@@ -279,9 +279,10 @@ namespace ObmeLix.UI.Mutex
                 var panel = content.Content as ObmeLix.UI.Mutex.Panel.MutexListPanel;
                 if (panel != null)
                 {
-                    var viewmodel = this.DataContext as ObmeLix.UI.Mutex.Panel.MutexListPanelModel;
+                    var viewmodel = panel.DataContext as ObmeLix.UI.Mutex.Panel.MutexListPanelModel;
                     if (viewmodel != null && !viewmodel.Current.IsSearch)
                     {
+                        content.IsSelected = true;
                         panel.Refresh();
                         panel.Select(this.InitItem);
                         return;

@@ -8,8 +8,9 @@ namespace ObmeLix.UI.Main.Mutex
     public partial class AddMutexFolderWindow : Window
     {
         /// <summary>
-        /// Null in create mode until Add builds a new item. Load sets it for editing. It is reset
-        /// to null after a failed conflict check or save.
+        /// Null in create mode until Add builds a new item. Load sets it for editing. After a failed
+        /// conflict check or save it is reset to null in create mode; in edit mode it is kept and
+        /// the registered folders are read back, so their list holds no unsaved change.
         /// </summary>
         private MutexRoot currentitem = null;
 
@@ -244,7 +245,7 @@ namespace ObmeLix.UI.Main.Mutex
                             ObmeLix.Common.Message.ShowError(this, "履歴の保存先のフォルダーパスを入力してください。");
                             return;
                         }
-                        if (object.Equals(dc.ServerPath, dc.BackupPath))
+                        if (object.Equals(dc.ServerPath, ObmeLix.Common.PathIO.AddLastSeparator(dc.BackupPath)))
                         {
                             ObmeLix.Common.Message.ShowError(this, "共有フォルダーと履歴の保存先に同じフォルダーパスを入力しないでください。");
                             return;
@@ -328,20 +329,21 @@ namespace ObmeLix.UI.Main.Mutex
                     if (!this.currentitem.CheckConflictPath(true))
                     {
                         ObmeLix.Common.Message.ShowError(this, string.Format("{0} は、既に登録されているか、登録済みフォルダーと競合するフォルダーです。", this.currentitem.ServerPath));
-                        // Cleared so the next click rebuilds the item from the form.
-                        this.currentitem = null;
+                        // Cleared so the next click rebuilds the item from the form; an edited item
+                        // is kept.
+                        if (dc.IsCreateMode) this.currentitem = null; else MutexDirManager.Load();
                         return;
                     }
                     if (!this.currentitem.CheckConflictPath(false))
                     {
                         ObmeLix.Common.Message.ShowError(this, string.Format("{0} は、既に登録されているか、登録済みフォルダーと競合するフォルダーです。", this.currentitem.LocalPath));
-                        this.currentitem = null;
+                        if (dc.IsCreateMode) this.currentitem = null; else MutexDirManager.Load();
                         return;
                     }
                     if (!this.currentitem.Save())
                     {
                         ObmeLix.Common.Error.Show(this, "登録に失敗しました。", null);
-                        this.currentitem = null;
+                        if (dc.IsCreateMode) this.currentitem = null; else MutexDirManager.Load();
                         return;
                     }
 
