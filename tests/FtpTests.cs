@@ -63,5 +63,21 @@ namespace ObmeLix.Tests
             Assert.False(File.Exists(target + ".smtmp"));
             Assert.True(Error.HasError);
         }
+
+        [Fact]
+        public void MoveOntoItselfAndRefusedLogin()
+        {
+            string source = Path.Combine(local, "nut.txt");
+            File.WriteAllText(source, "M8");
+            string remote = FTPIO.CombinePath(server.Root, "Same/nut.txt");
+            Assert.True(FTPIO.UploadFile(source, remote, User, Password, null));
+            // A move or rename onto the file itself keeps the file.
+            Assert.True(FTPIO.MoveFile(remote, remote, User, Password, null));
+            Assert.True(FTPIO.RenameFile(remote, remote, User, Password));
+            Assert.True(FTPIO.ExistFile(remote, User, Password));
+
+            // The server refuses the login, so every folder check up to the host root fails.
+            Assert.False(FTPIO.UploadFile(source, FTPIO.CombinePath(server.Root, "Other/nut.txt"), "nobody", "wrong", null));
+        }
     }
 }

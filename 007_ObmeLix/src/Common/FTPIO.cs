@@ -104,6 +104,8 @@ namespace ObmeLix.Common
 				}
 				if (path.Contains("/"))
 				{
+					// At the host root the last separator is the scheme's "//": there is no parent.
+					if (path.LastIndexOf("/") > 0 && path[path.LastIndexOf("/") - 1] == '/') return string.Empty;
 					path = path.Remove(path.LastIndexOf("/"));
 				}
 				return path;
@@ -280,8 +282,8 @@ namespace ObmeLix.Common
 				if (string.IsNullOrEmpty(ftpuri)) return false;
 				ftpuri = AddLastSeparator(ftpuri);
 				// Recursive: missing parents are created first, from the top down. The recursion
-				// stops at an existing folder or at an empty or unparseable parent. At the host
-				// root GetParentPath produces a scheme fragment, and that request fails.
+				// stops at an existing folder or at an empty parent, which GetParentPath gives at
+				// the host root.
 				if (ExistsFolder(ftpuri, username, password)) return true;
 				if (CreateDirectory(GetParentPath(ftpuri), username, password) == false) return false;
 				FtpWebRequest request = GetFtpWebRequest(ftpuri, username, password, WebRequestMethods.Ftp.MakeDirectory);
@@ -642,8 +644,10 @@ namespace ObmeLix.Common
 				ftpdestpath = GetFtpUri(ftpdestpath);
 				if (string.IsNullOrEmpty(ftpdestpath)) return false;
 				// An existing destination is removed first, so the rename can overwrite. If the
-				// rename then fails, the old destination is already gone.
-				if (DeleteFile(ftpdestpath, username, password) == false) return false;
+				// rename then fails, the old destination is already gone. A destination that names
+				// the source itself is not deleted.
+				if (string.Equals(ftpsrcpath, ftpdestpath)) return ExistFile(ftpsrcpath, username, password);
+				if (Equal(ftpsrcpath, ftpdestpath) == false && DeleteFile(ftpdestpath, username, password) == false) return false;
 
 				FtpWebRequest request = GetFtpWebRequest(ftpsrcpath, username, password, WebRequestMethods.Ftp.Rename);
 				if (request == null) return false;
@@ -689,7 +693,9 @@ namespace ObmeLix.Common
 				// The destination's parent folders are created before the rename, because the FTP
 				// rename command does not create directories.
 				if (CreateDirectory(GetParentPath(ftpdestpath), username, password) == false) return false;
-				if (DeleteFile(ftpdestpath, username, password) == false) return false;
+				// A destination that names the source itself is not deleted first.
+				if (string.Equals(ftpsrcpath, ftpdestpath)) return true;
+				if (Equal(ftpsrcpath, ftpdestpath) == false && DeleteFile(ftpdestpath, username, password) == false) return false;
 				FtpWebRequest request = GetFtpWebRequest(ftpsrcpath, username, password, WebRequestMethods.Ftp.Rename);
 				if (request == null) return false;
 				//■リクエストの RenameTo プロパティに、新しくしたいファイル名（文字列）を代入します。
