@@ -34,5 +34,14 @@ namespace ObmeLix.Tests
             Assert.Equal("alpha\n", diffs[0].Text);
             Assert.Equal(DiffStatus.eEqual, diffs[0].Status);
         }
+
+        [Fact]
+        public void ShortChangeBesideAHugeLineStaysWhole()
+        {
+            string huge = new string('x', 600000);
+            TLDiffText[] diffs = new TextCompare().Diff("a\nb\nc", "a\n" + huge + "\nc");
+            Assert.Contains(diffs, d => d.Status == DiffStatus.eDelete && d.Text == "b\n");
+            Assert.Contains(diffs, d => d.Status == DiffStatus.eAdd && d.Text == huge + "\n");
+        }
     }
 }

@@ -156,7 +156,10 @@ namespace ObmeLix.Common
 					return false;
 				}
 				// Both paths are quoted so spaces in them survive as single arguments.
-				return Process.Start(text, $"\"{filepath1}\" \"{filepath2}\"") != null;
+				using (Process process = Process.Start(text, $"\"{filepath1}\" \"{filepath2}\""))
+				{
+					return process != null;
+				}
 			}
 			catch (Exception ex)
 			{
@@ -316,9 +319,9 @@ namespace ObmeLix.Common
 					}
 					else
 					{
-						// When both sides exceed 1000 characters the character table would be too
-						// large, so the block is emitted whole as delete then add.
-						if (text2.Length > 1000 && text.Length > 1000)
+						// When the character table (one cell per pair of characters) would exceed
+						// 1000 x 1000 cells, the block is emitted whole as delete then add.
+						if ((long)text2.Length * text.Length > 1000 * 1000)
 						{
 							list.Add(new TLDiffText(DiffStatus.eDelete, text2));
 							list.Add(new TLDiffText(DiffStatus.eAdd, text));
@@ -331,6 +334,12 @@ namespace ObmeLix.Common
 							if (array != null)
 							{
 								list.AddRange(array);
+							}
+							else
+							{
+								// A failed character diff keeps the block whole.
+								list.Add(new TLDiffText(DiffStatus.eDelete, text2));
+								list.Add(new TLDiffText(DiffStatus.eAdd, text));
 							}
 						}
 						text2 = string.Empty;
