@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using ObmeLix.Common;
 using ObmeLix.Core.Manager;
 using ObmeLix.Remote;
@@ -150,6 +151,27 @@ namespace ObmeLix.Tests
             finally
             {
                 System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void EnumValuesReadFromPropVariants()
+        {
+            // Range and value entries of an enumerated property: a double, a negative integer and
+            // a plain wide string.
+            var r8 = new PropVariant { valueType = (ushort)VarEnum.VT_R8, valueData = new IntPtr(BitConverter.DoubleToInt64Bits(2.5)) };
+            Assert.Equal(2.5, SystemProperty.ValueItemFromPropVariant(r8, VarEnum.VT_R8));
+            var i4 = new PropVariant { valueType = (ushort)VarEnum.VT_I4, valueData = new IntPtr(0xFFFFFFFFL) };
+            Assert.Equal(-1, SystemProperty.ValueItemFromPropVariant(i4, VarEnum.VT_I4));
+            IntPtr text = Marshal.StringToCoTaskMemUni("高");
+            try
+            {
+                var str = new PropVariant { valueType = (ushort)VarEnum.VT_LPWSTR, valueData = text };
+                Assert.Equal("高", SystemProperty.ValueItemFromPropVariant(str, VarEnum.VT_LPWSTR));
+            }
+            finally
+            {
+                Marshal.FreeCoTaskMem(text);
             }
         }
 

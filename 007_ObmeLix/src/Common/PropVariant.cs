@@ -93,22 +93,22 @@ namespace ObmeLix.Common {
         void GetPropertyKey(out PROPERTYKEY pkey);
         void GetCanonicalName([MarshalAs(UnmanagedType.LPWStr)] out string ppszName);
         [PreserveSig]
-        long GetPropertyType(out VarEnum pvartype);
+        HRESULT GetPropertyType(out VarEnum pvartype);
         [PreserveSig]
         HRESULT GetDisplayName([MarshalAs(UnmanagedType.LPWStr)] out string ppszName);
-        long GetEditInvitation(out IntPtr ppszInvite);
+        void GetEditInvitation(out IntPtr ppszInvite);
         [PreserveSig]
         HRESULT GetTypeFlags([In] PROPDESC_TYPE_FLAGS mask, out PROPDESC_TYPE_FLAGS ppdtFlags);
         [PreserveSig]
         HRESULT GetViewFlags(out PROPDESC_VIEW_FLAGS ppdvFlags);
         [PreserveSig]
-        long GetDefaultColumnWidth(out uint pcxChars);
+        HRESULT GetDefaultColumnWidth(out uint pcxChars);
         [PreserveSig]
         HRESULT GetDisplayType(out PROPDESC_DISPLAYTYPE pdisplaytype);
         [PreserveSig]
-        long GetColumnState(out object pcsFlags);
+        HRESULT GetColumnState(out object pcsFlags);
         [PreserveSig]
-        long GetGroupingRange(out object pgr);
+        HRESULT GetGroupingRange(out object pgr);
         void GetRelativeDescriptionType(out int prdt);
         void GetRelativeDescription(
             [In] object propvar1,
@@ -116,13 +116,13 @@ namespace ObmeLix.Common {
             [MarshalAs(UnmanagedType.LPWStr)] out string ppszDesc1,
             [MarshalAs(UnmanagedType.LPWStr)] out string ppszDesc2);
         [PreserveSig]
-        long GetSortDescription(out object psd);
+        HRESULT GetSortDescription(out object psd);
         [PreserveSig]
-        long GetSortDescriptionLabel([In] bool fDescending, out System.IntPtr ppszDescription);
+        HRESULT GetSortDescriptionLabel([In] bool fDescending, out System.IntPtr ppszDescription);
         [PreserveSig]
-        long GetAggregationType(out object paggtype);
+        HRESULT GetAggregationType(out object paggtype);
         [PreserveSig]
-        long GetConditionType(out object pcontype, out object popDefault);
+        HRESULT GetConditionType(out object pcontype, out object popDefault);
         /// <summary>
         /// riid must be the IID of IPropertyEnumTypeList for the returned pointer to match the
         /// declared type.

@@ -87,17 +87,19 @@ namespace ObmeLix.Common
                         // for this type get long, not ushort.
                         Int64 longValue = prop.valueData.ToInt64();
                         return longValue;
-                    case (ushort)VarEnum.VT_VECTOR | (ushort)VarEnum.VT_LPWSTR:
+                    case (ushort)VarEnum.VT_LPWSTR:
                         var svalue = Marshal.PtrToStringUni(valueptr);
                         return svalue;
                     case (ushort)VarEnum.VT_I4:
                     case (ushort)VarEnum.VT_UI4:
-                        // VT_I4 and VT_UI4 both box as Int32. A VT_UI4 value above Int32.MaxValue
-                        // comes back negative.
-                        Int32 vint = prop.valueData.ToInt32();
+                        // VT_I4 and VT_UI4 both box as Int32, from the low 32 bits of the field. A
+                        // VT_UI4 value above Int32.MaxValue comes back negative.
+                        Int32 vint = (Int32)prop.valueData.ToInt64();
                         return vint;
                     case (ushort)VarEnum.VT_R8:
-                        double doubleValue = prop.valueData.ToInt64();
+                        // The 8 bytes hold the IEEE bits; in a 32-bit process the high half is in
+                        // valueDataExt.
+                        double doubleValue = BitConverter.Int64BitsToDouble(IntPtr.Size == 8 ? prop.valueData.ToInt64() : ((long)prop.valueDataExt << 32) | (uint)prop.valueData.ToInt32());
                         return doubleValue;
                     default:
                         break;
