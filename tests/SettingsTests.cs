@@ -101,6 +101,15 @@ namespace ObmeLix.Tests
         }
 
         [Fact]
+        public void StandaloneResultIsClearedWithNull()
+        {
+            RegSettingData.StandaloneResult = "result";
+            Assert.Equal("result", RegSettingData.StandaloneResult);
+            RegSettingData.StandaloneResult = null;
+            Assert.Null(RegSettingData.StandaloneResult);
+        }
+
+        [Fact]
         public void StoredPasswordReadsBack()
         {
             // AddMutexDBWindow stores the password encrypted with the catalog name as the key.

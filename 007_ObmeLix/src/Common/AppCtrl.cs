@@ -66,10 +66,10 @@ namespace ObmeLix.Common
 				try
 				{
 					// The semaphore is opened and released at once, so this check never claims the
-					// slot. It also overwrites IsNewCreated, which IsServer returns.
-					using (new Semaphore(1, 1, AppID, out IsNewCreated))
+					// slot. IsNewCreated, which IsServer returns, is left as it is.
+					using (new Semaphore(1, 1, AppID, out bool creatednew))
 					{
-						return IsNewCreated == false;
+						return creatednew == false;
 					}
 				}
 				catch(Exception ex)

@@ -254,9 +254,9 @@ namespace ObmeLix.Common
 				{
 					if (window.IsLoaded && window.IsVisible)
 					{
-						// This box is shown with no owner, even though it runs on the window's
-						// thread.
-						var dlgret = System.Windows.Forms.MessageBox.Show(
+						// WPF32Window wraps the WPF window so it can act as the Windows Forms
+						// owner.
+						var dlgret = System.Windows.Forms.MessageBox.Show(new WPF32Window(window),
 							message, Utility.GetApplicationTitle(), System.Windows.Forms.MessageBoxButtons.AbortRetryIgnore, System.Windows.Forms.MessageBoxIcon.Error);
 						if (dlgret == System.Windows.Forms.DialogResult.Retry)
 						{

@@ -872,7 +872,7 @@ namespace ObmeLix.Setting
             set
             {
                 // Assigning null writes an empty string, which later reads back as null.
-                Microsoft.Win32.Registry.SetValue("HKEY_CURRENT_USER\\SOFTWARE\\Zallevel\\SearchManager2", "StandaloneResult", value);
+                Microsoft.Win32.Registry.SetValue("HKEY_CURRENT_USER\\SOFTWARE\\Zallevel\\SearchManager2", "StandaloneResult", value ?? string.Empty);
             }
         }
 

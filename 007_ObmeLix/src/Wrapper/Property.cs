@@ -89,7 +89,7 @@ namespace ObmeLix.Wrapper
 				if (tlNative != null)
 				{
 					Marshal.ReleaseComObject(tlNative);
-					ObmeLix.Common.Utility.WaitEvents(() => Process.GetProcessesByName("TLNative.exe").Length != 0, 10);
+					ObmeLix.Common.Utility.WaitEvents(() => Process.GetProcessesByName("TLNative").Length != 0, 10);
 				}
 			}
 			catch (Exception ex)
@@ -99,7 +99,7 @@ namespace ObmeLix.Wrapper
 			}
 			try
 			{
-				if (Process.GetProcessesByName("TLNative.exe").Length != 0)
+				if (Process.GetProcessesByName("TLNative").Length != 0)
 				{
 					ObmeLix.Common.Utility.KillApplication("TLNative.exe");
 				}
