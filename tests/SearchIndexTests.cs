@@ -140,7 +140,7 @@ namespace ObmeLix.Tests
         [Fact]
         public void WindowsSearchRangeWritesNumbersWithAPoint()
         {
-            SystemProperty.TypeProperties["System.Photo.FNumber"] = System.Runtime.InteropServices.VarEnum.VT_R8;
+            SystemProperty.TypeProperties["System.Photo.FNumber"] = VarEnum.VT_R8;
             var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
             System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
             try
