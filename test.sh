@@ -13,8 +13,8 @@ dotnet build ObmeLix.slnx -nologo -v q
 export MONO_IOMAP=all
 rm -rf tests/TestResults
 mkdir -p tests/TestResults
-# The WinForms and WPF stand-ins need an X display: an Xvfb of its own on the first free number
-# that a client can open, with no access control (it listens on no TCP port).
+# The add-in's Windows Forms controls need an X display under Mono: an Xvfb of its own on the first
+# free number that a client can open, with no access control (it listens on no TCP port).
 xvfb=
 for number in $(seq 90 120); do
   [ -e /tmp/.X$number-lock ] && continue
