@@ -1,7 +1,7 @@
 // Stand-in for WPF.JoshSmith's ListViewDragDropManager<T> (Josh Smith's WPF library, not served by
 // NuGet here): a row of the ListView is dragged onto another row to move its item within the
-// ObservableCollection<T> bound as the ItemsSource. Only the constructor that 002
-// UI/Main/Setting/SolidWorksAddinView.xaml.cs calls, and the mouse helper that the library keeps in
+// ObservableCollection<T> bound as the ItemsSource. Only the constructor that
+// ObmeLix/UI/Main/Setting/SolidWorksAddinView.xaml.cs calls, and the mouse helper that the library keeps in
 // WPF.JoshSmith.Controls.Utilities (the mouse position is read from the cursor, as Mouse.GetPosition
 // is not updated during a drag).
 using System;

@@ -1,6 +1,6 @@
 // Stand-in for the Windows Search interop assembly (Microsoft.Search.Interop, SearchAPI): the COM
-// interfaces that 002 Search/Common/WindowsIndexData.cs and QuickCondition.cs call, beside the
-// embedded copy of ISearchQueryHelper in 002 Microsoft/Search/Interop, and compiled into ObmeLix
+// interfaces that ObmeLix/Search/Common/WindowsIndexData.cs and QuickCondition.cs call, beside the
+// embedded copy of ISearchQueryHelper in ObmeLix/Microsoft/Search/Interop, and compiled into ObmeLix
 // with it. Windows Search has no COM server here, so creating CSearchManager fails and the callers
 // take their error path.
 namespace Microsoft.Search.Interop

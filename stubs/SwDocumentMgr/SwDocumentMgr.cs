@@ -1,5 +1,5 @@
 // Stand-in for the SOLIDWORKS Document Manager interop (SwDocumentMgr): the types the embedded
-// interop copies in 001 src/SwDocumentMgr refer to but do not declare, with only the members the
+// interop copies in ObmeLix/SwDocumentMgr refer to but do not declare, with only the members the
 // callers use. They are plain interfaces, implemented by the managed classes beside this file.
 namespace SwDocumentMgr
 {

@@ -1,5 +1,5 @@
 // Stand-in for the product's native wrapper TLLibNative.dll (not in the code base). It does the
-// work its callers in 007 Wrapper/Utility.cs describe on plain files: the SOLIDWORKS user-defined
+// work its callers in TLLibCommon/Wrapper/Utility.cs describe on plain files: the SOLIDWORKS user-defined
 // property schema as a propdesc XML file, and a file's file-system properties by canonical name.
 // Under Mono the Windows Property System is the stand-in stubs/propsys, whose catalogue lists only
 // column properties.

@@ -1,5 +1,5 @@
 // Stand-in for the product's native out-of-process COM server TLNative (not in the code base). It
-// does the work its callers in 007 Wrapper/Property.cs describe on plain files: the file's text
+// does the work its callers in TLLibCommon/Wrapper/Property.cs describe on plain files: the file's text
 // lines, its file-system properties by canonical name (through TLLibNative.Utility) and both as
 // index data. Property handlers and IFilters have no counterpart here: there are no custom
 // properties, and a file that does not read as text has no text.

@@ -1,5 +1,5 @@
 // Stand-in for the TaskDialog part of Windows API Code Pack (Microsoft.WindowsAPICodePack.Dialogs),
-// which NuGet does not serve here. Only the members that 007 Common/Message.cs calls: a WinForms
+// which NuGet does not serve here. Only the members that TLLibCommon/Common/Message.cs calls: a WinForms
 // dialog with the instruction, the text, one button per command link, an optional Cancel button
 // and the footer check box.
 using System;

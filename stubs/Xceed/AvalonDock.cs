@@ -1,6 +1,6 @@
 // Stand-in for Xceed AvalonDock (Extended WPF Toolkit, not served by NuGet here): the layout
 // elements that the XAML of the history and file-management windows declare, the members their
-// code calls, and the XML layout serializer that 002 Setting/TLSetting.cs calls. The manager shows
+// code calls, and the XML layout serializer that ObmeLix/Setting/TLSetting.cs calls. The manager shows
 // the layout plainly: a panel splits into columns or rows and each pane is a TabControl; contents
 // do not float. The serializer saves the ContentId of each content, pane by pane, and on load
 // puts each saved content back into its pane, in the saved order, before it hands it to

@@ -1,8 +1,8 @@
 // Stand-in for the Windows Property System (propsys.dll, part of Windows, not rebuilt). It lists a
 // fixed catalogue: the file properties that the file-system stand-in (stubs/TLLibNative/Utility.cs
 // GetSystemPropertiesByName) can answer, and the full-text entry System.Generic.String, so that
-// the catalogue of 007 Common/SystemProperty.cs is filled under Mono. The COM objects are static
-// and keep the vtable order of the interfaces declared in 007 Common/PropVariant.cs. Methods
+// the catalogue of TLLibCommon/Common/SystemProperty.cs is filled under Mono. The COM objects are static
+// and keep the vtable order of the interfaces declared in TLLibCommon/Common/PropVariant.cs. Methods
 // nobody calls answer E_NOTIMPL; there are no property stores, keys or enum lists here.
 #include <stdint.h>
 #include <stdlib.h>
