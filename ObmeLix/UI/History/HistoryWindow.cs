@@ -120,7 +120,7 @@ namespace ObmeLix.UI.History
         /// <summary>
         /// 現在の履歴情報を再読み込み
         /// </summary>
-        public void Inizialized()
+        public void Reload()
         {
             _manager.Load(_manager.Path);
             // The dictionary is cleared because AddDictionary ignores keys it already has.
@@ -181,7 +181,7 @@ namespace ObmeLix.UI.History
             CreateLayoutDocument(_manager);
         }
 
-        public void Refrech_DocPanel()
+        public void Refresh_DocPanel()
         {
             if (docpanel == null) return;
 
@@ -407,7 +407,7 @@ namespace ObmeLix.UI.History
                 Utility.SetCursor(this, Cursors.Wait);
                 // The compare panel is made active before loading, so the result shows in front.
                 dockingManager.ActiveContent = comparePanel;
-                if (!comparePanel.Load((Revision)selected[0].Rev, (Revision)selected[1].Rev))
+                if (!comparePanel.Load(selected[0].Rev, selected[1].Rev))
                 {
                     return;
                 }
@@ -434,10 +434,10 @@ namespace ObmeLix.UI.History
                 try
                 {
                     string dir = PathIO.GetParentPath(rect.Rev.Path);
-                    string filt = "分岐先のファイル名を付けて保存してください";
+                    string title = "分岐先のファイル名を付けて保存してください";
                     string save = string.Empty;
                     // The default extension is passed without its leading dots.
-                    if (UtilityEx.ShowFileSaveDialog(histwin, filt, dir, rect.Rev.Ext.TrimStart(new char[] { '.' }), out save))
+                    if (UtilityEx.ShowFileSaveDialog(histwin, title, dir, rect.Rev.Ext.TrimStart(new char[] { '.' }), out save))
                     {
                         Utility.SetCursor(this, Cursors.Wait);
 
@@ -483,13 +483,13 @@ namespace ObmeLix.UI.History
             try
             {
                 // A null last revision ends the restore with no message.
-                var lastrev = (Revision)sourcerev.Owner.LastRevision;
+                var lastrev = sourcerev.Owner.LastRevision;
                 if (lastrev == null)
                     return;
                 Utility.SetCursor(this, Cursors.Wait);
 
                 //RectangleItemの設定
-                var rect = (HistoryRectangle)RectItems[sourcerev];
+                var rect = RectItems[sourcerev];
 
                 var newrev = sourcerev.Restore();
                 if (newrev == null)
@@ -554,7 +554,7 @@ namespace ObmeLix.UI.History
         public void RectStyleChange(Revision selrev)
         {
             // This throws if the revision has no registered rectangle.
-            var rect = (HistoryRectangle)RectItems[selrev];
+            var rect = RectItems[selrev];
             rect.UpdateStyle();
         }
 
@@ -653,7 +653,7 @@ namespace ObmeLix.UI.History
                         var LayoutDoc = GetDockingListViewDocument(rev);
                         if (LayoutDoc != null)
                         {
-                            var listview = ((LayoutDocument)LayoutDoc).Content as ListViewDocumentLayout;
+                            var listview = LayoutDoc.Content as ListViewDocumentLayout;
                             if (listview != null)
                             {
                                 foreach (CompareData item in listview.listbox.Items)
@@ -679,7 +679,7 @@ namespace ObmeLix.UI.History
                         var LayoutDoc = GetDockingListViewDocument(rev);
                         if (LayoutDoc != null)
                         {
-                            var listview = ((LayoutDocument)LayoutDoc).Content as ListViewDocumentLayout;
+                            var listview = LayoutDoc.Content as ListViewDocumentLayout;
                             if (listview != null)
                             {
                                 for (int i = 0; i < listview.listbox.Items.Count; i++)
@@ -705,7 +705,7 @@ namespace ObmeLix.UI.History
                         // on. It is read live on every call.
                         if (HistorySyncSelect)
                         {
-                            chartpanel.MoveHistryRectanglePosition(RectItems[rev]);
+                            chartpanel.MoveHistoryRectanglePosition(RectItems[rev]);
                         }
 
                         RectItems[rev].UpdateStyle();
@@ -778,7 +778,7 @@ namespace ObmeLix.UI.History
 
             foreach (var rect in RectItems.Values)
             {
-                var rev = (Revision)rect.Rev;
+                var rev = rect.Rev;
                 if (rev == null)
                     continue;
                 rect.Blink(rev.EqualID(revitem));
@@ -808,7 +808,7 @@ namespace ObmeLix.UI.History
                 chartpanel.Refresh();
 
                 //ドキュメントウィンドウの再読込み
-                Refrech_DocPanel();
+                Refresh_DocPanel();
             }
             catch (Exception e)
             {

@@ -34,8 +34,8 @@ namespace ObmeLix.UI.History.Panel
         /// <summary>
         /// 履歴ライン再検索用
         /// </summary>
-        private List<Revision> resortLineList = new List<Revision>();
-        public List<KeyValuePair<Revision, Revision>> brachlines = new List<KeyValuePair<Revision, Revision>>();
+        private List<Revision> restoreLineList = new List<Revision>();
+        public List<KeyValuePair<Revision, Revision>> branchLines = new List<KeyValuePair<Revision, Revision>>();
         #endregion
 
         // ################################################################
@@ -96,20 +96,20 @@ namespace ObmeLix.UI.History.Panel
                 this.MainGrid.Children.Add(rect);
                 window.AddDictionary(items[i], rect);
 
-                // Restored revisions are kept so CreateHIstoryLine can draw their restore lines.
+                // Restored revisions are kept so CreateHistoryLine can draw their restore lines.
                 if (items[i].Source != null) {
-                    resortLineList.Add(items[i]);
+                    restoreLineList.Add(items[i]);
                 }
 
                 if (items[i].Branchs.Count > 0) {
                     for (int j = 0; j < items[i].Branchs.Count; j++) {
-                        var compMan = items[i].Branchs[j];
-                        if (compMan.Items.Count > 0) {
+                        var branchManager = items[i].Branchs[j];
+                        if (branchManager.Items.Count > 0) {
                             // Key is the branch's first revision and Value its parent;
-                            // CreateHIstoryLine reads them in that order.
-                            brachlines.Add(new KeyValuePair<Revision, Revision>(compMan.Items[0], items[i]));
+                            // CreateHistoryLine reads them in that order.
+                            branchLines.Add(new KeyValuePair<Revision, Revision>(branchManager.Items[0], items[i]));
 
-                            Create_Rectitems(compMan, row + i);
+                            Create_Rectitems(branchManager, row + i);
                         }
                     }
                 }
@@ -143,13 +143,13 @@ namespace ObmeLix.UI.History.Panel
 
             // Each existing branch takes two columns. Example: source at column 1 with one branch
             // and two branches further down gives 1 + (1 + 2) * 2 = 7.
-            column = column + (source.Rev.Branchs.Count + newLineCount) * 2;
+            column = column + (source.Rev.Branchs.Count + newLineCount) * PanelCnt;
 
             // Extra pair so the grid has room for the columns shifted right.
             this.Add_NewColumn();
             var rect = new HistoryRectangle(window, manager.LastRevision);
 
-            brachlines.Add(new KeyValuePair<Revision, Revision>(manager.LastRevision, source.Rev));
+            branchLines.Add(new KeyValuePair<Revision, Revision>(manager.LastRevision, source.Rev));
 
             // Must run before the new rectangle is registered, so only existing rectangles move
             // out of the target column.
@@ -163,7 +163,7 @@ namespace ObmeLix.UI.History.Panel
             
             // Lay out first so the line is built from the new rectangle's position.
             this.MainGrid.UpdateLayout();
-            Add_BlanchLine(source, rect);
+            Add_BranchLine(source, rect);
             
             this.canvas.UpdateLayout();
         }
@@ -211,7 +211,7 @@ namespace ObmeLix.UI.History.Panel
 
             this.MainGrid.Children.Add(rect);
 
-            resortLineList.Add(rev);
+            restoreLineList.Add(rev);
 
             this.MainGrid.UpdateLayout();
 
@@ -293,7 +293,7 @@ namespace ObmeLix.UI.History.Panel
             }
         }
 
-        private void Add_BlanchLine(HistoryRectangle start, HistoryRectangle end)
+        private void Add_BranchLine(HistoryRectangle start, HistoryRectangle end)
         {
             Path line;
             if (end.GetBranchPath(this.MainGrid, out line, start)) {
@@ -330,7 +330,7 @@ namespace ObmeLix.UI.History.Panel
         /// pair and Source must already have a rectangle, since the dictionary indexer throws for a
         /// missing key.
         /// </summary>
-        private void CreateHIstoryLine()
+        private void CreateHistoryLine()
         {
             var dic = UtilityEx.GetHistoryWindow(this).RectItems;
             if (dic == null) return;
@@ -341,13 +341,13 @@ namespace ObmeLix.UI.History.Panel
                 }
             }
 
-            foreach (var pair in brachlines) {
+            foreach (var pair in branchLines) {
                 var branchRect = dic[pair.Key];
                 var parentRect = dic[pair.Value];
-                Add_BlanchLine(parentRect, branchRect);
+                Add_BranchLine(parentRect, branchRect);
             }
 
-            foreach (var rev in resortLineList) {
+            foreach (var rev in restoreLineList) {
                 var rect = dic[rev];
                 // Skips revisions whose Source has since become null.
                 if (rect.Rev.Source == null) continue;
@@ -378,8 +378,8 @@ namespace ObmeLix.UI.History.Panel
             this.MainGrid.ColumnDefinitions.Clear();
             this.MainGrid.RowDefinitions.Clear();
 
-            this.resortLineList.Clear();
-            this.brachlines.Clear();
+            this.restoreLineList.Clear();
+            this.branchLines.Clear();
             this.SelStartRev = null;
 
             for (int i = canvas.Children.Count - 1; i >= 0; i--) {
@@ -388,11 +388,11 @@ namespace ObmeLix.UI.History.Panel
             }
 
             var window = UtilityEx.GetHistoryWindow(this);
-            window.Inizialized();
+            window.Reload();
             // Lines are drawn last, after a layout pass, so they use current rectangle positions.
             this.MainGrid.UpdateLayout();
 
-            CreateHIstoryLine();
+            CreateHistoryLine();
 
         }
         /// <summary>
@@ -429,8 +429,8 @@ namespace ObmeLix.UI.History.Panel
 
         private void canvas_Loaded(object sender, RoutedEventArgs e)
         {
-            if (brachlines != null && resortLineList != null) {
-                CreateHIstoryLine();
+            if (branchLines != null && restoreLineList != null) {
+                CreateHistoryLine();
             }
         }
 
@@ -442,7 +442,7 @@ namespace ObmeLix.UI.History.Panel
         /// Scrolls so the rectangle sits at the top or left edge when it lies outside the visible
         /// area. Does nothing while ClickedRect is set.
         /// </summary>
-        public void MoveHistryRectanglePosition(HistoryRectangle rect)
+        public void MoveHistoryRectanglePosition(HistoryRectangle rect)
         {
             if (this.ClickedRect) return;
             // Resetting to the origin and laying out makes the canvas position equal to the scroll
@@ -466,6 +466,6 @@ namespace ObmeLix.UI.History.Panel
             if (y > this.ActualHeight - rect.ActualHeight) {
                 this.Scroll.ScrollToVerticalOffset(y);
             }
-        } // MoveHistryRectanglePosition
+        } // MoveHistoryRectanglePosition
     }
 }
