@@ -144,32 +144,32 @@ namespace ObmeLix.UI.History.Parts
 
 							// 最後か次のStatusが違うならリストに追加
 							if (i == compare.Texts.Length - 1) {
-								string tempStr2 = sb.ToString();
-								tempStr2 = tempStr2.TrimStart(' ').TrimEnd(' ');
-								if (!String.IsNullOrWhiteSpace(tempStr2)) {
+								string groupText = sb.ToString();
+								groupText = groupText.TrimStart(' ').TrimEnd(' ');
+								if (!String.IsNullOrWhiteSpace(groupText)) {
 									// 空じゃなかったら
-									CompareString comstr = new CompareString(_window, t.Status, tempStr2);
+									CompareString comstr = new CompareString(_window, t.Status, groupText);
 									outResultlist.Add(comstr);
 								}
 								break;
 							}
 
-							var t2 = compare.Texts[j];
+							var next = compare.Texts[j];
 							// Consecutive segments with the same status are merged with no
 							// separator. Example: Add "foo" then Add "bar" gives one entry
 							// "foobar". A Nodiff segment in between ends the group.
-							if (t2.Status == t.Status) {
+							if (next.Status == t.Status) {
 								continue;
 							}
 
 							// The flush trims the outer spaces, drops text that is only
 							// whitespace, and clears the buffer.
 							if (sb.Length > 0) {
-								string tempStr3 = sb.ToString();
-								tempStr3 = tempStr3.TrimStart(' ').TrimEnd(' ');
-								if (!String.IsNullOrWhiteSpace(tempStr3)) {
+								string groupText = sb.ToString();
+								groupText = groupText.TrimStart(' ').TrimEnd(' ');
+								if (!String.IsNullOrWhiteSpace(groupText)) {
 									// 空じゃなかったら
-									CompareString comstr = new CompareString(_window, t.Status, tempStr3);
+									CompareString comstr = new CompareString(_window, t.Status, groupText);
 									outResultlist.Add(comstr);
 								}
 								sb.Length = 0;
@@ -235,7 +235,7 @@ namespace ObmeLix.UI.History.Parts
 		/// <summary>
 		/// 比較文字列を表示できるかを取得
 		/// </summary>
-		public Visibility VisibleComareTextList {
+		public Visibility VisibleCompareTextList {
 			get {
 				// Files that IsHideCompareStrFile matches never show snippets.
 				if (TLSetting.IsHideCompareStrFile(current.Name)) {
@@ -263,8 +263,7 @@ namespace ObmeLix.UI.History.Parts
 				// Returns at most HistoryTotalCompareCount entries from the front. Example: 7
 				// results with a limit of 5 gives the first 5.
 				int count = resultlist.Count <= _window.HistoryTotalCompareCount ? resultlist.Count : _window.HistoryTotalCompareCount;
-				List<CompareString> rangelist = resultlist.GetRange(0, count);
-				return rangelist;
+				return resultlist.GetRange(0, count);
 			}
 		}
 	}

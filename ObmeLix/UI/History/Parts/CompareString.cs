@@ -12,7 +12,7 @@ namespace ObmeLix.UI.History.Parts
 		/// <summary>
 		/// 現在の差分情報(追加、削除、同じ)を保持
 		/// </summary>
-		public DiffStatus isDiffStatus;
+		public DiffStatus Status;
 
 		/// <summary>
 		/// 比較の文字を保持
@@ -34,14 +34,14 @@ namespace ObmeLix.UI.History.Parts
 		public CompareString(HistoryWindow window, DiffStatus flg, string str)
 		{
 			this._window = window;
-			this.isDiffStatus = flg;
+			this.Status = flg;
 			this.comStr = str;
 		}
 
 		/// <summary>
 		/// The raw text, before it is split or cut.
 		/// </summary>
-		public string ComareText {
+		public string CompareText {
 			get {
 				return this.comStr;
 			}

@@ -23,10 +23,10 @@ namespace ObmeLix.UI.History.Parts
 			CompareString comString = item as CompareString;
 			if (comString == null) return null;
 
-			if (comString.isDiffStatus == ObmeLix.Common.DiffStatus.eEqual) {
+			if (comString.Status == ObmeLix.Common.DiffStatus.eEqual) {
 				return null;
 			}
-			else if (comString.isDiffStatus == ObmeLix.Common.DiffStatus.eAdd) {
+			else if (comString.Status == ObmeLix.Common.DiffStatus.eAdd) {
 				// FindResource searches upward from the container and throws if the key is not
 				// found.
 				return (DataTemplate)((FrameworkElement)container).FindResource("additems");
