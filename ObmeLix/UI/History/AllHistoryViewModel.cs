@@ -27,7 +27,7 @@ namespace ObmeLix.UI.History
             this.window = window;
             // Fire-and-forget: the constructor returns before any items exist, so Collection is
             // empty until the load raises its change.
-            LoadHisotry(dbclass);
+            LoadHistory(dbclass);
         }
 
         public ObservableCollection<HistoryListItem> Collection
@@ -37,7 +37,7 @@ namespace ObmeLix.UI.History
             get { return new ObservableCollection<HistoryListItem>(items); }
         }
 
-        private async void LoadHisotry(Type dbclass)
+        private async void LoadHistory(Type dbclass)
         {
             // The list is built on a worker thread and replaces items whole, so the view reads
             // either the empty list or the full one.

@@ -70,10 +70,10 @@ namespace ObmeLix.UI.History
                 // A short pause before completion, kept the same in every window.
                 Utility.Sleep(250);
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                Log.WriteLine(e1);
-                Message.ShowError(this, e1.Message);
+                Log.WriteLine(ex);
+                Message.ShowError(this, ex.Message);
             }
         }
     }

@@ -68,11 +68,11 @@ namespace ObmeLix.UI.History
 
                 Utility.Sleep(250);
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                Log.WriteLine(e1);
+                Log.WriteLine(ex);
                 // Errors are shown from the worker thread through Message rather than rethrown.
-                Message.ShowError(this, e1.Message);
+                Message.ShowError(this, ex.Message);
             }
         }
     }

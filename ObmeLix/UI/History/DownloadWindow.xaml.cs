@@ -47,9 +47,9 @@ namespace ObmeLix.UI.History
                     }
                 }
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                Message.ShowError(this, e1.Message);
+                Message.ShowError(this, ex.Message);
             }
         }
 
@@ -112,10 +112,10 @@ namespace ObmeLix.UI.History
 
                 Utility.Sleep(250);
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                Log.WriteLine(e1);
-                Message.ShowError(this, e1.Message);
+                Log.WriteLine(ex);
+                Message.ShowError(this, ex.Message);
             }
         }
     }

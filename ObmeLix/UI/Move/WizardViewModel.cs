@@ -195,11 +195,11 @@ namespace ObmeLix.UI.Move
             var page = value as WizardBasePage;
             if (page != null)
             {
-                var p1 = page?.Index;
+                var pageIndex = page?.Index;
                 // The converter parameter holds the page number this mark represents; it must be
                 // convertible to an int.
-                var p2 = System.Convert.ToInt32(parameter);
-                if (p1 == p2)
+                var markIndex = System.Convert.ToInt32(parameter);
+                if (pageIndex == markIndex)
                 {
                     return new System.Windows.Media.SolidColorBrush(Colors.Blue);
                 }

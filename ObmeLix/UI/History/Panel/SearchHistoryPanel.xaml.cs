@@ -43,18 +43,18 @@ namespace ObmeLix.UI.History.Panel
             this.window = this.GetHistoryWindow();
             if (this.window == null) return;
 
-            var brush = this.listBox.Resources["SelectBrush"] as SolidColorBrush;
+            var selectBrush = this.listBox.Resources["SelectBrush"] as SolidColorBrush;
             // Setting Color on a frozen brush throws, so only unfrozen resource brushes take the
             // window colors.
-            if (brush != null && !brush.IsFrozen)
+            if (selectBrush != null && !selectBrush.IsFrozen)
             {
-                brush.Color = this.window.HistorySelectColor;
+                selectBrush.Color = this.window.HistorySelectColor;
             }
 
-            var brush2 = this.listBox.Resources["MouseOverBrush"] as SolidColorBrush;
-            if (brush2 != null && !brush2.IsFrozen)
+            var mouseOverBrush = this.listBox.Resources["MouseOverBrush"] as SolidColorBrush;
+            if (mouseOverBrush != null && !mouseOverBrush.IsFrozen)
             {
-                brush2.Color = this.window.HistoryMouseOverColor;
+                mouseOverBrush.Color = this.window.HistoryMouseOverColor;
             }
         }
 
