@@ -137,7 +137,7 @@ namespace ObmeLix.UI.History.Parts
 
 							// 改行をスペースに置き換えStringBulderにappend
 							string tempStr = t.Text;
-							// Line breaks become spaces so SplitedCompareText can split on them.
+							// Line breaks become spaces so SplitCompareText can split on them.
 							// "\r\n" becomes two spaces.
 							tempStr = tempStr.Replace("\n", " ").Replace("\r", " ");
 							sb.Append(tempStr);

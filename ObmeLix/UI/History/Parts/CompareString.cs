@@ -50,7 +50,7 @@ namespace ObmeLix.UI.History.Parts
 		/// <summary>
 		/// スペースで分割した文字列を比較文字数で表示可能な文字列にして格納
 		/// </summary>
-		public List<string> SplitedCompareText {
+		public List<string> SplitCompareText {
 			// Splits on single spaces and keeps words while their total length stays within
 			// HistoryCompareTextCount. Spaces are not counted. Example: with a limit of 10, "abc
 			// defgh ijkl" gives "abc", "defgh" and "ij...".
