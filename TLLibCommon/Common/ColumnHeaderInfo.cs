@@ -13,7 +13,7 @@ namespace ObmeLix.Common
 		{
 			get
 			{
-				return (_Width < 0.0) ? 150.0 : _Width;
+				return (_Width < 0.0) ? Const.DefaultColumnWidth : _Width;
 			}
 			set
 			{
@@ -31,7 +31,7 @@ namespace ObmeLix.Common
 		{
 			get
 			{
-				return (_WidthForSW < 0) ? 100 : _WidthForSW;
+				return (_WidthForSW < 0) ? Const.DefaultColumnWidthForSW : _WidthForSW;
 			}
 			set
 			{

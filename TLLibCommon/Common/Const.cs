@@ -38,14 +38,14 @@ namespace ObmeLix.Common
         public const int MaxIndexCount = 100;
         /// <summary> TLNative.dllのAPIを呼び出すための最大メモリー.呼び出しでTimeoutが続発した場合の対策 </summary>
         public const int MaxTLNativeMemoryUsage = 100 * 1024 * 1024;
-        /// <summary> NotingResultのリテラル </summary>
-        public const string NotingResultText = "(値なし)";
+        /// <summary> NothingResultのリテラル </summary>
+        public const string NothingResultText = "(値なし)";
         /// <summary> 重複ファイル等の仮ファイル拡張子 </summary>
         public const string TEMP_FILEEXT = ".smtmp";
         /// <summary> ファイル上書き時のバックアップファイル拡張子 </summary>
         public const string BACKUP_FILEEXT = ".smbkp";
         /// <summary> 共通クエリ </summary>
-        public const string SEACHMS_FILENAME = "SearchManager";
+        public const string SEARCHMS_FILENAME = "SearchManager";
         /// <summary> search-ms拡張子 </summary>
         public const string SEARCHMS_FILEEXT = ".search-ms";
         /// <summary> 日付フォーマット </summary>
@@ -185,10 +185,10 @@ namespace ObmeLix.Common
         public const double SearchHeight = 400;
 
         /// <summary> SearchManagerの初期カラム(ファイル名,タイプ,サイズ,JOB,部番,更新者,更新日) </summary>
-        public const double DefalutColmnWidth = 150.0;
+        public const double DefaultColumnWidth = 150.0;
 
         /// <summary> CSWを利用する際の初期カラム(ファイル名,タイプ,サイズ,記号名,図名,寸法数,部品数,バージョン数 </summary>
-        public const int DefalutColmnWidthForSW = 100;
+        public const int DefaultColumnWidthForSW = 100;
 
         /// <summary> GetFileIconsのImageList_GetImageインデックス </summary>
         public const int ExtraLargeViewSize = 256;
@@ -775,7 +775,7 @@ namespace ObmeLix.Common
             public const double RowSize = 60;
 
             /// <summary> 図面スケール欄の幅 </summary>
-            public const double DrawingColumSize = 80;
+            public const double DrawingColumnSize = 80;
 
             /// <summary> 線幅 </summary>
             public const double LineSpan = 20;
