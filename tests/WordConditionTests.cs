@@ -10,7 +10,7 @@ namespace ObmeLix.Tests
         {
             Assert.Equal(3, ManageWordConditions.CreateWordConditions("bolt　M8|nut", out WordCondition[] words));
             Assert.Equal(new[] { "bolt", "M8", "nut" }, System.Array.ConvertAll(words, w => w.Keyword));
-            Assert.Equal(new[] { eContion.eStart, eContion.eAnd, eContion.eOr }, System.Array.ConvertAll(words, w => w.Condition));
+            Assert.Equal(new[] { eCondition.eStart, eCondition.eAnd, eCondition.eOr }, System.Array.ConvertAll(words, w => w.Condition));
 
             Assert.True(ManageWordConditions.IsContainWord(new[] { "BOLT-m8.sldprt" }, words));
             Assert.False(ManageWordConditions.IsContainWord(new[] { "bolt-m6.sldprt" }, words));

@@ -93,7 +93,7 @@ namespace ObmeLix.Common {
         eDeleted = 3
     }
 
-    public enum eContion {
+    public enum eCondition {
         /// <summary>
         /// eStart is 0, so a default-initialized field reads as eStart.
         /// </summary>

@@ -3,7 +3,7 @@ namespace ObmeLix.Common
     /// <summary>
     /// Indexerコマンド
     /// </summary>
-    public static class ServiceCommandEx
+    public static class IndexerCommandEx
     {
         /// <summary>
         /// Indexerコマンド

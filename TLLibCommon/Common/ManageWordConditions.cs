@@ -46,10 +46,10 @@ namespace ObmeLix.Common
 					// then returns false.
 					switch (wordCondition.Condition)
 					{
-					case eContion.eAnd:
+					case eCondition.eAnd:
 						flag &= flag2;
 						break;
-					case eContion.eOr:
+					case eCondition.eOr:
 						flag |= flag2;
 						break;
 					default:
@@ -100,7 +100,7 @@ namespace ObmeLix.Common
 						{
 							text = result.ToString("yyyy/MM/dd");
 						}
-						list.Add(new WordCondition(text, (i == 0) ? eContion.eStart : eContion.eOr));
+						list.Add(new WordCondition(text, (i == 0) ? eCondition.eStart : eCondition.eOr));
 						continue;
 					}
 					string[] array2 = text.Split(separator, StringSplitOptions.RemoveEmptyEntries);
@@ -111,12 +111,12 @@ namespace ObmeLix.Common
 						{
 							// The first word of a group starts with OR (or Start for the very
 							// first), later words AND onto it.
-							list.Add(new WordCondition(array2[j], (i == 0 && j == 0) ? eContion.eStart : ((j == 0) ? eContion.eOr : eContion.eAnd)));
+							list.Add(new WordCondition(array2[j], (i == 0 && j == 0) ? eCondition.eStart : ((j == 0) ? eCondition.eOr : eCondition.eAnd)));
 						}
 					}
 					else
 					{
-						list.Add(new WordCondition(text, (i == 0) ? eContion.eStart : eContion.eOr));
+						list.Add(new WordCondition(text, (i == 0) ? eCondition.eStart : eCondition.eOr));
 					}
 				}
 				keywords = list.ToArray();

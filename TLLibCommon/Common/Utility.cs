@@ -398,17 +398,17 @@ namespace ObmeLix.Common
 		/// <summary>
 		/// SOLIDWORKSユーザー定義プロパティのレジストリ登録(TLRegister.exe)を管理者として実行し、終了を待ちます。
 		/// </summary>
-		/// <param name="isAnalyze">Trueなら登録(/RegSWShellEx)、Falseなら登録解除(/UnregSWShellEx)</param>
+		/// <param name="register">Trueなら登録(/RegSWShellEx)、Falseなら登録解除(/UnregSWShellEx)</param>
 		/// <returns>登録処理が成功すればTrue</returns>
-		public static bool StartSWShellEx(bool isAnalyze)
+		public static bool StartSWShellEx(bool register)
 		{
-			using (var process = StartProgram(RegisterFileName, isAnalyze ? Const.REG_SWSHELLEX : Const.UNREG_SWSHELLEX, Const.RUNADMIN))
+			using (var process = StartProgram(RegisterFileName, register ? Const.REG_SWSHELLEX : Const.UNREG_SWSHELLEX, Const.RUNADMIN))
 			{
 				if (process == null) return false;
 				WaitEvents(() => !process.HasExited);
 				if (process.ExitCode != Const.EXTERN_TRUE)
 				{
-					Log.WriteLine(string.Format("{0} {1} : ExitCode={2}", RegisterFileName, isAnalyze ? Const.REG_SWSHELLEX : Const.UNREG_SWSHELLEX, process.ExitCode));
+					Log.WriteLine(string.Format("{0} {1} : ExitCode={2}", RegisterFileName, register ? Const.REG_SWSHELLEX : Const.UNREG_SWSHELLEX, process.ExitCode));
 					Error.Message = "ユーザー定義プロパティの登録に失敗しました。";
 					return false;
 				}
@@ -987,7 +987,7 @@ namespace ObmeLix.Common
 			foreach (var word in words)
 			{
 				if (string.IsNullOrEmpty(word.Keyword)) continue;
-				if (word.Condition == eContion.eOr)
+				if (word.Condition == eCondition.eOr)
 				{
 					orConditions.Add(word.Keyword);
 				}

@@ -11,13 +11,13 @@ namespace ObmeLix.Common
 			private set;
 		}
 
-		public eContion Condition
+		public eCondition Condition
 		{
 			get;
 			private set;
 		}
 
-		public WordCondition(string keyword, eContion condition)
+		public WordCondition(string keyword, eCondition condition)
 		{
 			Keyword = keyword;
 			Condition = condition;

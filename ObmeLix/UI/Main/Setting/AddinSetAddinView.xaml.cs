@@ -188,7 +188,7 @@ namespace ObmeLix.UI.Main.Setting
                         {
                             // Registration of the properties for Explorer takes effect only after
                             // Explorer restarts, as the prompt says.
-                            if (!Utility.StartSWShellEx(isAnalyze : true))
+                            if (!Utility.StartSWShellEx(register : true))
                             {
                                 Error.Show(view);
                             }
