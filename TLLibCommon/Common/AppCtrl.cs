@@ -120,14 +120,14 @@ namespace ObmeLix.Common
 				//■チャンネルの登録
 				Channel = new IpcClientChannel();
 				ChannelServices.RegisterChannel(Channel, Channel is ISecurableChannel);
-				MarshalByRefObject obj = null;
+				MarshalByRefObject remoteobj = null;
 				// Polls for up to about 30 s (300 × 100 ms) while the server instance is still
 				// registering its channel.
-				for (int i = 0; i < 300 && obj == null; i++)
+				for (int i = 0; i < 300 && remoteobj == null; i++)
 				{
 					try
 					{
-						obj = Activator.GetObject(type, string.Format("ipc://{0}/{1}", AppID, type.ToString())) as MarshalByRefObject;
+						remoteobj = Activator.GetObject(type, string.Format("ipc://{0}/{1}", AppID, type.ToString())) as MarshalByRefObject;
 					}
 					catch (Exception ex)
 					{
@@ -136,13 +136,13 @@ namespace ObmeLix.Common
 					}
 					finally
 					{
-						if (obj == null)
+						if (remoteobj == null)
 						{
 							Utility.Sleep(100);
 						}
 					}
 				}
-				return obj;
+				return remoteobj;
 			}
 			catch (Exception ex)
 			{

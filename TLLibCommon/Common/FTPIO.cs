@@ -317,7 +317,7 @@ namespace ObmeLix.Common
 			// Data is written to a side file, and the target is replaced only after a complete
 			// download. A cancelled or failed transfer therefore never leaves a partial file at
 			// localpath.
-			string localtmppath = localpath + ".smtmp";
+			string localtmppath = localpath + Const.TEMP_FILEEXT;
 			try
 			{
 				//■ディレクトリの生成
@@ -476,7 +476,7 @@ namespace ObmeLix.Common
 					return true;
 				}
 				//リトライしない場合終了
-				if (Convert.ToBoolean(result) == false)
+				if (result == false)
 				{
 					return false;
 				}
@@ -619,7 +619,7 @@ namespace ObmeLix.Common
 					skipexec = true;
 					return true;
 				}
-				if (Convert.ToBoolean(result) == false)
+				if (result == false)
 				{
 					return false;
 				}
@@ -787,7 +787,7 @@ namespace ObmeLix.Common
 					return true;
 				}
 				//リトライしない場合終了
-				if (Convert.ToBoolean(result) == false)
+				if (result == false)
 				{
 					return false;
 				}

@@ -97,7 +97,7 @@ namespace ObmeLix.Common
 				IsLogging = true;
 				//■書込文字列を生成する
 				var exceptionlog = string.Empty;
-				exceptionlog += string.Format("[{0} - {1}]", Utility.ApplicationVersion, DateTime.Now.ToString(@"yyyy/MM/dd HH:mm:ss"));
+				exceptionlog += string.Format("[{0} - {1}]", Utility.ApplicationVersion, DateTime.Now.ToString(Const.DateFormat));
 				exceptionlog += string.Format("{0}<Exception>{0}{1}", Environment.NewLine, logtext ?? string.Empty);
 				// The current stack trace is recorded, which is the logging call site, not the
 				// stack of the exception.

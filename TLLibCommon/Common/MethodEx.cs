@@ -33,7 +33,7 @@ namespace ObmeLix.Common
 		{
 			// Text that is null, negative, too large or not a number gives 0, so 0 cannot be told
 			// apart from a failed parse.
-			return ulong.TryParse(text, out ulong v) ? (ulong)v : 0;
+			return ulong.TryParse(text, out ulong v) ? v : 0;
 		}
 
 		public static BitmapSource ToBitmapSource(this System.Drawing.Bitmap bitmap)
@@ -74,11 +74,11 @@ namespace ObmeLix.Common
 
 			try
 			{
-				var width = Convert.ToInt32(source.PixelWidth);
-				var height = Convert.ToInt32(source.PixelHeight);
+				var width = source.PixelWidth;
+				var height = source.PixelHeight;
 				// The stride assumes rows are tightly packed and a whole number of bytes per
 				// pixel, e.g. 100 px × 32 bpp gives 400 bytes.
-				var stride = Convert.ToInt32(source.PixelWidth * (source.Format.BitsPerPixel / 8));
+				var stride = source.PixelWidth * (source.Format.BitsPerPixel / 8);
 
 				var pixels = new byte[stride * height];
 
@@ -86,13 +86,13 @@ namespace ObmeLix.Common
 
 				// 色空間を変換
 				var img = new System.Drawing.Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format32bppPArgb);
-				System.Drawing.Imaging.BitmapData bitmpdata = null;
+				System.Drawing.Imaging.BitmapData bitmapData = null;
 				try
 				{
 					// The buffer is locked as 32bppArgb over a PArgb bitmap, so the source is
 					// expected to hold 32-bit pixels.
-					bitmpdata = img.LockBits(new System.Drawing.Rectangle(0, 0, width, height), System.Drawing.Imaging.ImageLockMode.WriteOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-					Marshal.Copy(pixels, 0, bitmpdata.Scan0, pixels.Length);
+					bitmapData = img.LockBits(new System.Drawing.Rectangle(0, 0, width, height), System.Drawing.Imaging.ImageLockMode.WriteOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+					Marshal.Copy(pixels, 0, bitmapData.Scan0, pixels.Length);
 				}
 				catch
 				{
@@ -104,9 +104,9 @@ namespace ObmeLix.Common
 				}
 				finally
 				{
-					if (img != null && bitmpdata != null)
+					if (img != null && bitmapData != null)
 					{
-						img.UnlockBits(bitmpdata);
+						img.UnlockBits(bitmapData);
 					}
 				}
 				return img;

@@ -24,9 +24,9 @@ namespace ObmeLix.Common
 		{
 			// Reads the sort property by reflection; a missing property or null value compares as
 			// an empty string.
-			string value = a.GetType().GetProperty(sortdesc.PropertyName)?.GetValue(a)?.ToString() ?? string.Empty;
-			string value2 = b.GetType().GetProperty(sortdesc.PropertyName)?.GetValue(b)?.ToString() ?? string.Empty;
-			return Compare(value, value2);
+			string valueA = a.GetType().GetProperty(sortdesc.PropertyName)?.GetValue(a)?.ToString() ?? string.Empty;
+			string valueB = b.GetType().GetProperty(sortdesc.PropertyName)?.GetValue(b)?.ToString() ?? string.Empty;
+			return Compare(valueA, valueB);
 		}
 	}
 }
