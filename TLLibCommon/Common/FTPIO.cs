@@ -894,10 +894,10 @@ namespace ObmeLix.Common
 				ftpuri = @"ftp://" + ftpuri;
 			}
 			//■ / で区切って後ろの方だけ取得する
-			int schemeidx = ftpuri.IndexOf('/', @"ftp://".Length);
+			int pathidx = ftpuri.IndexOf('/', @"ftp://".Length);
 			// A bare host with no path is returned as it is, without a trailing slash.
-			if (schemeidx < 0) return ftpuri;
-			string path = ftpuri.Substring(schemeidx);
+			if (pathidx < 0) return ftpuri;
+			string path = ftpuri.Substring(pathidx);
 			if (string.IsNullOrEmpty(path)) return ftpuri;
 
 			//■ エスケープ
@@ -919,7 +919,7 @@ namespace ObmeLix.Common
 			path = path.Replace("[", Uri.EscapeDataString("["));
 			path = path.Replace("]", Uri.EscapeDataString("]"));
 			
-			return CombinePath(ftpuri.Substring(0, schemeidx), path);
+			return CombinePath(ftpuri.Substring(0, pathidx), path);
 		}
 	}
 }

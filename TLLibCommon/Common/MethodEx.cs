@@ -22,10 +22,10 @@ namespace ObmeLix.Common
 			}
 			else
 			{
-				var tmp = new List<string>();
+				var texts = new List<string>();
 				foreach (var val in values)
-					tmp.Add(converter(val));
-				return string.Join(separator, tmp);
+					texts.Add(converter(val));
+				return string.Join(separator, texts);
 			}
 		}
 

@@ -24,11 +24,11 @@ namespace ObmeLix.Common
         /// <summary>
         /// 土台プロセスコマンド
         /// </summary>
-        public static string Text(this OutProcessCommand col)
+        public static string Text(this OutProcessCommand cmd)
         {
             // Turns a command into the switch text sent to the helper process; the switches are
             // lower case, unlike the indexer switches.
-            switch (col)
+            switch (cmd)
             {
                 case OutProcessCommand.eCompareOutProcess:
                     return "/compare";
