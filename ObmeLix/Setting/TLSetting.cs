@@ -102,7 +102,7 @@ namespace ObmeLix.Setting
 			try
 			{
 				// 一時ファイルは除外
-				if (filepath.EndsWith(".smtmp"))
+				if (filepath.EndsWith(Const.TEMP_FILEEXT))
 					return true;
 
 				// A null filepath throws at EndsWith above and ends up in the catch, which returns
@@ -134,7 +134,7 @@ namespace ObmeLix.Setting
 			try
 			{
 				// 一時ファイルは除外
-				if (filepath.EndsWith(".smtmp"))
+				if (filepath.EndsWith(Const.TEMP_FILEEXT))
 					return true;
 
 				// ファイル名が無ければ除外しない
@@ -504,15 +504,15 @@ namespace ObmeLix.Setting
 				}
 				if (Utility.CompareVersion(TLSetting.User.Version, "1.1.3.0") < 0)
 				{
-					TLSetting.User.ExtraLargeIconSize = 256;
-					TLSetting.User.LargeIconSize = 96;
-					TLSetting.User.MediumIconSize = 48;
+					TLSetting.User.ExtraLargeIconSize = Const.ExtraLargeViewSize;
+					TLSetting.User.LargeIconSize = Const.LargeViewSize;
+					TLSetting.User.MediumIconSize = Const.MediumViewSize;
 				}
 				// The floors apply on every load, not only to migrated files, so icon sizes never
 				// go below 256, 96 and 48.
-				TLSetting.User.ExtraLargeIconSize = Math.Max(TLSetting.User.ExtraLargeIconSize, 256);
-				TLSetting.User.LargeIconSize = Math.Max(TLSetting.User.LargeIconSize, 96);
-				TLSetting.User.MediumIconSize = Math.Max(TLSetting.User.MediumIconSize, 48);
+				TLSetting.User.ExtraLargeIconSize = Math.Max(TLSetting.User.ExtraLargeIconSize, Const.ExtraLargeViewSize);
+				TLSetting.User.LargeIconSize = Math.Max(TLSetting.User.LargeIconSize, Const.LargeViewSize);
+				TLSetting.User.MediumIconSize = Math.Max(TLSetting.User.MediumIconSize, Const.MediumViewSize);
 
 				TLSetting.User.Version = ObmeLix.Common.Utility.ApplicationVersion;
 				// Clamps the index to the current monitor count, e.g. an index of 2 with one
@@ -609,11 +609,11 @@ namespace ObmeLix.Setting
 				{
 					using (ObmeLix.Core.Database.Mutex mutex = new ObmeLix.Core.Database.Mutex())
 					{
-						bool flag1 = mutex.SetSettingValue(DatabaseSetting.eHistoryMaxCount, TLSetting.System.MutexHistoryMaxCount.ToString());
-						bool flag2 = mutex.SetSettingValue(DatabaseSetting.eCheckinReadonly, TLSetting.System.MutexCheckinReadonly.ToString());
-						bool flag3 = mutex.SetExcludes(TLSetting.System.MutexExcludeList);
+						bool historymaxcount = mutex.SetSettingValue(DatabaseSetting.eHistoryMaxCount, TLSetting.System.MutexHistoryMaxCount.ToString());
+						bool checkinreadonly = mutex.SetSettingValue(DatabaseSetting.eCheckinReadonly, TLSetting.System.MutexCheckinReadonly.ToString());
+						bool excludes = mutex.SetExcludes(TLSetting.System.MutexExcludeList);
 						// All writes always run, even if an earlier one fails.
-						return flag1 && flag2 && flag3;
+						return historymaxcount && checkinreadonly && excludes;
 					}
 				}
 				return true;
@@ -646,23 +646,21 @@ namespace ObmeLix.Setting
 					for (int index = pane.Children.Count - 1; index >= 0; index--)
 					{
 						var child = pane.Children[index] as LayoutDocumentPane;
-						for (int index2 = child.Children.Count - 1; index2 >= 0; index2--)
+						for (int contentindex = child.Children.Count - 1; contentindex >= 0; contentindex--)
 						{
-							var content = child.Children[index2];
-							if (content is LayoutAnchorable)
+							if (child.Children[contentindex] is LayoutAnchorable)
 								continue;
-							child.Children.RemoveAt(index2);
+							child.Children.RemoveAt(contentindex);
 						}
 					}
 				}
 				else
 				{
-					for (int index2 = docpanel.Children.Count - 1; index2 >= 0; index2--)
+					for (int contentindex = docpanel.Children.Count - 1; contentindex >= 0; contentindex--)
 					{
-						var content = docpanel.Children[index2];
-						if (content is LayoutAnchorable)
+						if (docpanel.Children[contentindex] is LayoutAnchorable)
 							continue;
-						docpanel.Children.RemoveAt(index2);
+						docpanel.Children.RemoveAt(contentindex);
 					}
 				}
 				return true;
@@ -690,7 +688,7 @@ namespace ObmeLix.Setting
 			}
 		}
 
-		public static bool InitiAvalonDock()
+		public static bool InitAvalonDock()
 		{
 			try
 			{
