@@ -67,7 +67,7 @@ namespace ObmeLix.Core.Database
 
         public virtual string[] SQLQueryCreateIndexMaster { get; }
 
-        public virtual string[] GetSQLQueryCreateIndxProperty(string propName, DbType type)
+        public virtual string[] GetSQLQueryCreateIndexProperty(string propName, DbType type)
         {
             return new string[0];
         }

@@ -500,7 +500,7 @@ namespace ObmeLix.Core.Database
         }
 
         // インデックス プロパティテーブル作成クエリ文
-        public override string[] GetSQLQueryCreateIndxProperty(string propName, DbType type)
+        public override string[] GetSQLQueryCreateIndexProperty(string propName, DbType type)
         {
             try {
                 // The table is named after the property's canonical name, quoted with backquotes

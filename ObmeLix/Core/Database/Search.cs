@@ -74,7 +74,7 @@ namespace ObmeLix.Core.Database
                 long number;
                 DbType type = DbType.String;
                 object normalize = connect.Normalize(data.Value);
-                if (DateTime.TryParseExact(data.Value, "yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+                if (DateTime.TryParseExact(data.Value, Const.DateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
                 {
                     type = DbType.DateTime;
                     normalize = date.ToFileTime();
@@ -84,7 +84,7 @@ namespace ObmeLix.Core.Database
                     type = DbType.Int64;
                     normalize = number;
                 }
-                ret = SetIndexData(path, data.Key, connect.GetSQLQueryCreateIndxProperty(data.Key, type), data.Value, normalize) && ret;
+                ret = SetIndexData(path, data.Key, connect.GetSQLQueryCreateIndexProperty(data.Key, type), data.Value, normalize) && ret;
             }
             return ret;
         }

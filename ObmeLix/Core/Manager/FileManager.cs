@@ -154,16 +154,16 @@ namespace ObmeLix.Core.Manager
         /// before the stage is renamed onto MasterPath. If any step fails, the finally block
         /// removes the stage, so no half-restored file is left at MasterPath.
         /// </summary>
-        internal virtual bool RestoreRevFile(BackgroundWorker bgworker, MutexItem item, Revision restorerv, Revision lastrev, out long filesize)
+        internal virtual bool RestoreRevFile(BackgroundWorker bgworker, MutexItem item, Revision restorerev, Revision lastrev, out long filesize)
         {
-            var tmp = restorerv.Path + ".smtmp";
+            var tmp = restorerev.Path + Const.TEMP_FILEEXT;
             try
             {
                 // コピー元に上げるデータのサイズ
-                PathIO.GetFileSize(restorerv.Source.BackupPath, out filesize);
+                PathIO.GetFileSize(restorerev.Source.BackupPath, out filesize);
 
                 // まずはコピー元を tmp ファイルにコピー
-                if (!PathIO.CopyFile(restorerv.Source.BackupPath, tmp, bgworker))
+                if (!PathIO.CopyFile(restorerev.Source.BackupPath, tmp, bgworker))
                     return false;
 
                 // 現在のバージョンが削除や名前の変更でない場合は、現在のファイルを BackupPath に移動
@@ -179,11 +179,11 @@ namespace ObmeLix.Core.Manager
                     return false;
 
                 // 最終更新日時は、復元する履歴の日付に合わせておく
-                if (!PathIO.SetLastWriteTime(tmp, restorerv.Date))
+                if (!PathIO.SetLastWriteTime(tmp, restorerev.Date))
                     return false;
 
                 // tmp ファイルの名前を、MasterPath に変更
-                return PathIO.RenameFile(tmp, restorerv.MasterPath);
+                return PathIO.RenameFile(tmp, restorerev.MasterPath);
             }
             finally
             {

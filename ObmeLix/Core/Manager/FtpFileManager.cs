@@ -157,17 +157,17 @@ namespace ObmeLix.Core.Manager
         /// attribute and timestamp are not adjusted, and the size reported is the revision's
         /// recorded Size.
         /// </summary>
-        internal override bool RestoreRevFile(BackgroundWorker bgworker, MutexItem item, Revision restorerv, Revision lastrev, out long filesize)
+        internal override bool RestoreRevFile(BackgroundWorker bgworker, MutexItem item, Revision restorerev, Revision lastrev, out long filesize)
         {
-            string tmp = item.FTPPath + ".smtmp";
+            string tmp = item.FTPPath + Const.TEMP_FILEEXT;
             try
             {
                 {
                     // コピー元に上げるデータのサイズ
-                    filesize = restorerv.Size;
+                    filesize = restorerev.Size;
 
                     // まずはサーバーに一度リストアするファイルを送信
-                    if (!FTPIO.CopyFile(restorerv.Source.BackupPath, tmp, item.UserName, item.Password, bgworker, ref filesize))
+                    if (!FTPIO.CopyFile(restorerev.Source.BackupPath, tmp, item.UserName, item.Password, bgworker, ref filesize))
                         return false;
 
                     // 現在のバージョンが削除や名前の変更でない場合は、現在のファイルを BackupPath に移動
