@@ -511,7 +511,7 @@ namespace ObmeLix.Tests
             var history = new HistoryManager(typeof(MutexDB));
             Assert.True(history.Load(source.Item.ServerPath));
             Assert.Equal(WatcherChangeTypes.Renamed, history.LastRevision.Type);
-            Assert.Equal(source.DestItem.ServerPath, history.LastRevision.Branchs.Single().Path);
+            Assert.Equal(source.DestItem.ServerPath, history.LastRevision.Branches.Single().Path);
             Assert.Equal(used[0].ServerPath, source.DestItem.UsedItems.Single().ServerPath);
         }
 

@@ -14,7 +14,7 @@ namespace ObmeLix.Core.Manager
     public class Revision
     {
         private readonly long sourceid;
-        private List<HistoryManager> branchs = null;
+        private List<HistoryManager> branches = null;
 
         /// <param name="row">History.RevisionColumns の並び</param>
         internal Revision(HistoryManager owner, object[] row)
@@ -93,15 +93,15 @@ namespace ObmeLix.Core.Manager
         /// <summary>復元したリビジョンの復元元</summary>
         public Revision Source { get { return this.Owner.Items.FirstOrDefault(rev => rev.ID == this.sourceid && rev.ID != 0); } }
 
-        public List<HistoryManager> Branchs
+        public List<HistoryManager> Branches
         {
             get
             {
-                if (this.branchs == null)
+                if (this.branches == null)
                 {
                     using (var db = this.Owner.OpenDB())
                     {
-                        this.branchs = db.GetBranchPaths(this.ID).Select(path =>
+                        this.branches = db.GetBranchPaths(this.ID).Select(path =>
                         {
                             var branch = new HistoryManager(this.Owner.DBClass);
                             branch.Load(path);
@@ -109,7 +109,7 @@ namespace ObmeLix.Core.Manager
                         }).ToList();
                     }
                 }
-                return this.branchs;
+                return this.branches;
             }
         }
 

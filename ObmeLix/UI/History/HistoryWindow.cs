@@ -270,12 +270,12 @@ namespace ObmeLix.UI.History
             for (int i = manager.Items.Count - 1; i >= 0; i--)
             {
                 var rev = manager.Items[i];
-                if (rev.Branchs.Count <= 0)
+                if (rev.Branches.Count <= 0)
                 {
                     continue;
                 }
 
-                foreach (var item in rev.Branchs)
+                foreach (var item in rev.Branches)
                 {
                     if (item.Items.Count <= 0)
                     {

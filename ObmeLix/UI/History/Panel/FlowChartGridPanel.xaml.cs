@@ -101,9 +101,9 @@ namespace ObmeLix.UI.History.Panel
                     restoreLineList.Add(items[i]);
                 }
 
-                if (items[i].Branchs.Count > 0) {
-                    for (int j = 0; j < items[i].Branchs.Count; j++) {
-                        var branchManager = items[i].Branchs[j];
+                if (items[i].Branches.Count > 0) {
+                    for (int j = 0; j < items[i].Branches.Count; j++) {
+                        var branchManager = items[i].Branches[j];
                         if (branchManager.Items.Count > 0) {
                             // Key is the branch's first revision and Value its parent;
                             // CreateHistoryLine reads them in that order.
@@ -131,7 +131,7 @@ namespace ObmeLix.UI.History.Panel
             Revision next = source.Rev.Next;
             do {
                 if (next != null) {
-                    newLineCount += next.Branchs.Count;
+                    newLineCount += next.Branches.Count;
                     next = next.Next;
                 }
             } while (next != null);
@@ -143,7 +143,7 @@ namespace ObmeLix.UI.History.Panel
 
             // Each existing branch takes two columns. Example: source at column 1 with one branch
             // and two branches further down gives 1 + (1 + 2) * 2 = 7.
-            column = column + (source.Rev.Branchs.Count + newLineCount) * PanelCnt;
+            column = column + (source.Rev.Branches.Count + newLineCount) * PanelCnt;
 
             // Extra pair so the grid has room for the columns shifted right.
             this.Add_NewColumn();
