@@ -31,11 +31,11 @@ namespace ObmeLix.Core.Manager
             : this(path, null)
         { }
 
-        /// <param name="flag">True for a folder, false for a file, null to look at the disk.</param>
-        public MutexItem(string path, object flag)
+        /// <param name="isfolder">True for a folder, false for a file, null to look at the disk.</param>
+        public MutexItem(string path, object isfolder)
             : this()
         {
-            this.folder = flag as bool?;
+            this.folder = isfolder as bool?;
             this.root = MutexDirManager.FindRoot(path);
             this.Name = PathIO.GetFileName(path);
             if (this.root == null)
@@ -107,7 +107,7 @@ namespace ObmeLix.Core.Manager
             {
                 if (this.root == null || this.root == this) return null;
                 var parent = PathIO.GetParentPath(this.ServerPath);
-                return PathIO.Equal(parent, this.root.ServerPath) ? (MutexItem)this.root : new MutexItem(parent, true);
+                return PathIO.Equal(parent, this.root.ServerPath) ? this.root : new MutexItem(parent, true);
             }
         }
 

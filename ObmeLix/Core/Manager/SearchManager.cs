@@ -135,13 +135,13 @@ namespace ObmeLix.Core.Manager
                             return false;
                         }
 
-                        foreach (var item2 in conflicts)
+                        foreach (var conflict in conflicts)
                         {
-                            if (string.IsNullOrEmpty(item2))
+                            if (string.IsNullOrEmpty(conflict))
                             {
                                 continue;
                             }
-                            if (!wsdata.RemoveLocalFolders(item2) && Error.HasError)
+                            if (!wsdata.RemoveLocalFolders(conflict) && Error.HasError)
                             {
                                 return false;
                             }
@@ -391,8 +391,7 @@ namespace ObmeLix.Core.Manager
             // このフォルダ、サブフォルダーとOS標準インデックスの追加・除外と競合するか
             conflicts = new string[0];
 
-            var incheck = wsinclist.Any((wsscope) => PathIO.IsSubFolder(wsscope, dirpath));
-            if (incheck)
+            if (wsinclist.Any((wsscope) => PathIO.IsSubFolder(wsscope, dirpath)))
             {
                 return !wsexclist.Any((wsscope) => PathIO.IsSubFolder(wsscope, dirpath));
             }
@@ -413,13 +412,13 @@ namespace ObmeLix.Core.Manager
         /// <summary>
         /// ビルドと同じく、登録フォルダーより下のフォルダー名とファイル名で除外されるファイルは索引しない
         /// </summary>
-        private void Update(string path, bool flag)
+        private void Update(string path, bool force)
         {
             for (var item = path; this.dirmgr.Includes.Any(pair => PathIO.IsSubFolder(pair.Key, item) && !PathIO.Equal(pair.Key, item)); item = PathIO.GetParentPath(item))
             {
                 if (TLSetting.IsExcludeForIndex(item)) return;
             }
-            this.SearchManagerIndex.Update(path, flag);
+            this.SearchManagerIndex.Update(path, force);
         }
 
         /// <summary>

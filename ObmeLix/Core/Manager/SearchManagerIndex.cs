@@ -69,14 +69,14 @@ namespace ObmeLix.Core.Manager
         }
 
         /// <summary>
-        /// flag true indexes the file again even when its last write time is the indexed one.
+        /// force true indexes the file again even when its last write time is the indexed one.
         /// </summary>
-        public void Update(string path, bool flag)
+        public void Update(string path, bool force)
         {
             DateTime date;
             long ticks;
             if (!PathIO.GetLastWriteTime(path, out date)) return;
-            if (!flag && this.cache != null && this.cache.TryGetValue(path, out ticks) && ticks == date.Ticks)
+            if (!force && this.cache != null && this.cache.TryGetValue(path, out ticks) && ticks == date.Ticks)
                 return;
             if (Create(path) && this.cache != null)
                 this.cache[path] = date.Ticks;
