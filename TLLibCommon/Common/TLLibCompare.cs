@@ -78,8 +78,8 @@ namespace ObmeLix.Common
 				{
 					textlist2.AddRange(item.Value.Split(newlines, StringSplitOptions.None));
 				});
-				TLDiffText[] array = CompareLine(textlist.ToArray(), textlist2.ToArray(), Environment.NewLine);
-				return (array == null) ? null : CompareChar(array);
+				TLDiffText[] linediffs = CompareLine(textlist.ToArray(), textlist2.ToArray(), Environment.NewLine);
+				return (linediffs == null) ? null : CompareChar(linediffs);
 			}
 			catch (Exception ex)
 			{
@@ -104,8 +104,8 @@ namespace ObmeLix.Common
 					'\n'
 				};
 				string[] textlist2 = text2.Split(separator);
-				TLDiffText[] array = CompareLine(textlist, textlist2, ('\n').ToString());
-				return (array == null) ? null : CompareChar(array);
+				TLDiffText[] linediffs = CompareLine(textlist, textlist2, ('\n').ToString());
+				return (linediffs == null) ? null : CompareChar(linediffs);
 			}
 			catch (Exception ex)
 			{
@@ -177,91 +177,91 @@ namespace ObmeLix.Common
 		{
 			try
 			{
-				long num = textlist1.Length + 1;
-				long num2 = textlist2.Length + 1;
-				TLDiffText[,] array = new TLDiffText[num2, num];
-				long num3 = 0;
-				while (num3 < array.GetLength(0))
+				long len1 = textlist1.Length + 1;
+				long len2 = textlist2.Length + 1;
+				TLDiffText[,] table = new TLDiffText[len2, len1];
+				long i = 0;
+				while (i < table.GetLength(0))
 				{
-					long num4 = 0;
-					while (num4 < array.GetLength(1))
+					long j = 0;
+					while (j < table.GetLength(1))
 					{
-						array[num3, num4] = new TLDiffText();
-						num4++;
+						table[i, j] = new TLDiffText();
+						j++;
 					}
-					num3++;
+					i++;
 				}
 				// Edges: reaching row n from nothing costs n additions, column n costs n
 				// deletions.
-				for (long num5 = 0; num5 < num2; num5++)
+				for (long row = 0; row < len2; row++)
 				{
-					array[num5, 0].Distance = num5;
-					array[num5, 0].Status = DiffStatus.eAdd;
+					table[row, 0].Distance = row;
+					table[row, 0].Status = DiffStatus.eAdd;
 				}
-				for (long num6 = 0; num6 < num; num6++)
+				for (long col = 0; col < len1; col++)
 				{
-					array[0, num6].Distance = num6;
-					array[0, num6].Status = DiffStatus.eDelete;
+					table[0, col].Distance = col;
+					table[0, col].Status = DiffStatus.eDelete;
 				}
-				for (long num7 = 1; num7 < num; num7++)
+				for (long col = 1; col < len1; col++)
 				{
-					for (long num8 = 1; num8 < num2; num8++)
+					for (long row = 1; row < len2; row++)
 					{
-						long distance = array[num8 - 1, num7].Distance + 1;
-						long distance2 = array[num8, num7 - 1].Distance + 1;
+						long addDistance = table[row - 1, col].Distance + 1;
+						long deleteDistance = table[row, col - 1].Distance + 1;
 						// MaxValue blocks the diagonal step unless the two lines are equal.
-						long value = long.MaxValue;
-						if (textlist1[num7 - 1] == textlist2[num8 - 1])
+						long equalDistance = long.MaxValue;
+						if (textlist1[col - 1] == textlist2[row - 1])
 						{
-							value = array[num8 - 1, num7 - 1].Distance;
+							equalDistance = table[row - 1, col - 1].Distance;
 						}
 						// Ties prefer Add, then Delete, then Equal, which fixes how equal-cost
 						// paths are reported.
-						if (distance <= distance2 && distance <= value)
+						if (addDistance <= deleteDistance && addDistance <= equalDistance)
 						{
-							array[num8, num7].Distance = distance;
-							array[num8, num7].Status = DiffStatus.eAdd;
+							table[row, col].Distance = addDistance;
+							table[row, col].Status = DiffStatus.eAdd;
 						}
-						else if (distance2 <= value)
+						else if (deleteDistance <= equalDistance)
 						{
-							array[num8, num7].Distance = distance2;
-							array[num8, num7].Status = DiffStatus.eDelete;
+							table[row, col].Distance = deleteDistance;
+							table[row, col].Status = DiffStatus.eDelete;
 						}
 						else
 						{
-							array[num8, num7].Distance = value;
-							array[num8, num7].Status = DiffStatus.eEqual;
+							table[row, col].Distance = equalDistance;
+							table[row, col].Status = DiffStatus.eEqual;
 						}
 					}
 				}
-				num2--;
-				num--;
+				len2--;
+				len1--;
 				List<TLDiffText> list = new List<TLDiffText>();
 				// Walks back from the bottom-right corner following each cell's status, so the
 				// list is built in reverse.
-				while (num2 > 0 || num > 0)
+				while (len2 > 0 || len1 > 0)
 				{
-					TLDiffText tLDiffText = new TLDiffText();
-					switch (tLDiffText.Status = array[num2, num].Status)
+					TLDiffText diff = new TLDiffText();
+					switch (diff.Status = table[len2, len1].Status)
 					{
 					case DiffStatus.eAdd:
-						tLDiffText.Text = textlist2[num2 - 1] + newline;
-						num2--;
+						diff.Text = textlist2[len2 - 1] + newline;
+						len2--;
 						break;
 					case DiffStatus.eDelete:
-						tLDiffText.Text = textlist1[num - 1] + newline;
-						num--;
+						diff.Text = textlist1[len1 - 1] + newline;
+						len1--;
 						break;
 					case DiffStatus.eEqual:
-						tLDiffText.Text = textlist2[num2 - 1] + newline;
-						num2--;
-						num--;
+						diff.Text = textlist2[len2 - 1] + newline;
+						len2--;
+						len1--;
 						break;
 					}
-					list.Add(tLDiffText);
+					list.Add(diff);
 				}
 				list.Reverse();
-				array = null;
+				table = null;
 				return list.ToArray();
 			}
 			catch (Exception ex)
@@ -280,25 +280,25 @@ namespace ObmeLix.Common
 			try
 			{
 				List<TLDiffText> list = new List<TLDiffText>();
-				string text = string.Empty;
-				string text2 = string.Empty;
+				string added = string.Empty;
+				string deleted = string.Empty;
 				for (int i = 0; i < linediffs.Length; i++)
 				{
-					TLDiffText tLDiffText = linediffs[i];
-					if (tLDiffText == null)
+					TLDiffText linediff = linediffs[i];
+					if (linediff == null)
 					{
 						continue;
 					}
-					switch (tLDiffText.Status)
+					switch (linediff.Status)
 					{
 					case DiffStatus.eAdd:
-						text += tLDiffText.Text;
+						added += linediff.Text;
 						break;
 					case DiffStatus.eDelete:
-						text2 += tLDiffText.Text;
+						deleted += linediff.Text;
 						break;
 					case DiffStatus.eEqual:
-						list.Add(tLDiffText);
+						list.Add(linediff);
 						continue;
 					}
 					// Keeps accumulating while the next line is also a change; flushes at the last
@@ -307,43 +307,43 @@ namespace ObmeLix.Common
 					{
 						continue;
 					}
-					if (!string.IsNullOrEmpty(text) && string.IsNullOrEmpty(text2))
+					if (!string.IsNullOrEmpty(added) && string.IsNullOrEmpty(deleted))
 					{
-						list.Add(new TLDiffText(DiffStatus.eAdd, text));
-						text = string.Empty;
+						list.Add(new TLDiffText(DiffStatus.eAdd, added));
+						added = string.Empty;
 					}
-					else if (string.IsNullOrEmpty(text) && !string.IsNullOrEmpty(text2))
+					else if (string.IsNullOrEmpty(added) && !string.IsNullOrEmpty(deleted))
 					{
-						list.Add(new TLDiffText(DiffStatus.eDelete, text2));
-						text2 = string.Empty;
+						list.Add(new TLDiffText(DiffStatus.eDelete, deleted));
+						deleted = string.Empty;
 					}
 					else
 					{
 						// When the character table (one cell per pair of characters) would exceed
 						// 1000 x 1000 cells, the block is emitted whole as delete then add.
-						if ((long)text2.Length * text.Length > 1000 * 1000)
+						if ((long)deleted.Length * added.Length > 1000 * 1000)
 						{
-							list.Add(new TLDiffText(DiffStatus.eDelete, text2));
-							list.Add(new TLDiffText(DiffStatus.eAdd, text));
+							list.Add(new TLDiffText(DiffStatus.eDelete, deleted));
+							list.Add(new TLDiffText(DiffStatus.eAdd, added));
 						}
 						else
 						{
 							// Deleted text is passed as the first (old) argument so Delete/Add
 							// keep their meaning at character level.
-							TLDiffText[] array = CompareChar(text2, text);
-							if (array != null)
+							TLDiffText[] chardiffs = CompareChar(deleted, added);
+							if (chardiffs != null)
 							{
-								list.AddRange(array);
+								list.AddRange(chardiffs);
 							}
 							else
 							{
 								// A failed character diff keeps the block whole.
-								list.Add(new TLDiffText(DiffStatus.eDelete, text2));
-								list.Add(new TLDiffText(DiffStatus.eAdd, text));
+								list.Add(new TLDiffText(DiffStatus.eDelete, deleted));
+								list.Add(new TLDiffText(DiffStatus.eAdd, added));
 							}
 						}
-						text2 = string.Empty;
-						text = string.Empty;
+						deleted = string.Empty;
+						added = string.Empty;
 					}
 				}
 				return list.ToArray();
@@ -363,82 +363,82 @@ namespace ObmeLix.Common
 		{
 			try
 			{
-				int num = text1.Length + 1;
-				int num2 = text2.Length + 1;
-				TLDiffText[,] array = new TLDiffText[num2, num];
-				for (int i = 0; i < array.GetLength(0); i++)
+				int len1 = text1.Length + 1;
+				int len2 = text2.Length + 1;
+				TLDiffText[,] table = new TLDiffText[len2, len1];
+				for (int i = 0; i < table.GetLength(0); i++)
 				{
-					long num3 = 0;
-					while (num3 < array.GetLength(1))
+					long j = 0;
+					while (j < table.GetLength(1))
 					{
-						array[i, num3] = new TLDiffText();
-						num3++;
+						table[i, j] = new TLDiffText();
+						j++;
 					}
 				}
-				for (int j = 0; j < num2; j++)
+				for (int row = 0; row < len2; row++)
 				{
-					array[j, 0].Distance = j;
-					array[j, 0].Status = DiffStatus.eAdd;
+					table[row, 0].Distance = row;
+					table[row, 0].Status = DiffStatus.eAdd;
 				}
-				for (int k = 0; k < num; k++)
+				for (int col = 0; col < len1; col++)
 				{
-					array[0, k].Distance = k;
-					array[0, k].Status = DiffStatus.eDelete;
+					table[0, col].Distance = col;
+					table[0, col].Status = DiffStatus.eDelete;
 				}
-				for (int l = 1; l < num; l++)
+				for (int col = 1; col < len1; col++)
 				{
-					for (int m = 1; m < num2; m++)
+					for (int row = 1; row < len2; row++)
 					{
-						long distance = array[m - 1, l].Distance + 1;
-						long distance2 = array[m, l - 1].Distance + 1;
-						long value = long.MaxValue;
-						if (text1[l - 1] == text2[m - 1])
+						long addDistance = table[row - 1, col].Distance + 1;
+						long deleteDistance = table[row, col - 1].Distance + 1;
+						long equalDistance = long.MaxValue;
+						if (text1[col - 1] == text2[row - 1])
 						{
-							value = array[m - 1, l - 1].Distance;
+							equalDistance = table[row - 1, col - 1].Distance;
 						}
-						if (distance <= distance2 && distance <= value)
+						if (addDistance <= deleteDistance && addDistance <= equalDistance)
 						{
-							array[m, l].Distance = distance;
-							array[m, l].Status = DiffStatus.eAdd;
+							table[row, col].Distance = addDistance;
+							table[row, col].Status = DiffStatus.eAdd;
 						}
-						else if (distance2 <= value)
+						else if (deleteDistance <= equalDistance)
 						{
-							array[m, l].Distance = distance2;
-							array[m, l].Status = DiffStatus.eDelete;
+							table[row, col].Distance = deleteDistance;
+							table[row, col].Status = DiffStatus.eDelete;
 						}
 						else
 						{
-							array[m, l].Distance = value;
-							array[m, l].Status = DiffStatus.eEqual;
+							table[row, col].Distance = equalDistance;
+							table[row, col].Status = DiffStatus.eEqual;
 						}
 					}
 				}
-				num2--;
-				num--;
+				len2--;
+				len1--;
 				List<TLDiffText> list = new List<TLDiffText>();
-				while (num2 > 0 || num > 0)
+				while (len2 > 0 || len1 > 0)
 				{
-					TLDiffText tLDiffText = new TLDiffText();
-					switch (tLDiffText.Status = array[num2, num].Status)
+					TLDiffText diff = new TLDiffText();
+					switch (diff.Status = table[len2, len1].Status)
 					{
 					case DiffStatus.eAdd:
-						tLDiffText.Text = text2[num2 - 1].ToString();
-						num2--;
+						diff.Text = text2[len2 - 1].ToString();
+						len2--;
 						break;
 					case DiffStatus.eDelete:
-						tLDiffText.Text = text1[num - 1].ToString();
-						num--;
+						diff.Text = text1[len1 - 1].ToString();
+						len1--;
 						break;
 					case DiffStatus.eEqual:
-						tLDiffText.Text = text2[num2 - 1].ToString();
-						num2--;
-						num--;
+						diff.Text = text2[len2 - 1].ToString();
+						len2--;
+						len1--;
 						break;
 					}
-					list.Add(tLDiffText);
+					list.Add(diff);
 				}
 				list.Reverse();
-				array = null;
+				table = null;
 				return list.ToArray();
 			}
 			catch (Exception ex)
