@@ -17,21 +17,19 @@ namespace ObmeLix.Common
 			{
 				return false;
 			}
-			bool flag = false;
-			WordCondition[] array = conditions;
-			foreach (WordCondition wordCondition in array)
+			bool result = false;
+			foreach (WordCondition wordCondition in conditions)
 			{
-				bool flag2 = false;
+				bool found = false;
 				try
 				{
 					string keyword = wordCondition.Keyword;
-					string[] array2 = strs;
-					foreach (string text in array2)
+					foreach (string text in strs)
 					{
 						// Case-insensitive substring match against any of the strings.
 						if (text.IndexOf(keyword, StringComparison.OrdinalIgnoreCase) >= 0)
 						{
-							flag2 = true;
+							found = true;
 						}
 					}
 				}
@@ -47,18 +45,18 @@ namespace ObmeLix.Common
 					switch (wordCondition.Condition)
 					{
 					case eCondition.eAnd:
-						flag &= flag2;
+						result &= found;
 						break;
 					case eCondition.eOr:
-						flag |= flag2;
+						result |= found;
 						break;
 					default:
-						flag = flag2;
+						result = found;
 						break;
 					}
 				}
 			}
-			return flag;
+			return result;
 		}
 
 		/// <summary>
@@ -76,47 +74,46 @@ namespace ObmeLix.Common
 					' '
 				};
 				List<WordCondition> list = new List<WordCondition>();
-				string[] array = keyword.Split(new string[2]
+				string[] groups = keyword.Split(new string[2]
 				{
 					" | ",
 					"|"
 				}, StringSplitOptions.RemoveEmptyEntries);
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < groups.Length; i++)
 				{
-					string text = array[i].Trim(separator);
+					string group = groups[i].Trim(separator);
 					// Date keywords are normalised to the precision typed, so "2020/1/5 9:30"
 					// becomes "2020/01/05 09:30"; they are never split on spaces.
-					if (isdatetime && DateTime.TryParse(text, out DateTime result))
+					if (isdatetime && DateTime.TryParse(group, out DateTime date))
 					{
-						if (Regex.Match(text, "\\d+?:\\d+?:\\d+?").Success)
+						if (Regex.Match(group, "\\d+?:\\d+?:\\d+?").Success)
 						{
-							text = result.ToString("yyyy/MM/dd HH:mm:ss");
+							group = date.ToString("yyyy/MM/dd HH:mm:ss");
 						}
-						else if (Regex.Match(text, "\\d+?:\\d+?").Success)
+						else if (Regex.Match(group, "\\d+?:\\d+?").Success)
 						{
-							text = result.ToString("yyyy/MM/dd HH:mm");
+							group = date.ToString("yyyy/MM/dd HH:mm");
 						}
-						else if (Regex.Match(text, "\\d+?/\\d+?").Success)
+						else if (Regex.Match(group, "\\d+?/\\d+?").Success)
 						{
-							text = result.ToString("yyyy/MM/dd");
+							group = date.ToString("yyyy/MM/dd");
 						}
-						list.Add(new WordCondition(text, (i == 0) ? eCondition.eStart : eCondition.eOr));
+						list.Add(new WordCondition(group, (i == 0) ? eCondition.eStart : eCondition.eOr));
 						continue;
 					}
-					string[] array2 = text.Split(separator, StringSplitOptions.RemoveEmptyEntries);
-					if (array2.Length > 1)
+					string[] words = group.Split(separator, StringSplitOptions.RemoveEmptyEntries);
+					if (words.Length > 1)
 					{
-						int num = array2.Length;
-						for (int j = 0; j < num; j++)
+						for (int j = 0; j < words.Length; j++)
 						{
 							// The first word of a group starts with OR (or Start for the very
 							// first), later words AND onto it.
-							list.Add(new WordCondition(array2[j], (i == 0 && j == 0) ? eCondition.eStart : ((j == 0) ? eCondition.eOr : eCondition.eAnd)));
+							list.Add(new WordCondition(words[j], (i == 0 && j == 0) ? eCondition.eStart : ((j == 0) ? eCondition.eOr : eCondition.eAnd)));
 						}
 					}
 					else
 					{
-						list.Add(new WordCondition(text, (i == 0) ? eCondition.eStart : eCondition.eOr));
+						list.Add(new WordCondition(group, (i == 0) ? eCondition.eStart : eCondition.eOr));
 					}
 				}
 				keywords = list.ToArray();
