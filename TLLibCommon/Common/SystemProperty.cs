@@ -54,7 +54,7 @@ namespace ObmeLix.Common
         /// </summary>
         static SystemProperty()
         {
-            AllSystemProperies_Initialize();
+            AllSystemProperties_Initialize();
         }
 
         /// <summary>
@@ -68,8 +68,7 @@ namespace ObmeLix.Common
             try
             {        
                 var valueptr = prop.valueData;
-                ushort vt = prop.valueType;
-                switch (vt)
+                switch (prop.valueType)
                 {
                     /* https://msdn.microsoft.com/ja-jp/library/windows/desktop/aa380072(v=vs.85).aspx 
                      */
@@ -79,28 +78,23 @@ namespace ObmeLix.Common
                     case (ushort)VarEnum.VT_BOOL:
                         // VARIANT_BOOL is 16 bits, -1 for true and 0 for false. The low 16 bits
                         // are taken, so any non-zero value counts as true.
-                        Int16 victorv = (Int16)prop.valueData.ToInt32();
-                        bool bvalue = victorv != 0;
-                        return bvalue;
+                        Int16 variantBool = (Int16)prop.valueData.ToInt32();
+                        return variantBool != 0;
                     case (ushort)VarEnum.VT_UI2:
                         // VT_UI2 is widened and boxed as Int64, so callers comparing enum values
                         // for this type get long, not ushort.
-                        Int64 longValue = prop.valueData.ToInt64();
-                        return longValue;
+                        return prop.valueData.ToInt64();
                     case (ushort)VarEnum.VT_LPWSTR:
-                        var svalue = Marshal.PtrToStringUni(valueptr);
-                        return svalue;
+                        return Marshal.PtrToStringUni(valueptr);
                     case (ushort)VarEnum.VT_I4:
                     case (ushort)VarEnum.VT_UI4:
                         // VT_I4 and VT_UI4 both box as Int32, from the low 32 bits of the field. A
                         // VT_UI4 value above Int32.MaxValue comes back negative.
-                        Int32 vint = (Int32)prop.valueData.ToInt64();
-                        return vint;
+                        return (Int32)prop.valueData.ToInt64();
                     case (ushort)VarEnum.VT_R8:
                         // The 8 bytes hold the IEEE bits; in a 32-bit process the high half is in
                         // valueDataExt.
-                        double doubleValue = BitConverter.Int64BitsToDouble(IntPtr.Size == 8 ? prop.valueData.ToInt64() : ((long)prop.valueDataExt << 32) | (uint)prop.valueData.ToInt32());
-                        return doubleValue;
+                        return BitConverter.Int64BitsToDouble(IntPtr.Size == 8 ? prop.valueData.ToInt64() : ((long)prop.valueDataExt << 32) | (uint)prop.valueData.ToInt32());
                     default:
                         break;
                 }
@@ -137,7 +131,7 @@ namespace ObmeLix.Common
         /// Builds a full-text item. The group-by flag goes into the tree-enable flag as in the main
         /// loop. Date display type attaches the relative-date list.
         /// </summary>
-        private static void Init_AllTextSystmeProperty(string name, IPropertyDescription iPropertyDescription)
+        private static void Init_AllTextSystemProperty(string name, IPropertyDescription iPropertyDescription)
         {
             bool isusing = true;
             if (iPropertyDescription.GetTypeFlags(PROPDESC_TYPE_FLAGS.PDTF_MASK_ALL, out var flags) == HRESULT.S_OK)
@@ -166,7 +160,7 @@ namespace ObmeLix.Common
         /// runs from the static constructor, so the first touch of this class does the whole
         /// enumeration.
         /// </summary>
-        public static void AllSystemProperies_Initialize()
+        public static void AllSystemProperties_Initialize()
         {
             try
             {
@@ -181,10 +175,10 @@ namespace ObmeLix.Common
 
                 //Property list  
                 IPropertyDescriptionList iPropertyDescriptionList = null;
-                Guid globuid = new Guid("{1F9FC1D0-C39B-4B26-817F-011967D3440E}"); //IPropertyDescriptionList guid
+                Guid listguid = new Guid("{1F9FC1D0-C39B-4B26-817F-011967D3440E}"); //IPropertyDescriptionList guid
                 // The 0 argument selects the property list to enumerate; the result must be
                 // queried for IPropertyDescriptionList through its IID.
-                ipropsystem.EnumeratePropertyDescriptions(0u, ref globuid, out iPropertyDescriptionList);
+                ipropsystem.EnumeratePropertyDescriptions(0u, ref listguid, out iPropertyDescriptionList);
                 if (iPropertyDescriptionList == null) return;
                 uint count = 0;
                 iPropertyDescriptionList.GetCount(out count);
@@ -206,7 +200,7 @@ namespace ObmeLix.Common
                     // filters below. They go only to fullTextProperties.
                     if (IsFullTextSystemProperty(canonicalname))
                     {
-                        Init_AllTextSystmeProperty(canonicalname, iPropertyDescription);
+                        Init_AllTextSystemProperty(canonicalname, iPropertyDescription);
                         continue;
                     }
                     string displayname = string.Empty;
@@ -243,12 +237,12 @@ namespace ObmeLix.Common
                         if (viewflags.HasFlag(PROPDESC_VIEW_FLAGS.PDVF_HIDDEN))
                             continue;
                     }
-                    if ((iPropertyDescription.GetDisplayType(out PROPDESC_DISPLAYTYPE displaytpye) != HRESULT.S_OK)) continue;
+                    if ((iPropertyDescription.GetDisplayType(out PROPDESC_DISPLAYTYPE displaytype) != HRESULT.S_OK)) continue;
                     // Enumerated properties with at least one entry become enum items: a range
                     // item if an end-range value was found, otherwise a default-value list. An
                     // enum property whose list is empty or failed to load falls through to a plain
                     // item.
-                    if (displaytpye == PROPDESC_DISPLAYTYPE.PDDT_ENUMERATED)
+                    if (displaytype == PROPDESC_DISPLAYTYPE.PDDT_ENUMERATED)
                     {
                         if (GetEnumPropertyList(iPropertyDescription, vtype, out List<KeyValuePair<string, object>> templist, out var maxvalue))
                         {
@@ -262,7 +256,7 @@ namespace ObmeLix.Common
                             }
                         }
                     }
-                    else if (displaytpye == PROPDESC_DISPLAYTYPE.PDDT_DATETIME)
+                    else if (displaytype == PROPDESC_DISPLAYTYPE.PDDT_DATETIME)
                     {
                         var item = new SystemPropertyItem(canonicalname, displayname, vtype, isusing, true);
                         visibleProperties[canonicalname] = item;
@@ -388,7 +382,7 @@ namespace ObmeLix.Common
     /// </summary>
     public class SystemPropertyItem
     {
-        private string _cannonicalname;
+        private string _canonicalname;
         private VarEnum _type;
         private string _displayname;
         private bool _isusing;
@@ -406,7 +400,7 @@ namespace ObmeLix.Common
         }
         public SystemPropertyItem(string canonicalname, string displayname, VarEnum type, bool isEnableTree, bool isDateType=false)
         {
-            _cannonicalname = canonicalname;
+            _canonicalname = canonicalname;
             _displayname = displayname;
             _type = type;
             _isEnableTree = isEnableTree;
@@ -417,13 +411,13 @@ namespace ObmeLix.Common
                 // changing one item's list changes all date items.
                 enumobjectlist = EnumDateItemEx.EnumObjectList;
             }
-            // Format must be computed after _cannonicalname is assigned, because GetFormatType
+            // Format must be computed after _canonicalname is assigned, because GetFormatType
             // checks the name first.
             format = GetFormatType(type);
         }
         public SystemPropertyItem(string canonicalname, string displayname, VarEnum type, bool isEnableTree, List<KeyValuePair<string, object>> list)
         {
-            _cannonicalname = canonicalname;
+            _canonicalname = canonicalname;
             _displayname = displayname;
             _type = type;
             _isEnableTree = isEnableTree;
@@ -433,7 +427,7 @@ namespace ObmeLix.Common
         }
         public SystemPropertyItem(string canonicalname, string displayname, VarEnum type, bool isEnableTree, List<KeyValuePair<string, object>> list, Object maxvalue)
         {
-            _cannonicalname = canonicalname;
+            _canonicalname = canonicalname;
             _displayname = displayname;
             _type = type;
             _isEnableTree = isEnableTree;
@@ -460,8 +454,8 @@ namespace ObmeLix.Common
         /// </summary>
         public string CanonicalName
         {
-            get { return _cannonicalname; }
-            set { _cannonicalname = value; }
+            get { return _canonicalname; }
+            set { _canonicalname = value; }
         }
         /// <summary>
         /// 値型
@@ -498,7 +492,7 @@ namespace ObmeLix.Common
         /// </summary>
         PropertyItemFormat GetFormatType(VarEnum type)
         {
-            if (SystemProperty.IsFullTextSystemProperty(_cannonicalname))
+            if (SystemProperty.IsFullTextSystemProperty(_canonicalname))
                 return PropertyItemFormat.eWordMatch;
             if (type == VarEnum.VT_FILETIME) return PropertyItemFormat.eCalender;
             if (type == VarEnum.VT_UI8 || type == VarEnum.VT_UI4 || type == VarEnum.VT_UI2
@@ -523,9 +517,9 @@ namespace ObmeLix.Common
         const string Year = "今年";
         const string LastYear = "去年";
         public static List<KeyValuePair<string, object>> EnumObjectList = new List<KeyValuePair<string, object>>();
-        public static readonly string[] DispalayList = { Today, Yestaday, Week, LastWeek, Month, LastMonth, Year, LastYear };
+        public static readonly string[] DisplayList = { Today, Yestaday, Week, LastWeek, Month, LastMonth, Year, LastYear };
         /// <summary>
-        /// Kept in the same order as DispalayList and the EnumDateItem values, because both lookups
+        /// Kept in the same order as DisplayList and the EnumDateItem values, because both lookups
         /// turn the array index straight into an EnumDateItem. Reordering any one of them breaks
         /// the mapping.
         /// </summary>
@@ -565,9 +559,9 @@ namespace ObmeLix.Common
         public static bool IsEnumString(string str, out string timestr)
         {
             timestr = string.Empty;
-            for(int i=0; i< DispalayList.Length; ++i)
+            for(int i=0; i< DisplayList.Length; ++i)
             {
-                if(string.Compare(DispalayList[i], str,true) == 0)
+                if(string.Compare(DisplayList[i], str,true) == 0)
                 {
                     EnumDateItem item = (EnumDateItem)i;
                     DateTime? datetime = GetDateTimeValue(item);
@@ -671,13 +665,11 @@ namespace ObmeLix.Common
                     case EnumDateItem.eYestaday:
                         return currenttime.AddDays(-1);
                     case EnumDateItem.eWeek:
-                        var mondays = currenttime.AddDays(0 - (int)currenttime.DayOfWeek);
-                        return mondays;
+                        return currenttime.AddDays(0 - (int)currenttime.DayOfWeek);
                     case EnumDateItem.eLastWeek:
                         // Subtracts the weekday number plus 6. On a Wednesday that is 9 days back,
                         // the Monday of the previous week.
-                        DateTime snedays = currenttime.AddDays(0 - (int)currenttime.DayOfWeek - 6);
-                        return snedays;
+                        return currenttime.AddDays(0 - (int)currenttime.DayOfWeek - 6);
                     case EnumDateItem.eMonth:
                         DateTime firstday = new DateTime(currenttime.Year, currenttime.Month, 1);
                         return firstday;
@@ -685,11 +677,11 @@ namespace ObmeLix.Common
                         firstday = new DateTime(currenttime.Year, currenttime.Month, 1);
                         return firstday.AddMonths(-1);
                     case EnumDateItem.eYear:
-                        DateTime jiday = new DateTime(currenttime.Year, 1, 1);
-                        return jiday;
+                        DateTime yearday = new DateTime(currenttime.Year, 1, 1);
+                        return yearday;
                     case EnumDateItem.eLastYear:
-                        jiday = new DateTime(currenttime.Year, 1, 1);
-                        return jiday.AddYears(-1);
+                        yearday = new DateTime(currenttime.Year, 1, 1);
+                        return yearday.AddYears(-1);
                 }
                 return null;
             }
@@ -715,11 +707,9 @@ namespace ObmeLix.Common
                     case EnumDateItem.eYestaday:
                         return currenttime.AddDays(-1).ToShortDateString();
                     case EnumDateItem.eWeek:
-                        var mondays = currenttime.AddDays(0 - (int)currenttime.DayOfWeek);
-                        return mondays.ToShortDateString();
+                        return currenttime.AddDays(0 - (int)currenttime.DayOfWeek).ToShortDateString();
                     case EnumDateItem.eLastWeek:
-                        var snedays = currenttime.AddDays(0 - (int)currenttime.DayOfWeek - 6);
-                        return snedays.ToShortDateString();
+                        return currenttime.AddDays(0 - (int)currenttime.DayOfWeek - 6).ToShortDateString();
                     case EnumDateItem.eMonth:
                         var firstday = new DateTime(currenttime.Year, currenttime.Month, 1);
                         return firstday.ToShortDateString();
@@ -727,11 +717,11 @@ namespace ObmeLix.Common
                         firstday = new DateTime(currenttime.Year, currenttime.Month, 1);
                         return firstday.AddMonths(-1).ToShortDateString();
                     case EnumDateItem.eYear:
-                        var jiday = new DateTime(currenttime.Year, 1, 1);
-                        return jiday.ToShortDateString();
+                        var yearday = new DateTime(currenttime.Year, 1, 1);
+                        return yearday.ToShortDateString();
                     case EnumDateItem.eLastYear:
-                        jiday = new DateTime(currenttime.Year, 1, 1);
-                        return jiday.AddYears(-1).ToShortDateString();
+                        yearday = new DateTime(currenttime.Year, 1, 1);
+                        return yearday.AddYears(-1).ToShortDateString();
                 }
                 return "";
             }

@@ -122,8 +122,8 @@ namespace ObmeLix.Search.Common
 		protected bool GetRangeTimeFromSearchText(string text, out DateTime start, out DateTime end)
 		{
 			start = end = default(DateTime);
-			for (int i = 0; i < EnumDateItemEx.DispalayList.Length; ++i) {
-				if (string.Compare(EnumDateItemEx.DispalayList[i], text, true) == 0)
+			for (int i = 0; i < EnumDateItemEx.DisplayList.Length; ++i) {
+				if (string.Compare(EnumDateItemEx.DisplayList[i], text, true) == 0)
 					return EnumDateItemEx.GetDateTimeRangeValue((EnumDateItem)i, out start, out end);
 			}
 
