@@ -61,9 +61,9 @@ namespace ObmeLix.Wrapper
 				{
 					if (tlNative != null)
 					{
-						ulong num = 0uL;
-						tlNative.GetMemoryUsage(out num);
-						if (num < 104857600)
+						ulong memoryUsage = 0uL;
+						tlNative.GetMemoryUsage(out memoryUsage);
+						if (memoryUsage < Const.MaxTLNativeMemoryUsage)
 						{
 							return tlNative;
 						}
@@ -179,9 +179,9 @@ namespace ObmeLix.Wrapper
 		{
 			// Materialised once so the same order is sent to the native call and used to pair
 			// names with returned values.
-			string[] properties2 = properties.ToArray();
-			object obj = null;
-			ConcurrentDictionary<string, object> concurrentDictionary = new ConcurrentDictionary<string, object>();
+			string[] names = properties.ToArray();
+			object objvalues = null;
+			ConcurrentDictionary<string, object> result = new ConcurrentDictionary<string, object>();
 			try
 			{
 				lock (lockObj)
@@ -189,7 +189,7 @@ namespace ObmeLix.Wrapper
 					try
 					{
 						ObmeLix.Common.Utility.EnableWindowsErrorReporting(false);
-						ObmeLix.Wrapper.Property.GetTLNative()?.GetSystemPropertiesByName(filepath, false, properties2, out obj);
+						ObmeLix.Wrapper.Property.GetTLNative()?.GetSystemPropertiesByName(filepath, false, names, out objvalues);
 					}
 					finally
 					{
@@ -200,32 +200,32 @@ namespace ObmeLix.Wrapper
 			catch (Exception ex)
 			{
 				Log.WriteLine(ex.ToString());
-				return concurrentDictionary;
+				return result;
 			}
-			string[] array = obj as string[];
-			if (array == null)
+			string[] values = objvalues as string[];
+			if (values == null)
 			{
-				return concurrentDictionary;
+				return result;
 			}
 			// Values are matched to requested names by position, so any length mismatch discards
 			// the whole result.
-			if (properties2.Length != array.Length)
+			if (names.Length != values.Length)
 			{
-				return concurrentDictionary;
+				return result;
 			}
-			for (int i = 0; i < properties2.Length && i < array.Length; i++)
+			for (int i = 0; i < names.Length && i < values.Length; i++)
 			{
-				if (string.IsNullOrEmpty(properties2[i]))
+				if (string.IsNullOrEmpty(names[i]))
 				{
 					continue;
 				}
-				if (string.IsNullOrEmpty(array[i]))
+				if (string.IsNullOrEmpty(values[i]))
 				{
 					continue;
 				}
-				concurrentDictionary[properties2[i]] = array[i];
+				result[names[i]] = values[i];
 			}
-			return concurrentDictionary;
+			return result;
 		}
 
 		/// <summary>

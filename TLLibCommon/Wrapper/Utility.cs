@@ -84,12 +84,12 @@ namespace ObmeLix.Wrapper
 				{
 					return false;
 				}
-				IEnumerable<KeyValuePair<string, string>> enumerable = ObmeLix.Wrapper.Utility.Instance.LoadSWPropDesc(filepath);
-				if (enumerable == null)
+				IEnumerable<KeyValuePair<string, string>> propdescs = ObmeLix.Wrapper.Utility.Instance.LoadSWPropDesc(filepath);
+				if (propdescs == null)
 				{
 					return false;
 				}
-				propitems = enumerable.Select((KeyValuePair<string, string> pair) => new StringPair(pair.Key, pair.Value)).ToArray<StringPair>();
+				propitems = propdescs.Select((KeyValuePair<string, string> pair) => new StringPair(pair.Key, pair.Value)).ToArray<StringPair>();
 				return true;
 			}
 			catch (Exception ex)
