@@ -392,9 +392,9 @@ namespace ObmeLix.Setting
             data.SolidWorksAutoCheckin = false;
 
             // Pixel edge lengths for the three icon sizes, largest first: 256, 96 and 48.
-            data.ExtraLargeIconSize = 256;
-            data.LargeIconSize = 96;
-            data.MediumIconSize = 48;
+            data.ExtraLargeIconSize = Const.ExtraLargeViewSize;
+            data.LargeIconSize = Const.LargeViewSize;
+            data.MediumIconSize = Const.MediumViewSize;
         }
     }
 
@@ -414,22 +414,22 @@ namespace ObmeLix.Setting
             // Add throws on a duplicate key if DictionaryEx behaves like Dictionary, so each
             // position must appear once.
             data.DefalutHeaders.Add(0, new ObmeLix.Common.ColumnHeaderInfo(
-                "System.FileName", 150, 100));
+                "System.FileName", Const.DefaultColumnWidth, Const.DefaultColumnWidthForSW));
 
             data.DefalutHeaders.Add(1, new ObmeLix.Common.ColumnHeaderInfo(
-                "System.DateModified", 150, 100));
+                "System.DateModified", Const.DefaultColumnWidth, Const.DefaultColumnWidthForSW));
 
             data.DefalutHeaders.Add(2, new ObmeLix.Common.ColumnHeaderInfo(
-                "System.Size", 150, 100));
+                "System.Size", Const.DefaultColumnWidth, Const.DefaultColumnWidthForSW));
 
             data.DefalutHeaders.Add(3, new ObmeLix.Common.ColumnHeaderInfo(
-                "Zallevel.SearchManager.MutexUser", 150, 100));
+                "Zallevel.SearchManager.MutexUser", Const.DefaultColumnWidth, Const.DefaultColumnWidthForSW));
 
             data.DefalutHeaders.Add(4, new ObmeLix.Common.ColumnHeaderInfo(
-                "Zallevel.SearchManager.MutexComment", 150, 100));
+                "Zallevel.SearchManager.MutexComment", Const.DefaultColumnWidth, Const.DefaultColumnWidthForSW));
 
             data.DefalutHeaders.Add(5, new ObmeLix.Common.ColumnHeaderInfo(
-                "System.ItemFolderPathDisplay", 150, 100));
+                "System.ItemFolderPathDisplay", Const.DefaultColumnWidth, Const.DefaultColumnWidthForSW));
         }
 
         /// <summary>
@@ -1063,8 +1063,7 @@ namespace ObmeLix.Setting
             }
             set
             {
-                int convertMode = (int)value;
-                Microsoft.Win32.Registry.SetValue("HKEY_CURRENT_USER\\SOFTWARE\\Zallevel\\SearchManager2", "MutexDisplayMode", convertMode.ToString());
+                Microsoft.Win32.Registry.SetValue("HKEY_CURRENT_USER\\SOFTWARE\\Zallevel\\SearchManager2", "MutexDisplayMode", ((int)value).ToString());
             }
         }
 
@@ -1089,8 +1088,7 @@ namespace ObmeLix.Setting
             }
             set
             {
-                int convertMode = (int)value;
-                Microsoft.Win32.Registry.SetValue("HKEY_CURRENT_USER\\SOFTWARE\\Zallevel\\SearchManager2", "MutexSWDisplayMode", convertMode.ToString());
+                Microsoft.Win32.Registry.SetValue("HKEY_CURRENT_USER\\SOFTWARE\\Zallevel\\SearchManager2", "MutexSWDisplayMode", ((int)value).ToString());
             }
         }
     }
