@@ -149,8 +149,7 @@ namespace ObmeLix.Common
             // Normalises the kana spelling to the kanji one in display names.
             displayname = displayname.Replace("すべて","全て");
 
-            SystemPropertyItem Item = new SystemPropertyItem(name, displayname, vtype, isusing, displaytype == PROPDESC_DISPLAYTYPE.PDDT_DATETIME);
-            fullTextProperties[name] = Item;
+            fullTextProperties[name] = new SystemPropertyItem(name, displayname, vtype, isusing, displaytype == PROPDESC_DISPLAYTYPE.PDDT_DATETIME);
         }
 
         /// <summary>
@@ -204,8 +203,7 @@ namespace ObmeLix.Common
                         continue;
                     }
                     string displayname = string.Empty;
-                    HRESULT hresult = iPropertyDescription.GetDisplayName(out displayname);
-                    if (hresult != HRESULT.S_OK) continue;
+                    if (iPropertyDescription.GetDisplayName(out displayname) != HRESULT.S_OK) continue;
                     if (string.IsNullOrEmpty(displayname)) continue;
                     PROPDESC_SEARCHINFO_FLAGS index_type = Utility.GetColumnIndexType(iPropertyDescription);
                     // Properties with only default search info, or that are not stored as index
