@@ -46,8 +46,7 @@ namespace ObmeLix.DocumentManager
             absolutePath = string.Empty;
             var path = new StringBuilder(2048);
             // PathCombine signals failure with a null pointer, not a boolean.
-            var ret = PathCombine(path, basePath, relativePath);
-            var result = ret != IntPtr.Zero;
+            var result = PathCombine(path, basePath, relativePath) != IntPtr.Zero;
             if (result) absolutePath = path.ToString();
             return result;
         }
@@ -252,20 +251,20 @@ namespace ObmeLix.DocumentManager
             try
             {
                 File.Copy(filepath, path, true);
-                List<string> carrledrefpaths = new List<string>();
-                GetReferenceList(path, out carrledrefpaths);
+                List<string> copiedrefpaths = new List<string>();
+                GetReferenceList(path, out copiedrefpaths);
                 // Pairing is by position, so differing counts make the pairs impossible to align.
-                if (refpaths.Count != carrledrefpaths.Count)
+                if (refpaths.Count != copiedrefpaths.Count)
                     return false;
                 for (int i = 0; i < refpaths.Count; i++)
                 {
                     var refpath = refpaths[i];
-                    var carrledrefpath = carrledrefpaths[i];
+                    var copiedrefpath = copiedrefpaths[i];
                     // A pair is kept only when both sides name the same file. For example,
                     // "C:\a\x.sldprt" and "D:\tmp\x.SLDPRT" match, ignoring case.
-                    if (string.Compare(Path.GetFileName(refpath), Path.GetFileName(carrledrefpath), true) != 0)
+                    if (string.Compare(Path.GetFileName(refpath), Path.GetFileName(copiedrefpath), true) != 0)
                         continue;
-                    references.Add(new StringPair(refpath, carrledrefpath));
+                    references.Add(new StringPair(refpath, copiedrefpath));
                 }
                 return true;
             }
@@ -563,14 +562,14 @@ namespace ObmeLix.DocumentManager
                 // yield no references.
                 var doc13 = swdocument as SwDocumentMgr.ISwDMDocument13;
                 if (doc13 == null) return;
-                object filearrayvar;
                 object statusarrayvar;
-                object isvirtualarray;
-                var filearray = doc13.GetAllExternalReferences4(option, out filearrayvar, out statusarrayvar, out isvirtualarray) as Array;
+                object isvirtualarrayvar;
+                object timestamparrayvar;
+                var filearray = doc13.GetAllExternalReferences4(option, out statusarrayvar, out isvirtualarrayvar, out timestamparrayvar) as Array;
                 // The out parameters are, in order, reference status, virtual flags and
                 // timestamps. That is why the first out value is used as the status array.
-                var statusarray = filearrayvar as Array;
-                var isvirtuals = statusarrayvar as Array;
+                var statusarray = statusarrayvar as Array;
+                var isvirtuals = isvirtualarrayvar as Array;
                 if (filearray == null || statusarray == null || isvirtuals == null) return;
                 // The arrays must be parallel; any length mismatch drops all results instead of
                 // misaligning them.
