@@ -8,8 +8,7 @@ namespace ObmeLix.Office
 		{
 			// Extensions are stored trimmed of dots and lower-cased, so ".XLSX" in settings
 			// matches "xlsx" at lookup.
-			string[] arr = this.system.MSOfficeExcelExts.Split(',');
-			foreach (string ext in arr)
+			foreach (string ext in this.system.MSOfficeExcelExts.Split(','))
 			{
 				this.exts.Add(ext.Trim('.').ToLower());
 			}

@@ -6,8 +6,7 @@ namespace ObmeLix.Office
 	{
 		public MSPowerPoint(Setting.UserSettingData user, Setting.SystemSettingData system) : base(user, system)
 		{
-			string[] arr = this.system.MSOfficePowerPointExts.Split(',');
-			foreach (string ext in arr)
+			foreach (string ext in this.system.MSOfficePowerPointExts.Split(','))
 			{
 				this.exts.Add(ext.Trim('.').ToLower());
 			}

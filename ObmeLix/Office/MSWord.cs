@@ -6,8 +6,7 @@ namespace ObmeLix.Office
 	{
 		public MSWord(Setting.UserSettingData user, Setting.SystemSettingData system) : base(user, system)
 		{
-			string[] arr = this.system.MSOfficeWordExts.Split(',');
-			foreach (string ext in arr)
+			foreach (string ext in this.system.MSOfficeWordExts.Split(','))
 			{
 				this.exts.Add(ext.Trim('.').ToLower());
 			}
