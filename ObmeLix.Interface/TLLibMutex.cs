@@ -348,10 +348,9 @@ namespace ObmeLix.Interface
 		/// </summary>
 		public bool GetRootFolders(out string[] names, out string[] servers, out string[] locals)
         {
-            string[] tmp = null;
             locals = null;
-            servers = tmp = tmp;
-            names = tmp;
+            servers = null;
+            names = null;
             try
             {
                 if (TLSetting.Load() == false)

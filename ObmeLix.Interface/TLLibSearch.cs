@@ -90,9 +90,9 @@ namespace ObmeLix.Interface
                         .ToArray();
 					return true;
 				}
-				catch (Exception ex2)
+				catch (Exception ex)
 				{
-					Log.WriteLine(ex2.ToString());
+					Log.WriteLine(ex.ToString());
 					return false;
 				}
 			}
