@@ -49,8 +49,7 @@ namespace TLMain {
                     mw.ShowDialog();
                 } else {
                     try {
-                        Process[] plist = Process.GetProcessesByName("TLMain");
-                        foreach(Process p in plist) {
+                        foreach(Process p in Process.GetProcessesByName("TLMain")) {
                             // The current process also matches the name, so it is skipped to
                             // activate only the other copy.
                             if(!(p.Id == Process.GetCurrentProcess().Id)) {
