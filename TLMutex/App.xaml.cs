@@ -42,27 +42,27 @@ namespace TLMutex
                             // handle; a non-numeric value throws FormatException, which the catch
                             // reports. Args from index 2 onward are the item names, and an empty
                             // array is passed when none are given.
-                            mutex.Show((e.Args.Length > 1) ? new IntPtr(Convert.ToInt64((string)e.Args[1])) : IntPtr.Zero, e.Args.Skip(2).ToArray());
+                            mutex.Show((e.Args.Length > 1) ? new IntPtr(Convert.ToInt64(e.Args[1])) : IntPtr.Zero, e.Args.Skip(2).ToArray());
                             break;
                         case "/Edit":
-                            mutex.Edit((e.Args.Length > 1) ? new IntPtr(Convert.ToInt64((string)e.Args[1])) : IntPtr.Zero, e.Args.Skip(2).ToArray());
+                            mutex.Edit((e.Args.Length > 1) ? new IntPtr(Convert.ToInt64(e.Args[1])) : IntPtr.Zero, e.Args.Skip(2).ToArray());
                             break;
                         case "/Download":
-                            mutex.Download((e.Args.Length > 1) ? new IntPtr(Convert.ToInt64((string)e.Args[1])) : IntPtr.Zero, e.Args.Skip(2).ToArray());
+                            mutex.Download((e.Args.Length > 1) ? new IntPtr(Convert.ToInt64(e.Args[1])) : IntPtr.Zero, e.Args.Skip(2).ToArray());
                             break;
                         case "/Checkout":
-                            mutex.Checkout((e.Args.Length > 1) ? new IntPtr(Convert.ToInt64((string)e.Args[1])) : IntPtr.Zero, e.Args.Skip(2).ToArray());
+                            mutex.Checkout((e.Args.Length > 1) ? new IntPtr(Convert.ToInt64(e.Args[1])) : IntPtr.Zero, e.Args.Skip(2).ToArray());
                             break;
                         case "/Checkin":
-                            mutex.Checkin((e.Args.Length > 1) ? new IntPtr(Convert.ToInt64((string)e.Args[1])) : IntPtr.Zero, e.Args.Skip(2).ToArray());
+                            mutex.Checkin((e.Args.Length > 1) ? new IntPtr(Convert.ToInt64(e.Args[1])) : IntPtr.Zero, e.Args.Skip(2).ToArray());
                             break;
                         case "/Cancel":
-                            mutex.Cancel((e.Args.Length > 1) ? new IntPtr(Convert.ToInt64((string)e.Args[1])) : IntPtr.Zero, e.Args.Skip(2).ToArray());
+                            mutex.Cancel((e.Args.Length > 1) ? new IntPtr(Convert.ToInt64(e.Args[1])) : IntPtr.Zero, e.Args.Skip(2).ToArray());
                             break;
                         case "/History":
                             // History takes a single item rather than an array, so only Args[2] is
                             // used and any further arguments are ignored.
-                            mutex.History((e.Args.Length > 1) ? new IntPtr(Convert.ToInt64((string)e.Args[1])) : IntPtr.Zero, (e.Args.Length > 2) ? e.Args[2] : string.Empty);
+                            mutex.History((e.Args.Length > 1) ? new IntPtr(Convert.ToInt64(e.Args[1])) : IntPtr.Zero, (e.Args.Length > 2) ? e.Args[2] : string.Empty);
                             break;
                         default:
                             // An unrecognised first argument is treated as an item name and shown
