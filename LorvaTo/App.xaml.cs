@@ -43,7 +43,7 @@ namespace LorvaTo
 
                 // Parsing and settings are checked before any window exists; on either failure the
                 // finally block still calls Shutdown, so the process exits with code 100.
-                if (!this.GetCommndArgs(e.Args, out type, out hwnd, out filedirs)) return;
+                if (!this.GetCommandArgs(e.Args, out type, out hwnd, out filedirs)) return;
                 if (!TLSetting.Load())
                 {
                     Error.Show(null);
@@ -122,7 +122,7 @@ namespace LorvaTo
         private void Application_Exit(object sender, ExitEventArgs e)
         {
             // app close with return value
-            e.ApplicationExitCode = this.dialogResult ? 0 : 100;
+            e.ApplicationExitCode = this.dialogResult ? Const.EXTERN_TRUE : Const.EXTERN_FALSE;
         }
 
 
@@ -191,7 +191,7 @@ namespace LorvaTo
 
                 // Re-open Drawings
                 reopens = new List<string>(reopens.Select(path => new MutexItem(path, false).LocalPath));
-                swmanager.OpenDoucument(hwnd, reopens.Distinct().ToArray(), CommandArgType.eDownload);
+                swmanager.OpenDocument(hwnd, reopens.Distinct().ToArray(), CommandArgType.eDownload);
 
                 return this.dialogResult;
             }
@@ -263,7 +263,7 @@ namespace LorvaTo
 
                 // Re-open Drawings
                 reopens = new List<string>(reopens.Select(path => new MutexItem(path, false).LocalPath));
-                swmanager.OpenDoucument(hwnd, reopens.Distinct().ToArray(), CommandArgType.eCheckout);
+                swmanager.OpenDocument(hwnd, reopens.Distinct().ToArray(), CommandArgType.eCheckout);
 
                 return this.dialogResult;
             }
@@ -306,7 +306,7 @@ namespace LorvaTo
                 var reopens = closeitems.Where(item => opends.Any(path => item.EqualPath(path))).Select(item => item.LocalPath).ToArray();
 
                 // Re-open Drawings
-                swmanager.OpenDoucument(hwnd, reopens, CommandArgType.eCheckin);
+                swmanager.OpenDocument(hwnd, reopens, CommandArgType.eCheckin);
 
                 return this.dialogResult;
             }
@@ -418,7 +418,7 @@ namespace LorvaTo
             { Utility.ActiveWindow(hwnd); }
         }
 
-        private bool GetCommndArgs(string[] args, out CommandArgType type, out IntPtr hwnd, out string[] filedirs)
+        private bool GetCommandArgs(string[] args, out CommandArgType type, out IntPtr hwnd, out string[] filedirs)
         {
             type = CommandArgType.eNone;
             hwnd = IntPtr.Zero;
@@ -427,9 +427,8 @@ namespace LorvaTo
             // At least three arguments are required: the command switch, the window handle and one
             // or more paths. A call such as "/History 1234" with no path is rejected here.
             if (args.Length <= 2) return false;
-            string arg = args[0];
 
-            switch (arg)
+            switch (args[0])
             {
                 case "/Checkout":
                     type = CommandArgType.eCheckout;

@@ -61,7 +61,7 @@ namespace ObmeLix.Core.Manager
         /// <summary>
         /// ファイルを開く
         /// </summary>
-        public bool OpenDoucument(IntPtr hwnd, string[] filepaths, App.CommandArgType cmdarg)
+        public bool OpenDocument(IntPtr hwnd, string[] filepaths, App.CommandArgType cmdarg)
         {
             // Returns false when no session is attached; exceptions from the SolidWorks calls are
             // logged and shown, and also give false.
@@ -215,10 +215,9 @@ namespace ObmeLix.Core.Manager
             get
             {
                 var opendDocs = new List<ModelDoc2>();
-                var result = GetOpendDocuments(ref opendDocs);
                 // An empty sequence means either nothing is open or the enumeration failed;
                 // callers cannot tell which.
-                if (result == false) yield break;
+                if (GetOpendDocuments(ref opendDocs) == false) yield break;
 
                 foreach (var doc in opendDocs)
                 {
@@ -230,7 +229,7 @@ namespace ObmeLix.Core.Manager
         /// <summary>
         /// Swで開いているドキュメントを返す
         /// </summary>
-        private bool GetOpendDocuments(ref List<ModelDoc2> docments)
+        private bool GetOpendDocuments(ref List<ModelDoc2> documents)
         {
             if (swApp == null) return false;
 
@@ -262,7 +261,7 @@ namespace ObmeLix.Core.Manager
                     }
                 } while (doc != null);
 
-                docments = lst;
+                documents = lst;
                 return true;
             }
             catch (Exception ex)
@@ -438,14 +437,14 @@ namespace ObmeLix.Core.Manager
                 // Runs even after an early return or an exception: waits up to 30 one-second polls
                 // per path for the lock to clear, so a file this call closed is normally released
                 // before the caller overwrites it.
-                foreach (var high in closeFiles)
+                foreach (var closeFile in closeFiles)
                 {
-                    if (PathIO.IsFileLocked(high, false))
+                    if (PathIO.IsFileLocked(closeFile, false))
                     {
                         for (int i = 0; i < 30; i++)
                         {
                             Utility.Sleep(1000);
-                            if (!PathIO.IsFileLocked(high, false))
+                            if (!PathIO.IsFileLocked(closeFile, false))
                             {
                                 break;
                             }
