@@ -134,7 +134,7 @@ namespace ObmeLix.Core.Manager
                             }
 
                             pSpec.Silent = false;
-                            var doc = (ModelDoc2)swApp.OpenDoc7(pSpec);
+                            var doc = swApp.OpenDoc7(pSpec);
 
                             if (doc == null) { ObmeLix.Common.Message.ShowError(hwnd, $"ファイルの表示に失敗しました。。\n{filepath}"); continue; }
 
