@@ -368,7 +368,7 @@ namespace ObmeLix.Search.Data
         /// コンストラクタ
         /// </summary>
         /// <param name="query"></param>
-        public PersistedQuery(Query query, MSFildeType type, DataConditions data)
+        public PersistedQuery(Query query, MSFileType type, DataConditions data)
         {
             this.query = query;
             this.filetyp = type;
@@ -388,7 +388,7 @@ namespace ObmeLix.Search.Data
         public string Version = "1.0";
 
         [System.Xml.Serialization.XmlElement("msfiletype")]
-        public MSFildeType filetyp = MSFildeType.eMSFile;
+        public MSFileType filetyp = MSFileType.eMSFile;
 
         [System.Xml.Serialization.XmlElement("ConditionData")]
         public DataConditions ConditionData

@@ -6,7 +6,7 @@ namespace ObmeLix.Search.Data
     /// <summary>
     /// XML holds these XmlEnum strings, so member names can change freely.
     /// </summary>
-    public enum MSFildeType
+    public enum MSFileType
     {
         [XmlEnum("MSFile")]
         eMSFile,
