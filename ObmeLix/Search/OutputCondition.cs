@@ -15,7 +15,7 @@ namespace ObmeLix.Search
 		private string propname = null;
 		private SearchFilter filter = SearchFilter.eNone;
 		private string searchtext = null;
-		private string propretytype = null;
+		private string propertytype = null;
 		private string valuetype = null;
 		/// <summary>
 		/// Root of the XML form of a search condition. A leaf carries property, operator and value;
@@ -33,7 +33,7 @@ namespace ObmeLix.Search
 			propname = data.propname;
 			filter = data.filter;
 			searchtext = data.searchtext;
-			propretytype = data.propretytype;
+			propertytype = data.propertytype;
 			valuetype = data.valuetype;
 			// Deep copy: each child is copied recursively, so editing the copy leaves the source
 			// tree unchanged.
@@ -45,7 +45,7 @@ namespace ObmeLix.Search
 			this.type = type;
 			this.propname = propname;
 			this.filter = filter;
-			propretytype = propType;
+			propertytype = propType;
 			valuetype = valueType;
 			this.searchtext = searchtext;
 		}
@@ -81,8 +81,8 @@ namespace ObmeLix.Search
 		[XmlAttribute("propertyType")]
 		public string PropertyType
 		{
-			get { return propretytype; }
-			set { propretytype = value; }
+			get { return propertytype; }
+			set { propertytype = value; }
 		}
 
 		[XmlAttribute("valuetype")]
@@ -101,7 +101,7 @@ namespace ObmeLix.Search
 
 		/// <summary>子条件が無い場合は出力しない</summary>
 		[XmlElement("condition")]
-		public List<OutputCondition> Chidren
+		public List<OutputCondition> Children
 		{
 			get
 			{

@@ -23,7 +23,7 @@ namespace ObmeLix.Search.Common
         /// "CabinetWClass") whose current folder resolves to a non-empty path; returns false when
         /// none is found.
         /// </summary>
-        public static bool ForgroundExplorer(out IntPtr exhwnd, out string dir)
+        public static bool ForegroundExplorer(out IntPtr exhwnd, out string dir)
         {
             IntPtr exptr = IntPtr.Zero;
             string currentpath = string.Empty;
@@ -71,7 +71,7 @@ namespace ObmeLix.Search.Common
         }
         /// <summary>
         /// Returns the first Explorer window found regardless of what it shows; unlike
-        /// ForgroundExplorer it does not require a readable folder path.
+        /// ForegroundExplorer it does not require a readable folder path.
         /// </summary>
         public static bool GetEnumExplorerHwnd(out IntPtr ptr)
         {
@@ -209,15 +209,15 @@ namespace ObmeLix.Search.Common
         /// Makes sure an Explorer window exists, opening one at dir, or at C:\ when dir is empty or
         /// missing, when none is open.
         /// </summary>
-        public static bool GetCurrentExplorerHwnd(string dir, out IntPtr exhundle, out string message)
+        public static bool GetCurrentExplorerHwnd(string dir, out IntPtr exhandle, out string message)
         {
             message = string.Empty;
 
-            exhundle = IntPtr.Zero;
+            exhandle = IntPtr.Zero;
 
             try
             {
-                if (!GetEnumExplorerHwnd(out exhundle))
+                if (!GetEnumExplorerHwnd(out exhandle))
                 {
                     if (string.IsNullOrEmpty(dir) || !PathIO.ExistsFolder(dir))
                     {
@@ -230,7 +230,7 @@ namespace ObmeLix.Search.Common
                         // searching again; if it is slower, the method returns false.
                         Thread.Sleep(1000);
 
-                        if (!GetEnumExplorerHwnd(out exhundle))
+                        if (!GetEnumExplorerHwnd(out exhandle))
                         {
                             return false;
                         }

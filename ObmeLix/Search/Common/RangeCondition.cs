@@ -76,7 +76,7 @@ namespace ObmeLix.Search.Common
 			this.type = type;
 		}
 
-		public override MSResultType MsReusltType
+		public override MSResultType MsResultType
 		{
 			get { return this.type; }
 		}
@@ -194,7 +194,7 @@ namespace ObmeLix.Search.Common
 		//自前DBで利用する検索クエリーを取得
 		public override string GetOwnSearchQuery(bool logical, ref Dictionary<string, string> props)
 		{
-			SystemPropertyItem item = RegistedProperties.GetProperty(Property);
+			SystemPropertyItem item = RegisteredProperties.GetProperty(Property);
 			if (item == null) {
 				return string.Empty;
 			}
@@ -349,7 +349,7 @@ namespace ObmeLix.Search.Common
 		//自前DBで利用する検索クエリーを取得
 		public string GetOwnSearchQuery(string overquery, ref Dictionary<string, string> leftJoins, ref Dictionary<string, string> props)
 		{
-			SystemPropertyItem item = RegistedProperties.GetProperty(Property);
+			SystemPropertyItem item = RegisteredProperties.GetProperty(Property);
 			if (item == null) {
 				return string.Empty;
 			}
@@ -407,7 +407,7 @@ namespace ObmeLix.Search.Common
 			// Only year and month grouping add a range; property grouping goes straight to the
 			// value list.
 			if (GroupType == eGroupType.eYear || GroupType == eGroupType.eMonth) {
-				SystemPropertyItem item = RegistedProperties.GetProperty(Property);
+				SystemPropertyItem item = RegisteredProperties.GetProperty(Property);
 				if (item == null) {
 					return string.Empty;
 				}

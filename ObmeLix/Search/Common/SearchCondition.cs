@@ -40,7 +40,7 @@ namespace ObmeLix.Search.Common
 			get { return this.Format == PropertyItemFormat.eCalender; }
 		}
 
-		public virtual MSResultType MsReusltType
+		public virtual MSResultType MsResultType
 		{
 			get { return MSResultType.eNormal; }
 		}
@@ -145,7 +145,7 @@ namespace ObmeLix.Search.Common
 		/// The properties a condition can search: those of the property system, and those the own
 		/// index holds a table for.
 		/// </summary>
-		protected static class RegistedProperties
+		protected static class RegisteredProperties
 		{
 			public static SystemPropertyItem GetProperty(string name)
 			{

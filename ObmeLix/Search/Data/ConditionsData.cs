@@ -51,7 +51,7 @@ namespace ObmeLix.Search.Data
         /// the Name and IsSaved fields are ignored. The same items in a different order count as
         /// different.
         /// </summary>
-        public bool EqalConditions(ConditionsData data)
+        public bool EqualConditions(ConditionsData data)
         {
             if (this.PathList.Count != data.PathList.Count)
                 return false;
@@ -305,7 +305,7 @@ namespace ObmeLix.Search.Data
         /// </summary>
         public MSFileData()
         {
-            this.persitquery = new PersistedQuery();
+            this.persistquery = new PersistedQuery();
         }
 
         /// <summary>
@@ -314,15 +314,15 @@ namespace ObmeLix.Search.Data
         /// <param name="query"></param>
         public MSFileData(PersistedQuery query)
         {
-            this.persitquery = query;
+            this.persistquery = query;
         }
 
         public ConditionsData GetConditionsData()
         {
-            if (this.persitquery == null || this.persitquery.ConditionData == null)
+            if (this.persistquery == null || this.persistquery.ConditionData == null)
                 return null;
 
-            return this.persitquery.ConditionData.UIData;
+            return this.persistquery.ConditionData.UIData;
         }
 
         public List<ConditionItem> GetConditionItems()
@@ -346,7 +346,7 @@ namespace ObmeLix.Search.Data
         /// <summary>
         /// Msファイルのクエリ情報
         /// </summary>
-        public PersistedQuery persitquery = null;
+        public PersistedQuery persistquery = null;
     }
 
     /// <summary>
@@ -371,7 +371,7 @@ namespace ObmeLix.Search.Data
         public PersistedQuery(Query query, MSFileType type, DataConditions data)
         {
             this.query = query;
-            this.filetyp = type;
+            this.filetype = type;
             this.ConditionData = data;
         }
 
@@ -388,7 +388,7 @@ namespace ObmeLix.Search.Data
         public string Version = "1.0";
 
         [System.Xml.Serialization.XmlElement("msfiletype")]
-        public MSFileType filetyp = MSFileType.eMSFile;
+        public MSFileType filetype = MSFileType.eMSFile;
 
         [System.Xml.Serialization.XmlElement("ConditionData")]
         public DataConditions ConditionData
@@ -438,9 +438,9 @@ namespace ObmeLix.Search.Data
         public SortItem()
         {
         }
-        public SortItem(string properyname, bool descending)
+        public SortItem(string propertyname, bool descending)
         {
-            this.ViewFiled = properyname;
+            this.ViewFiled = propertyname;
             if (descending)
                 this.Direction = "descending";
             else
@@ -464,9 +464,9 @@ namespace ObmeLix.Search.Data
         public ViewColum()
         {
         }
-        public ViewColum(string properyname)
+        public ViewColum(string propertyname)
         {
-            this.VeiwFiled = properyname;
+            this.VeiwFiled = propertyname;
         }
     }
 
