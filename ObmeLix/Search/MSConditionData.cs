@@ -34,11 +34,9 @@ namespace ObmeLix.Search
 			switch (item.Property.PropEnumType)
 			{
 				case ObmeLix.Common.PropertyEnumType.eDateType:
-					ObmeLix.Common.EnumDateItem dateItem = (ObmeLix.Common.EnumDateItem)value;
-					return new DateEnumConditionData(item.Property, item.filter, dateItem);
+					return new DateEnumConditionData(item.Property, item.filter, (ObmeLix.Common.EnumDateItem)value);
 				case ObmeLix.Common.PropertyEnumType.eRangeType:
-					int range = (int)value;
-					return new RangeConditionData(item.Property, item.filter, range, false);
+					return new RangeConditionData(item.Property, item.filter, (int)value, false);
 				case ObmeLix.Common.PropertyEnumType.eDefalutType:
 					if (value.GetType() == typeof(bool))
 					{
@@ -146,8 +144,7 @@ namespace ObmeLix.Search
 			List<OutputCondition> conditions = new List<OutputCondition>();
 			foreach (MSConditionData child in children)
 			{
-				OutputCondition output = child.GetOutputCondition();
-				conditions.Add(output);
+				conditions.Add(child.GetOutputCondition());
 			}
 			return new OutputCondition(Type, conditions);
 		}
@@ -184,8 +181,7 @@ namespace ObmeLix.Search
 			List<OutputCondition> conditions = new List<OutputCondition>();
 			foreach (MSConditionData child in children)
 			{
-				OutputCondition output = child.GetOutputCondition();
-				conditions.Add(output);
+				conditions.Add(child.GetOutputCondition());
 			}
 			return new OutputCondition(Type, conditions);
 		}

@@ -594,10 +594,8 @@ namespace ObmeLix.Search.Data
             }
             set
             {
-                var fPath = value;    
-
                 //フォルダパスに変換して
-                if (!PathIO.ConvertFromMSFileScopePathToDir(fPath, out var path))
+                if (!PathIO.ConvertFromMSFileScopePathToDir(value, out var path))
                 {
                     path = string.Empty;
                 }

@@ -57,7 +57,7 @@ namespace ObmeLix.UI.Directory
         /// </summary>
         public bool Save()
         {
-            return ((DataContext as ManagementViewModel) is ManagementViewModel mgrview) ? mgrview.Save() : false;
+            return (DataContext is ManagementViewModel mgrview) ? mgrview.Save() : false;
         }
 
         public bool Expand(string dirpath) { return Expand(TreeView, dirpath); }
