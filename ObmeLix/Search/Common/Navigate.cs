@@ -35,8 +35,8 @@ namespace ObmeLix.Search.Common
                            StringBuilder sb = new StringBuilder(256);
                            Native.GetClassName(hExplorerWnd, sb, sb.Capacity);
 
-                           StringBuilder tt = new StringBuilder(256);
-                           Native.GetWindowText(hExplorerWnd, tt, tt.Capacity);
+                           StringBuilder title = new StringBuilder(256);
+                           Native.GetWindowText(hExplorerWnd, title, title.Capacity);
 
                            // Only top-level Explorer folder windows have this class; other windows
                            // are skipped by returning true so enumeration continues.
@@ -85,8 +85,8 @@ namespace ObmeLix.Search.Common
                        StringBuilder sb = new StringBuilder(256);
                        Native.GetClassName(hExplorerWnd, sb, sb.Capacity);
 
-                       StringBuilder tt = new StringBuilder(256);
-                       Native.GetWindowText(hExplorerWnd, tt, tt.Capacity);
+                       StringBuilder title = new StringBuilder(256);
+                       Native.GetWindowText(hExplorerWnd, title, title.Capacity);
 
                        if (sb.ToString() != "CabinetWClass")
                            return true;
@@ -165,8 +165,8 @@ namespace ObmeLix.Search.Common
                             StringBuilder sb = new StringBuilder(256);
                             Native.GetClassName(hExplorerWnd, sb, sb.Capacity);
 
-                            StringBuilder tt = new StringBuilder(256);
-                            Native.GetWindowText(hExplorerWnd, tt, tt.Capacity);
+                            StringBuilder title = new StringBuilder(256);
+                            Native.GetWindowText(hExplorerWnd, title, title.Capacity);
 
                             if (sb.ToString() != "CabinetWClass")
                                 return true;

@@ -70,28 +70,28 @@ namespace ObmeLix.UI.Test
                     Error.Init();
                     Log.WriteLine2(string.Format("開始({0:#,0}) ({1}) : {2}", count++, DateTime.Now, path));
 
-                    string res1 = string.Empty;
+                    string result = string.Empty;
                     if (ObmeLix.Core.Manager.SearchManagerIndex.Create(path))
                     {
-                        res1 = string.Format("成功({0:#,0}) : {1}", count++, path);
+                        result = string.Format("成功({0:#,0}) : {1}", count++, path);
                     }
                     else
                     {
-                        res1 = string.Format("失敗({0:#,0}) : {1}", count++, path);
+                        result = string.Format("失敗({0:#,0}) : {1}", count++, path);
                     }
                     if (istext)
                     {
-                        string it = ObmeLix.Core.Manager.SearchManagerIndex.IndexText;
-                        res1 += string.Format("インデックステキスト({0:#,0}) : {1}", it.Length, it);
+                        string indexText = ObmeLix.Core.Manager.SearchManagerIndex.IndexText;
+                        result += string.Format("インデックステキスト({0:#,0}) : {1}", indexText.Length, indexText);
                     }
-                    string res2 = Error.GetMessageText(true);
-                    if (!string.IsNullOrEmpty(res2))
+                    string errorText = Error.GetMessageText(true);
+                    if (!string.IsNullOrEmpty(errorText))
                     {
-                        res1 += "エラーメッセージ : " + res2;
+                        result += "エラーメッセージ : " + errorText;
                     }
-                    bgworker.ReportProgress(0, res1);
+                    bgworker.ReportProgress(0, result);
 
-                    Log.WriteLine2(res1);
+                    Log.WriteLine2(result);
                 }
             }
             catch (Exception ex)
@@ -127,33 +127,33 @@ namespace ObmeLix.UI.Test
                     // uses two numbers.
                     Log.WriteLine2(string.Format("開始({0:#,0}) ({1}) : {2}", count++, DateTime.Now, path));
 
-                    string res1 = string.Empty;
+                    string result = string.Empty;
                     if (ObmeLix.Core.Manager.SearchManagerIndex.Create(path))
                     {
-                        res1 = string.Format("成功({0:#,0}) : {1}", count++, path);
+                        result = string.Format("成功({0:#,0}) : {1}", count++, path);
                     }
                     else
                     {
-                        res1 = string.Format("失敗({0:#,0}) : {1}", count++, path);
+                        result = string.Format("失敗({0:#,0}) : {1}", count++, path);
                     }
                     // Progress is reported before the index text and error text are appended, so
                     // the window shows only success or failure. The log line gets the full text.
-                    bgworker.ReportProgress(0, res1);
+                    bgworker.ReportProgress(0, result);
 
                     Utility.Sleep(1);
 
                     if (istext)
                     {
-                        string it = ObmeLix.Core.Manager.SearchManagerIndex.IndexText;
-                        res1 += string.Format("インデックステキスト({0:#,0}) : {1}", it.Length, it);
+                        string indexText = ObmeLix.Core.Manager.SearchManagerIndex.IndexText;
+                        result += string.Format("インデックステキスト({0:#,0}) : {1}", indexText.Length, indexText);
                     }
-                    string res2 = Error.GetMessageText(true);
-                    if (!string.IsNullOrEmpty(res2))
+                    string errorText = Error.GetMessageText(true);
+                    if (!string.IsNullOrEmpty(errorText))
                     {
-                        res1 += "エラーメッセージ : " + res2;
+                        result += "エラーメッセージ : " + errorText;
                     }
 
-                    Log.WriteLine2(res1);
+                    Log.WriteLine2(result);
                 }
             }
 
