@@ -359,7 +359,7 @@ namespace CodePlex.VirtualizingWrapPanel
                 var containerSize = ContainerSizeForIndex (i);
                 // This first wrap test uses an estimated size (the cached layout, the element's
                 // explicit size or the previous size) only to place the rectangle for the
-                // visibility test. The wrap is tested again at line 356 once the real size is
+                // visibility test. The wrap is tested again below once the real size is
                 // known.
                 var newline = horizontal
                     ? cursize.Width + containerSize.Width > availableSize.Width
