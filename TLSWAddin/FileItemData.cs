@@ -94,7 +94,7 @@ namespace TLSWAddin
         public bool GetPropertyValue(string[] names, bool refresh)
         {
             if (propValues != null && !refresh) return true;
-            // Like DateModefied, the share copy is read while it is the newer one or is checked
+            // Like DateModified, the share copy is read while it is the newer one or is checked
             // out by another user, and whenever there is no working copy.
             string path = OverlayIconType == OverlayType.eRefresh || OverlayIconType == OverlayType.eOtherCheckout || !PathIO.ExistsFile(LocalPath)
                 ? ServerPath : LocalPath;
@@ -110,7 +110,7 @@ namespace TLSWAddin
         public string GetPropValue(string canonicalName)
         {
             if (string.Equals(canonicalName, "System.FileName", StringComparison.OrdinalIgnoreCase)) return Name;
-            if (string.Equals(canonicalName, "System.DateModified", StringComparison.OrdinalIgnoreCase)) return DateModefiedToString;
+            if (string.Equals(canonicalName, "System.DateModified", StringComparison.OrdinalIgnoreCase)) return DateModifiedToString;
             if (string.Equals(canonicalName, "Zallevel.SearchManager.MutexUser", StringComparison.OrdinalIgnoreCase)) return CheckoutUserName ?? string.Empty;
             object value = null;
             if (propValues == null || string.IsNullOrEmpty(canonicalName) || !propValues.TryGetValue(canonicalName, out value)) return string.Empty;

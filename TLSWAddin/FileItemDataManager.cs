@@ -24,7 +24,7 @@ namespace TLSWAddin
         /// </summary>
         /// <param name="key">ファイルのパス</param>
         /// <returns>ファイル情報</returns>
-        public FileItemData FindCachFile(string key)
+        public FileItemData FindCacheFile(string key)
         {
             // Returns null for a path that was never cached.
             if (fileItemDataList.ContainsKey(key)) return fileItemDataList[key];
@@ -35,20 +35,20 @@ namespace TLSWAddin
         /// </summary>
         /// <param name="data">ファイル情報</param>
         /// <param name="key">ファイルのパス</param>
-        /// <param name="localDir">ローカルのパス</param>
+        /// <param name="localPath">ローカルのパス</param>
         /// <param name="modified">更新日時</param>
         /// <param name="users">チェックアウトユーザー</param>
         /// <param name="size">サイズ</param>
         /// <param name="mode">描画サイズ</param>
         /// <returns></returns>
-        private FileItemData ForceUpdateFileData(FileItemData data, string key, string localDir, string modified, string users, long size, DisplayMode mode)
+        private FileItemData ForceUpdateFileData(FileItemData data, string key, string localPath, string modified, string users, long size, DisplayMode mode)
         {
-            // If the local file is missing, LocalDateModefied and LocalSize keep their previous
+            // If the local file is missing, LocalDateModified and LocalSize keep their previous
             // values.
-            bool isExistLocal = PathIO.ExistsFile(localDir);
+            bool isExistLocal = PathIO.ExistsFile(localPath);
             FileItemData fd = data;
             fd.ServerPath = key;
-            fd.LocalPath = localDir;
+            fd.LocalPath = localPath;
             fd.CheckoutUserName = users;
             // An unparsable server date returns null, but the path and user fields above have
             // already been written to the cached object.
@@ -57,16 +57,16 @@ namespace TLSWAddin
                 return null;
             }
 
-            fd.RevisionDateModefied = result;
+            fd.RevisionDateModified = result;
             DateTime dateTime = default(DateTime);
-            if (isExistLocal && PathIO.GetLastWriteTime(localDir, out dateTime))
+            if (isExistLocal && PathIO.GetLastWriteTime(localPath, out dateTime))
             {
-                fd.LocalDateModefied = dateTime;
+                fd.LocalDateModified = dateTime;
             }
 
             fd.ServerSize = size;
             long localSize = 0;
-            if (isExistLocal && PathIO.GetFileSize(localDir, out localSize))
+            if (isExistLocal && PathIO.GetFileSize(localPath, out localSize))
             {
                 fd.LocalSize = localSize;
             }
@@ -96,15 +96,15 @@ namespace TLSWAddin
         /// キャッシュ済みのファイルを更新する
         /// </summary>
         /// <param name="key">ファイルのパス</param>
-        /// <param name="localdir">ローカルのパス</param>
+        /// <param name="localPath">ローカルのパス</param>
         /// <param name="modified">更新日時</param>
         /// <param name="users">チェックアウトユーザー</param>
         /// <param name="size">サイズ</param>
         /// <param name="mode">描画サイズ</param>
-        /// <param name="forceUpdata">強制更新の有効化</param>
+        /// <param name="forceUpdate">強制更新の有効化</param>
         /// <param name="needUIUpdate">UI更新が必要か</param>
         /// <returns></returns>
-        public FileItemData UpdateFileData(string key, string localdir, string modified, string users, long size, DisplayMode mode, bool forceUpdata, out bool needUIUpdate)
+        public FileItemData UpdateFileData(string key, string localPath, string modified, string users, long size, DisplayMode mode, bool forceUpdate, out bool needUIUpdate)
         {
             // Stays true except on the unchanged-entry path and the unparsable-date path.
             needUIUpdate = true;
@@ -112,20 +112,19 @@ namespace TLSWAddin
             try
             {
                 FileItemData fd;
-                // A new entry has no dates, so DateModefied is null and it goes through the full
+                // A new entry has no dates, so DateModified is null and it goes through the full
                 // update below.
                 if (!fileItemDataList.ContainsKey(key))
                 {
-                    FileItemData newData = new FileItemData(PathIO.GetName(key), key);
-                    fileItemDataList[key] = newData;
+                    fileItemDataList[key] = new FileItemData(PathIO.GetName(key), key);
                 }
 
                 fd = fileItemDataList[key];
                 // Incremental path, taken only when not forced and the entry already has a date
                 // for its current overlay state.
-                if (!forceUpdata && !(fd.DateModefied == null))
+                if (!forceUpdate && !(fd.DateModified == null))
                 {
-                    bool isExistLocal1 = PathIO.ExistsFile(localdir);
+                    bool isExistLocal = PathIO.ExistsFile(localPath);
                     if (!DateTime.TryParse(modified, out DateTime modifiedDateTime))
                     {
                         needUIUpdate = false;
@@ -133,13 +132,13 @@ namespace TLSWAddin
                     }
 
                     DateTime localDateTime = default(DateTime);
-                    bool isExistDateTime = isExistLocal1 && PathIO.GetLastWriteTime(localdir, out localDateTime);
+                    bool isExistDateTime = isExistLocal && PathIO.GetLastWriteTime(localPath, out localDateTime);
                     try
                     {
                         // The entry counts as unchanged when both cached dates exist, the local
                         // time was read, both times match and the checkout user is the same.
-                        if (fd.LocalDateModefied != null && fd.RevisionDateModefied != null && isExistDateTime &&
-                            modifiedDateTime == fd.RevisionDateModefied && localDateTime == fd.LocalDateModefied)
+                        if (fd.LocalDateModified != null && fd.RevisionDateModified != null && isExistDateTime &&
+                            modifiedDateTime == fd.RevisionDateModified && localDateTime == fd.LocalDateModified)
                         {
                             if (fd.CheckoutUserName == users)
                             {
@@ -148,20 +147,20 @@ namespace TLSWAddin
                             }
                         }
 
-                        fd.LocalPath = localdir;
+                        fd.LocalPath = localPath;
                         fd.CheckoutUserName = users;
                         fd.ServerSize = size;
                         long localSize = 0;
                         if (isExistDateTime)
                         {
-                            if (PathIO.GetFileSize(localdir, out localSize))
+                            if (PathIO.GetFileSize(localPath, out localSize))
                             {
                                 fd.LocalSize = localSize;
                             }
                         }
 
-                        fd.RevisionDateModefied = modifiedDateTime;
-                        if (isExistDateTime) fd.LocalDateModefied = localDateTime;
+                        fd.RevisionDateModified = modifiedDateTime;
+                        if (isExistDateTime) fd.LocalDateModified = localDateTime;
                         fd.RefreshOverlayIconType();
                     }
                     finally
@@ -206,7 +205,7 @@ namespace TLSWAddin
 
                 // Forced or dateless entries are fully rebuilt.
                 needUIUpdate = true;
-                return ForceUpdateFileData(fd, key, localdir, modified, users, size, mode);
+                return ForceUpdateFileData(fd, key, localPath, modified, users, size, mode);
             }
             catch (Exception e)
             {
@@ -221,7 +220,7 @@ namespace TLSWAddin
         /// </summary>
         /// <param name="key">キー</param>
         /// <param name="item">ファイル情報</param>
-        public void SetCachFile(string key, FileItemData item)
+        public void SetCacheFile(string key, FileItemData item)
         {
             // Overwrites any existing entry for the key.
             fileItemDataList[key] = item;

@@ -42,20 +42,20 @@ namespace TLSWAddin
             }
         }
 
-        public bool isAcending()
+        public bool isAscending()
         {
             return ascending;
         }
 
         public int Compare(object x, object y)
         {
-            FileItemData data1 = SwAddin.FidManger.FindCachFile((x as ListViewItem)?.Tag as string ?? string.Empty);
-            FileItemData data2 = SwAddin.FidManger.FindCachFile((y as ListViewItem)?.Tag as string ?? string.Empty);
+            FileItemData data1 = SwAddin.FidManager.FindCacheFile((x as ListViewItem)?.Tag as string ?? string.Empty);
+            FileItemData data2 = SwAddin.FidManager.FindCacheFile((y as ListViewItem)?.Tag as string ?? string.Empty);
             if (data1 == null || data2 == null) return 0;
             string name = property?.CanonicalName ?? "System.FileName";
             // Dates compare as dates; every other column compares its shown text naturally.
             int result = name.Equals("System.DateModified", StringComparison.OrdinalIgnoreCase)
-                ? Nullable.Compare(data1.DateModefied, data2.DateModefied)
+                ? Nullable.Compare(data1.DateModified, data2.DateModified)
                 : comparer.Compare(data1.GetPropValue(name), data2.GetPropValue(name));
             return ascending ? result : -result;
         }

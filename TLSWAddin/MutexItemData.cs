@@ -85,7 +85,7 @@ namespace TLSWAddin
         /// <summary>
         /// 保存日付
         /// </summary>
-        public DateTime? DateModefied
+        public DateTime? DateModified
         {
             get
             {
@@ -97,7 +97,7 @@ namespace TLSWAddin
         /// <summary>
         /// ローカルの編集日付
         /// </summary>
-        public DateTime? LocalDateModefied
+        public DateTime? LocalDateModified
         {
             get { return LocalDateTime; }
             set { LocalDateTime = value; }
@@ -105,7 +105,7 @@ namespace TLSWAddin
         /// <summary>
         /// リビジョンの日付
         /// </summary>
-        public DateTime? RevisionDateModefied
+        public DateTime? RevisionDateModified
         {
             get { return RevisionDateTime; }
             set { RevisionDateTime = value; }
@@ -113,12 +113,12 @@ namespace TLSWAddin
         /// <summary>
         /// 保存日付を文字列に変換する
         /// </summary>
-        public string DateModefiedToString
+        public string DateModifiedToString
         {
             get
             {
-                if (!DateModefied.HasValue) return string.Empty;
-                else return DateModefied.ToString();
+                if (!DateModified.HasValue) return string.Empty;
+                else return DateModified.ToString();
             }
         }
         /// <summary>

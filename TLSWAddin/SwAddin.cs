@@ -96,7 +96,7 @@ namespace TLSWAddin
 
         #region グローバルパラメータ
 
-        internal static FileItemDataManager FidManger  => fidManager;
+        internal static FileItemDataManager FidManager  => fidManager;
 
         #endregion
 

@@ -388,7 +388,7 @@ namespace TLSWAddin
                     if (FileListViewItemSort != null)
                     {
                         SystemPropertyItem sortProperty = FileListViewItemSort.GetProperty();
-                        ascending = FileListViewItemSort.isAcending();
+                        ascending = FileListViewItemSort.isAscending();
                         sortName = sortProperty != null ? sortProperty.CanonicalName : headersInfo[0].CanonicalName;
                     }
                     search.Search(folders, key, canonicalname, sortName, ascending, out result, out ret);
@@ -1127,7 +1127,7 @@ namespace TLSWAddin
                 if (pathlist.Length != FileListView.Items.Count) return true;
                 foreach (ListViewItem item in FileListView.Items)
                 {
-                    FileItemData data = TLSWAddin.SwAddin.FidManger.FindCachFile(item.Tag?.ToString());
+                    FileItemData data = TLSWAddin.SwAddin.FidManager.FindCacheFile(item.Tag?.ToString());
                     if (data == null) return true;
                     servers.Add(data.ServerPath);
                     locals.Add(data.LocalPath);
@@ -1179,11 +1179,11 @@ namespace TLSWAddin
                         AddImageList(SmallImagelist, Common.UtilityEx.GetDefaultFileIcon(DisplayMode.eSmall));
                         foreach (string path in filepathdir)
                         {
-                            FileItemData data = TLSWAddin.SwAddin.FidManger.FindCachFile(path);
+                            FileItemData data = TLSWAddin.SwAddin.FidManager.FindCacheFile(path);
                             if (data == null)
                             {
                                 data = new FileItemData(PathIO.GetName(path), path);
-                                TLSWAddin.SwAddin.FidManger.SetCachFile(path, data);
+                                TLSWAddin.SwAddin.FidManager.SetCacheFile(path, data);
                             }
                             int imageIndex = AddImageList(SmallImagelist, data.Overlay16);
                             // The Tag holds the cache key. Every other handler finds the
@@ -1201,7 +1201,7 @@ namespace TLSWAddin
                                     }
                                     else if (property.CanonicalName.Equals("System.DateModified", StringComparison.OrdinalIgnoreCase))
                                     {
-                                        value = data.DateModefied?.ToString();
+                                        value = data.DateModified?.ToString();
                                     }
                                     else if (property.CanonicalName.Equals("Zallevel.SearchManager.MutexUser", StringComparison.OrdinalIgnoreCase))
                                     {
@@ -1276,11 +1276,11 @@ namespace TLSWAddin
                         AddImageList(LargeImagelist, Common.UtilityEx.GetDefaultFileIcon(format));
                         foreach (string path in filepathdir)
                         {
-                            FileItemData data = TLSWAddin.SwAddin.FidManger.FindCachFile(path);
+                            FileItemData data = TLSWAddin.SwAddin.FidManager.FindCacheFile(path);
                             if (data == null)
                             {
                                 data = new FileItemData(PathIO.GetName(path), path);
-                                TLSWAddin.SwAddin.FidManger.SetCachFile(path, data);
+                                TLSWAddin.SwAddin.FidManager.SetCacheFile(path, data);
                             }
                             Image image = null;
                             switch (format)
@@ -1363,7 +1363,7 @@ namespace TLSWAddin
             {
                 foreach (ListViewItem item in FileListView.SelectedItems)
                 {
-                    FileItemData data = TLSWAddin.SwAddin.FidManger.FindCachFile((string)item.Tag);
+                    FileItemData data = TLSWAddin.SwAddin.FidManager.FindCacheFile((string)item.Tag);
                     if (data != null) result.Add(data);
                 }
             }
@@ -1397,7 +1397,7 @@ namespace TLSWAddin
                 if (FileListView.SelectedItems == null || FileListView.SelectedItems.Count < 1) return;
                 foreach (ListViewItem item in FileListView.SelectedItems)
                 {
-                    FileItemData data = TLSWAddin.SwAddin.FidManger.FindCachFile((string)item.Tag);
+                    FileItemData data = TLSWAddin.SwAddin.FidManager.FindCacheFile((string)item.Tag);
                     if (data != null)
                     {
                         servers.Add(data.ServerPath);
@@ -1420,7 +1420,7 @@ namespace TLSWAddin
                 if (FileListView.SelectedItems == null || FileListView.SelectedItems.Count < 1) return;
                 foreach (ListViewItem item in FileListView.SelectedItems)
                 {
-                    FileItemData data = TLSWAddin.SwAddin.FidManger.FindCachFile((string)item.Tag);
+                    FileItemData data = TLSWAddin.SwAddin.FidManager.FindCacheFile((string)item.Tag);
                     if (data != null && !string.IsNullOrEmpty(data.ServerPath))
                     {
                         servers.Add(data.ServerPath);
@@ -1467,7 +1467,7 @@ namespace TLSWAddin
                 path = FileListView.SelectedItems[0].Tag as string;
                 if (string.IsNullOrEmpty(path)) return;
             }
-            FileItemData data = TLSWAddin.SwAddin.FidManger.FindCachFile(path);
+            FileItemData data = TLSWAddin.SwAddin.FidManager.FindCacheFile(path);
             if (data == null) return;
             if (string.IsNullOrEmpty(data.LocalPath)) return;
             string parent = PathIO.GetParentPath(data.LocalPath);
@@ -1594,7 +1594,7 @@ namespace TLSWAddin
                 }
                 foreach (ListViewItem item in FileListView.SelectedItems)
                 {
-                    FileItemData data = TLSWAddin.SwAddin.FidManger.FindCachFile((string)item.Tag);
+                    FileItemData data = TLSWAddin.SwAddin.FidManager.FindCacheFile((string)item.Tag);
                     if (data != null && !string.IsNullOrEmpty(data.ServerPath))
                     {
                         servers.Add(data.ServerPath);
@@ -1617,7 +1617,7 @@ namespace TLSWAddin
                 }
                 foreach (ListViewItem item in FileListView.SelectedItems)
                 {
-                    FileItemData data = TLSWAddin.SwAddin.FidManger.FindCachFile((string)item.Tag);
+                    FileItemData data = TLSWAddin.SwAddin.FidManager.FindCacheFile((string)item.Tag);
                     if (data != null && !string.IsNullOrEmpty(data.ServerPath))
                     {
                         servers.Add(data.ServerPath);
@@ -1640,7 +1640,7 @@ namespace TLSWAddin
                 }
                 foreach (ListViewItem item in FileListView.SelectedItems)
                 {
-                    FileItemData data = TLSWAddin.SwAddin.FidManger.FindCachFile((string)item.Tag);
+                    FileItemData data = TLSWAddin.SwAddin.FidManager.FindCacheFile((string)item.Tag);
                     if (data != null && !string.IsNullOrEmpty(data.LocalPath))
                     {
                         locals.Add(data.LocalPath);
@@ -1675,7 +1675,7 @@ namespace TLSWAddin
                 path = FileListView.SelectedItems[0]?.Tag as string;
                 if (string.IsNullOrEmpty(path)) return;
             }
-            FileItemData data = TLSWAddin.SwAddin.FidManger.FindCachFile(path);
+            FileItemData data = TLSWAddin.SwAddin.FidManager.FindCacheFile(path);
             if (data == null) return;
             swAddin.HistoryCommand(data.ServerPath);
         }
@@ -1689,7 +1689,7 @@ namespace TLSWAddin
                 if (FileListView.SelectedItems == null || FileListView.SelectedItems.Count < 1) return;
                 foreach (ListViewItem item in FileListView.SelectedItems)
                 {
-                    FileItemData data = TLSWAddin.SwAddin.FidManger.FindCachFile((string)item.Tag);
+                    FileItemData data = TLSWAddin.SwAddin.FidManager.FindCacheFile((string)item.Tag);
                     if (data != null)
                     {
                         string path = data.ServerPath;
@@ -1774,7 +1774,7 @@ namespace TLSWAddin
                             }
                         }
                     }
-                    FileItemData data = TLSWAddin.SwAddin.FidManger.UpdateFileData(servers[i], locals[i], keys[i], extras[i], dates[i], displayMode, isForce, out isUpdated);
+                    FileItemData data = TLSWAddin.SwAddin.FidManager.UpdateFileData(servers[i], locals[i], keys[i], extras[i], dates[i], displayMode, isForce, out isUpdated);
                     // Progress is reported only for cache entries that actually changed, so
                     // unchanged items cost no UI work.
                     if (data != null && isUpdated && !isOtherFolder)
@@ -1957,7 +1957,7 @@ namespace TLSWAddin
                 }
                 // Always passes DisplayMode.eDetail, whatever mode is selected, because this
                 // worker only feeds the detail table.
-                FileItemData data = TLSWAddin.SwAddin.FidManger.UpdateFileData(servers[i], locals[i], keys[i], extras[i], dates[i], DisplayMode.eDetail, isForce, out isUpdated);
+                FileItemData data = TLSWAddin.SwAddin.FidManager.UpdateFileData(servers[i], locals[i], keys[i], extras[i], dates[i], DisplayMode.eDetail, isForce, out isUpdated);
                 if (data != null && isUpdated && !isOtherFolder)
                 {
                     if (worker.CancellationPending)
