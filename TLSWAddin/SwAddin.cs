@@ -39,7 +39,7 @@ namespace TLSWAddin
         #region 変数
         private ISldWorks iSwApp;
         private ICommandManager iCmdMgr;
-        private TaskpaneView taskPneView;
+        private TaskpaneView taskPaneView;
 
         private TLTaskPanel taskPaneHost;
         private int addinID;
@@ -137,11 +137,11 @@ namespace TLSWAddin
 
             // The same entries are written under a second vendor key, so unregistering must delete
             // both keys.
-            using (RegistryKey hkcu = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\CADSUPERWorks\Addins\" + guid))
+            using (RegistryKey vendorKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\CADSUPERWorks\Addins\" + guid))
             {
-                hkcu.SetValue(null, 1);
-                hkcu.SetValue("Description", SWattr.Description);
-                hkcu.SetValue("Title", SWattr.Title);
+                vendorKey.SetValue(null, 1);
+                vendorKey.SetValue("Description", SWattr.Description);
+                vendorKey.SetValue("Title", SWattr.Title);
             }
         }
 
@@ -253,11 +253,11 @@ namespace TLSWAddin
             Assembly thisAssembly = Assembly.GetAssembly(this.GetType());
             string path = iBmp.CreateFileFromResourceBitmap("TLSWAddin.ObmeLix.png", thisAssembly);
 
-            taskPneView = iSwApp.CreateTaskpaneView2(path, "SearchManager Pro2");
-            if (taskPneView == null)
+            taskPaneView = iSwApp.CreateTaskpaneView2(path, "SearchManager Pro2");
+            if (taskPaneView == null)
                 return;
 
-            taskPaneHost = taskPneView.AddControl("ZallevelObmeLix.SWTaskPane", "") as TLTaskPanel;
+            taskPaneHost = taskPaneView.AddControl("ZallevelObmeLix.SWTaskPane", "") as TLTaskPanel;
             if (taskPaneHost == null)
                 return;
 
@@ -278,12 +278,12 @@ namespace TLSWAddin
                 taskPaneHost?.CancelAsync(true);
                 taskPaneHost = null;
 
-                if (taskPneView != null)
+                if (taskPaneView != null)
                 {
-                    taskPneView.DeleteView();
-                    Marshal.ReleaseComObject(taskPneView);
+                    taskPaneView.DeleteView();
+                    Marshal.ReleaseComObject(taskPaneView);
                 }
-                taskPneView = null;
+                taskPaneView = null;
             }
             catch { }
         }
@@ -507,7 +507,7 @@ namespace TLSWAddin
                 return 0;
             }
 
-            DocumentEventHandler doc = GetDocHander(modeldoc);
+            DocumentEventHandler doc = GetDocHandler(modeldoc);
             if (doc == null)
             {
                 return 0;
@@ -540,7 +540,7 @@ namespace TLSWAddin
         {
             if (SwApp == null) return false;
 
-            IntPtr hwnd = GetFlameHWnd();
+            IntPtr hwnd = GetFrameHWnd();
             if (hwnd == IntPtr.Zero) return false;
 
             try
@@ -554,7 +554,7 @@ namespace TLSWAddin
                 }
 
                 ProcessStartInfo startInfo = new ProcessStartInfo();
-                startInfo.FileName = GetLorvaToDir();
+                startInfo.FileName = GetLorvaToPath();
                 // The arguments are the verb, the main window handle as a number, then each quoted
                 // path. For example: /Download 1234 "C:\w\a.SLDPRT". With autoexec set,
                 // /AutoDownload is passed instead.
@@ -604,7 +604,7 @@ namespace TLSWAddin
         {
             if (SwApp == null) return false;
 
-            IntPtr hwnd = GetFlameHWnd();
+            IntPtr hwnd = GetFrameHWnd();
             if (hwnd == IntPtr.Zero) return false;
 
             try
@@ -616,7 +616,7 @@ namespace TLSWAddin
                 }
 
                 ProcessStartInfo startInfo = new ProcessStartInfo();
-                startInfo.FileName = GetLorvaToDir();
+                startInfo.FileName = GetLorvaToPath();
                 startInfo.Arguments = string.Format("{0} {1}{2}", "/Show", hwnd, path);
 
                 using (Process p = Process.Start(startInfo))
@@ -653,7 +653,7 @@ namespace TLSWAddin
         {
             if (SwApp == null) return false;
 
-            IntPtr hwnd = GetFlameHWnd();
+            IntPtr hwnd = GetFrameHWnd();
             if (hwnd == IntPtr.Zero) return false;
 
             try
@@ -665,7 +665,7 @@ namespace TLSWAddin
                 }
 
                 ProcessStartInfo startInfo = new ProcessStartInfo();
-                startInfo.FileName = GetLorvaToDir();
+                startInfo.FileName = GetLorvaToPath();
                 startInfo.Arguments = string.Format("{0} {1}{2}", "/Edit", hwnd, path);
 
                 using (Process p = Process.Start(startInfo))
@@ -701,13 +701,13 @@ namespace TLSWAddin
         {
             if (SwApp == null) return false;
 
-            IntPtr hwnd = GetFlameHWnd();
+            IntPtr hwnd = GetFrameHWnd();
             if (hwnd == IntPtr.Zero) return false;
 
             try
             {
                 ProcessStartInfo startInfo = new ProcessStartInfo();
-                startInfo.FileName = GetTLMutexDir();
+                startInfo.FileName = GetTLMutexPath();
                 startInfo.Arguments = string.Format("\"{0}\"", folderpath);
 
                 // Unlike the other commands, this one starts a different helper and returns
@@ -737,7 +737,7 @@ namespace TLSWAddin
             {
                 return 0;
             }
-            DocumentEventHandler doc = GetDocHander(modeldoc);
+            DocumentEventHandler doc = GetDocHandler(modeldoc);
             if (doc == null)
             {
                 return 0;
@@ -771,7 +771,7 @@ namespace TLSWAddin
         {
             if (SwApp == null) return false;
 
-            IntPtr hwnd = GetFlameHWnd();
+            IntPtr hwnd = GetFrameHWnd();
             if (hwnd == IntPtr.Zero) return false;
 
             try
@@ -783,7 +783,7 @@ namespace TLSWAddin
                 }
 
                 ProcessStartInfo startInfo = new ProcessStartInfo();
-                startInfo.FileName = GetLorvaToDir();
+                startInfo.FileName = GetLorvaToPath();
                 startInfo.Arguments = string.Format("{0} {1}{2}", "/Checkout", hwnd, path);
 
                 using (Process p = Process.Start(startInfo))
@@ -824,7 +824,7 @@ namespace TLSWAddin
             {
                 return 0;
             }
-            DocumentEventHandler doc = GetDocHander(modeldoc);
+            DocumentEventHandler doc = GetDocHandler(modeldoc);
             if (doc == null)
             {
                 return 0;
@@ -861,7 +861,7 @@ namespace TLSWAddin
             // file on disk does not match the model, so the user is asked first.
             if (string.IsNullOrEmpty(path) || SwApp.IActiveDoc2.GetSaveFlag())
             {
-                IntPtr hwnd = GetFlameHWnd();
+                IntPtr hwnd = GetFrameHWnd();
                 CheckinType type = Message.ShowQuestionCheckinFile(hwnd, "作業ファイルが保存されていません。");
                 if (type == CheckinType.eCancel)
                 {
@@ -888,7 +888,7 @@ namespace TLSWAddin
         {
             if (SwApp == null) return false;
 
-            IntPtr hwnd = GetFlameHWnd();
+            IntPtr hwnd = GetFrameHWnd();
             bool enableUploadBase = false;
 
             try
@@ -900,7 +900,7 @@ namespace TLSWAddin
                 }
 
                 ProcessStartInfo startInfo = new ProcessStartInfo();
-                startInfo.FileName = GetLorvaToDir();
+                startInfo.FileName = GetLorvaToPath();
                 startInfo.Arguments = string.Format("{0} {1}{2}", "/Checkin", hwnd, path);
 
                 using (Process p = Process.Start(startInfo))
@@ -945,7 +945,7 @@ namespace TLSWAddin
             {
                 return 0;
             }
-            DocumentEventHandler doc = GetDocHander(modeldoc);
+            DocumentEventHandler doc = GetDocHandler(modeldoc);
             if (doc == null)
             {
                 return 0;
@@ -978,7 +978,7 @@ namespace TLSWAddin
         {
             if (SwApp == null) return false;
 
-            IntPtr hwnd = GetFlameHWnd();
+            IntPtr hwnd = GetFrameHWnd();
             if (hwnd == IntPtr.Zero) return false;
 
             try
@@ -990,7 +990,7 @@ namespace TLSWAddin
                 }
 
                 ProcessStartInfo startInfo = new ProcessStartInfo();
-                startInfo.FileName = GetLorvaToDir();
+                startInfo.FileName = GetLorvaToPath();
                 startInfo.Arguments = string.Format("{0} {1}{2}", "/Cancel", hwnd, path);
 
                 using (Process p = Process.Start(startInfo))
@@ -1026,7 +1026,7 @@ namespace TLSWAddin
         {
             if (SwApp == null) return false;
 
-            IntPtr hwnd = GetFlameHWnd();
+            IntPtr hwnd = GetFrameHWnd();
             if (hwnd == IntPtr.Zero) return false;
 
             try
@@ -1036,7 +1036,7 @@ namespace TLSWAddin
                 folder = folder.TrimEnd('\\');
 
                 ProcessStartInfo startInfo = new ProcessStartInfo();
-                startInfo.FileName = GetLorvaToDir();
+                startInfo.FileName = GetLorvaToPath();
                 startInfo.Arguments = string.Format("{0} {1} \"{2}\"", "/Delete", hwnd, folder);
 
                 using (Process p = Process.Start(startInfo))
@@ -1066,7 +1066,7 @@ namespace TLSWAddin
         {
             if (SwApp == null) return false;
 
-            IntPtr hwnd = GetFlameHWnd();
+            IntPtr hwnd = GetFrameHWnd();
             if (hwnd == IntPtr.Zero) return false;
 
             try
@@ -1078,7 +1078,7 @@ namespace TLSWAddin
                 }
 
                 ProcessStartInfo startInfo = new ProcessStartInfo();
-                startInfo.FileName = GetLorvaToDir();
+                startInfo.FileName = GetLorvaToPath();
                 startInfo.Arguments = string.Format("{0} {1}{2}", "/Delete", hwnd, path);
 
                 using (Process p = Process.Start(startInfo))
@@ -1146,7 +1146,7 @@ namespace TLSWAddin
             {
                 return 0;
             }
-            DocumentEventHandler doc = GetDocHander(modeldoc);
+            DocumentEventHandler doc = GetDocHandler(modeldoc);
             if (doc == null)
             {
                 return 0;
@@ -1176,13 +1176,13 @@ namespace TLSWAddin
             if (SwApp == null) return false;
             if (string.IsNullOrEmpty(filepath)) return false;
 
-            IntPtr hwnd = GetFlameHWnd();
+            IntPtr hwnd = GetFrameHWnd();
             if (hwnd == IntPtr.Zero) return false;
 
             try
             {
                 ProcessStartInfo startInfo = new ProcessStartInfo();
-                startInfo.FileName = GetLorvaToDir();
+                startInfo.FileName = GetLorvaToPath();
                 startInfo.Arguments = string.Format("{0} {1} \"{2}\"", "/History", hwnd, filepath);
 
                 using (Process p = Process.Start(startInfo))
@@ -1206,7 +1206,7 @@ namespace TLSWAddin
         /// Return the file path of the LorvaTo.
         /// LorvaToのファイル名を返します。
         /// </summary>
-        private string GetLorvaToDir()
+        private string GetLorvaToPath()
         {
             try
             {
@@ -1226,7 +1226,7 @@ namespace TLSWAddin
         /// Return the file path of the TLMutex.
         /// TlMutexのファイル名を返します。
         /// </summary>
-        private string GetTLMutexDir()
+        private string GetTLMutexPath()
         {
             try
             {
@@ -1275,7 +1275,7 @@ namespace TLSWAddin
         /// Return the Window Handle of Main.
         /// メインウィンドウのウィンドウハンドルを返します。
         /// </summary>
-        private IntPtr GetFlameHWnd()
+        private IntPtr GetFrameHWnd()
         {
             try
             {
@@ -1336,7 +1336,7 @@ namespace TLSWAddin
         /// Return a docunment event-handler.
         /// ドキュメントのイベントハンドラを返します。
         /// </summary>
-        private DocumentEventHandler GetDocHander(ModelDoc2 doc)
+        private DocumentEventHandler GetDocHandler(ModelDoc2 doc)
         {
             if (!openDocs.ContainsKey(doc))
                 return null;
@@ -1359,7 +1359,7 @@ namespace TLSWAddin
             enableMutex = IsEnableMutex;
             if (!enableMutex)
             {
-                Message.ShowError(GetFlameHWnd(), "ファイル管理機能が有効になっていません。");
+                Message.ShowError(GetFrameHWnd(), "ファイル管理機能が有効になっていません。");
             }
             return enableMutex;
         }
@@ -1523,7 +1523,7 @@ namespace TLSWAddin
                 else
                 {
                     string message = string.Format("{0} \n更新されたドキュメントが共有フォルダーに存在します。\n\n最新を取得しますか？", FileName);
-                    type = Message.ShowQuestionOverwriteFile(GetFlameHWnd(), message);
+                    type = Message.ShowQuestionOverwriteFile(GetFrameHWnd(), message);
 
                     // The answer is remembered only when it lacks YES and includes ALL. That
                     // answer is then reused without asking until the active document changes.
