@@ -30,7 +30,7 @@ namespace TLSWAddin
         private ToolStripMenuItem menuItem_FolderRefresh;
         private ToolStripSeparator toolStripSeparator3;
         private ToolStripMenuItem menuItem_FolderShare;
-        private ToolStripMenuItem menuItem_FolderLoacl;
+        private ToolStripMenuItem menuItem_FolderLocal;
         private ToolStripSeparator toolStripSeparator4;
         private ToolStripMenuItem menuItem_FolderDownload;
         private ToolStripMenuItem menuItem_FolderCheckout;
@@ -63,7 +63,7 @@ namespace TLSWAddin
         private TextBox SearchTextBox;
         private Button AllTextSearchButton;
         private Button SearchTextBoxClearButton;
-        private ComboBox SeachArrangeComboBox;
+        private ComboBox SearchArrangeComboBox;
 
         public List<ColumnHeaderInfo> HeadersInfo
         {
@@ -140,13 +140,13 @@ namespace TLSWAddin
         {
             try
             {
-                if (!LoadColumHeaderSetting())
+                if (!LoadColumnHeaderSetting())
                 {
                     Error.Show((System.Windows.DependencyObject)null, null, null);
                     return;
                 }
                 displayMode = RegSettingData.MutexSWDisplayMode;
-                // Safe to index because LoadColumHeaderSetting only succeeds with at least one
+                // Safe to index because LoadColumnHeaderSetting only succeeds with at least one
                 // header. The first column is the initial sort key.
                 SystemPropertyItem sortProperty = SystemProperty.GetProperty(headersInfo[0].CanonicalName);
                 FileListViewItemSort = new ListViewItemComparer(sortProperty);
@@ -197,15 +197,15 @@ namespace TLSWAddin
                     }
                     // Width is font size times the longest name. At 9 points and 20 characters,
                     // that gives 180 pixels.
-                    SeachArrangeComboBox.DropDownWidth = (int)(SeachArrangeComboBox.Font.Size * maxLength);
+                    SearchArrangeComboBox.DropDownWidth = (int)(SearchArrangeComboBox.Font.Size * maxLength);
                 }
-                SeachArrangeComboBox.Items.Clear();
-                SeachArrangeComboBox.Items.AddRange(properties.ToArray());
-                SeachArrangeComboBox.DisplayMember = "DisplayName";
+                SearchArrangeComboBox.Items.Clear();
+                SearchArrangeComboBox.Items.AddRange(properties.ToArray());
+                SearchArrangeComboBox.DisplayMember = "DisplayName";
                 string searchPropertyName = RegSettingData.SearchPropertyNameForSWAddin;
                 int selectedIndex = properties.Select(item => item.CanonicalName).ToList().IndexOf(searchPropertyName);
                 // A saved property that is no longer offered falls back to the generic entry.
-                SeachArrangeComboBox.SelectedIndex = selectedIndex < 0 ? 0 : selectedIndex;
+                SearchArrangeComboBox.SelectedIndex = selectedIndex < 0 ? 0 : selectedIndex;
                 AsyncLoadRootFolders();
             }
             catch (Exception ex)
@@ -233,12 +233,12 @@ namespace TLSWAddin
         /// </summary>
         public void SaveSetting()
         {
-            SystemPropertyItem property = SeachArrangeComboBox.SelectedItem as SystemPropertyItem;
+            SystemPropertyItem property = SearchArrangeComboBox.SelectedItem as SystemPropertyItem;
             if (property != null)
             {
                 RegSettingData.SearchPropertyNameForSWAddin = property.CanonicalName;
             }
-            SaveColumHeaderSetting();
+            SaveColumnHeaderSetting();
         }
 
         /// <summary>
@@ -350,7 +350,7 @@ namespace TLSWAddin
                 {
                     targets.Add(selected);
                 }
-                SystemPropertyItem property = SeachArrangeComboBox.SelectedItem as SystemPropertyItem;
+                SystemPropertyItem property = SearchArrangeComboBox.SelectedItem as SystemPropertyItem;
                 foreach (TreeNodeData data in targets)
                 {
                     // Both the share and the working copy of each folder are searched.
@@ -433,20 +433,20 @@ namespace TLSWAddin
                 images.ImageSize = GetImageSize(DisplayMode.eDetail);
                 images.ColorDepth = ColorDepth.Depth32Bit;
                 Image rootImage = Properties.Resources.networkfolder16;
-                images.Images.Add("root", DefalutFolderIcons(rootImage, OverlayType.eNone));
-                images.Images.Add("warningroot", DefalutFolderIcons(rootImage, OverlayType.eWarning));
-                images.Images.Add("refreshroot", DefalutFolderIcons(rootImage, OverlayType.eRefresh));
-                images.Images.Add("checkoutroot", DefalutFolderIcons(rootImage, OverlayType.eSelfCheckout));
-                images.Images.Add("othercheckroot", DefalutFolderIcons(rootImage, OverlayType.eOtherCheckout));
-                images.Images.Add("readonlyroot", DefalutFolderIcons(rootImage, OverlayType.eReadonly));
+                images.Images.Add("root", DefaultFolderIcons(rootImage, OverlayType.eNone));
+                images.Images.Add("warningroot", DefaultFolderIcons(rootImage, OverlayType.eWarning));
+                images.Images.Add("refreshroot", DefaultFolderIcons(rootImage, OverlayType.eRefresh));
+                images.Images.Add("checkoutroot", DefaultFolderIcons(rootImage, OverlayType.eSelfCheckout));
+                images.Images.Add("othercheckroot", DefaultFolderIcons(rootImage, OverlayType.eOtherCheckout));
+                images.Images.Add("readonlyroot", DefaultFolderIcons(rootImage, OverlayType.eReadonly));
                 Image folderImage = Properties.Resources.generic_folder16;
-                images.Images.Add("folder", DefalutFolderIcons(folderImage, OverlayType.eNone));
-                images.Images.Add("plusfolder", DefalutFolderIcons(folderImage, OverlayType.ePlus));
-                images.Images.Add("warningfolder", DefalutFolderIcons(folderImage, OverlayType.eWarning));
-                images.Images.Add("checkoutfolder", DefalutFolderIcons(folderImage, OverlayType.eSelfCheckout));
-                images.Images.Add("refreshfolder", DefalutFolderIcons(folderImage, OverlayType.eRefresh));
-                images.Images.Add("othercheckfolder", DefalutFolderIcons(folderImage, OverlayType.eOtherCheckout));
-                images.Images.Add("readonlyfolder", DefalutFolderIcons(folderImage, OverlayType.eReadonly));
+                images.Images.Add("folder", DefaultFolderIcons(folderImage, OverlayType.eNone));
+                images.Images.Add("plusfolder", DefaultFolderIcons(folderImage, OverlayType.ePlus));
+                images.Images.Add("warningfolder", DefaultFolderIcons(folderImage, OverlayType.eWarning));
+                images.Images.Add("checkoutfolder", DefaultFolderIcons(folderImage, OverlayType.eSelfCheckout));
+                images.Images.Add("refreshfolder", DefaultFolderIcons(folderImage, OverlayType.eRefresh));
+                images.Images.Add("othercheckfolder", DefaultFolderIcons(folderImage, OverlayType.eOtherCheckout));
+                images.Images.Add("readonlyfolder", DefaultFolderIcons(folderImage, OverlayType.eReadonly));
                 treeView.ImageList = images;
             }
             catch (Exception ex)
@@ -651,7 +651,7 @@ namespace TLSWAddin
                     string[] names = tmpnames as string[];
                     string[] servers = tmpsrvs as string[];
                     string[] locals = tmplcls as string[];
-                    string errrpath = string.Empty;
+                    string errorPaths = string.Empty;
                     treeView.Nodes.Clear();
                     for (int i = 0; i < names.Length; i++)
                     {
@@ -660,16 +660,16 @@ namespace TLSWAddin
                         {
                             // A line break is added only before a non-empty path, so an empty
                             // server path adds nothing to the message.
-                            errrpath = errrpath + (string.IsNullOrEmpty(servers[i]) ? string.Empty : Environment.NewLine) + servers[i];
+                            errorPaths = errorPaths + (string.IsNullOrEmpty(servers[i]) ? string.Empty : Environment.NewLine) + servers[i];
                         }
                         else
                         {
                             AddTreeNode(treeView.Nodes, new TreeRootData(names[i], servers[i], locals[i]));
                         }
                     }
-                    if (!string.IsNullOrEmpty(errrpath))
+                    if (!string.IsNullOrEmpty(errorPaths))
                     {
-                        ObmeLix.Common.Message.ShowError(string.Format("下記の共有フォルダーにアクセスできません。\nエクスプローラーでアクセスできるかご確認ください。{0}", errrpath));
+                        ObmeLix.Common.Message.ShowError(string.Format("下記の共有フォルダーにアクセスできません。\nエクスプローラーでアクセスできるかご確認ください。{0}", errorPaths));
                     }
                 }
                 // Each display-format entry is checked when its Tag number equals the numeric
@@ -741,7 +741,7 @@ namespace TLSWAddin
         /// folder, check-in needs the working folder, and nothing on a read-only node except open
         /// and refresh. A root node cannot be deleted.
         /// </summary>
-        private void FolderContexMenu_Opening(object sender, CancelEventArgs e)
+        private void FolderContextMenu_Opening(object sender, CancelEventArgs e)
         {
             if (!(swAddin?.CheckEnableMutex() ?? false))
             {
@@ -932,7 +932,7 @@ namespace TLSWAddin
         /// Works on a clone so the shared resource bitmap is never drawn on. The overlay is scaled
         /// to 16x16 and drawn at the top-left. On error, the clone is returned without the overlay.
         /// </summary>
-        private Image DefalutFolderIcons(Image img, OverlayType type)
+        private Image DefaultFolderIcons(Image img, OverlayType type)
         {
             Image result = (Image)img.Clone();
             try
@@ -1050,7 +1050,7 @@ namespace TLSWAddin
                 headersInfo.RemoveAt(oldIndex);
                 headersInfo.Insert(newIndex, header);
             }
-            // Clearing the items makes the item count differ, so IsChengedFileList reports a
+            // Clearing the items makes the item count differ, so IsChangedFileList reports a
             // change and the columns are rebuilt in the new order.
             FileListView.Items.Clear();
             if (SearchResultDirs != null)
@@ -1117,7 +1117,7 @@ namespace TLSWAddin
         /// the sorted server paths nor the sorted local paths. Order does not matter: passing {B,
         /// A} while the list shows server paths {A, B} returns false, so nothing is rebuilt.
         /// </summary>
-        private bool IsChengedFileList(string[] pathlist)
+        private bool IsChangedFileList(string[] pathlist)
         {
             List<string> servers = new List<string>();
             List<string> locals = new List<string>();
@@ -1151,7 +1151,7 @@ namespace TLSWAddin
             try
             {
                 Cursor.Current = Cursors.WaitCursor;
-                if (IsChengedFileList(filepathdir))
+                if (IsChangedFileList(filepathdir))
                 {
                     lock (FileListView)
                     {
@@ -1239,7 +1239,7 @@ namespace TLSWAddin
                 worker.ProgressChanged += GetFileproperty_ProgressChanged;
                 worker.RunWorkerCompleted += GetFileproperty_RunWorkerCompleted;
                 bgWorkers.Add(worker);
-                Backgroudargment argument = new Backgroudargment(filepathdir, forcepaths);
+                BackgroundArgument argument = new BackgroundArgument(filepathdir, forcepaths);
                 worker.RunWorkerAsync(argument);
             }
             catch (Exception ex)
@@ -1252,12 +1252,12 @@ namespace TLSWAddin
         /// Thumbnail counterpart of the detail build. Images are chosen by format: 256, 96 and 48
         /// pixel overlays, and 16 pixels otherwise.
         /// </summary>
-        private void FileListView_RefreshThumnail(string[] filepathdir, DisplayMode format, string[] forcepaths = null)
+        private void FileListView_RefreshThumbnail(string[] filepathdir, DisplayMode format, string[] forcepaths = null)
         {
             try
             {
                 Cursor.Current = Cursors.WaitCursor;
-                if (IsChengedFileList(filepathdir))
+                if (IsChangedFileList(filepathdir))
                 {
                     lock (FileListView)
                     {
@@ -1317,7 +1317,7 @@ namespace TLSWAddin
                 worker.ProgressChanged += ThumbnailChange_ProgressChanged;
                 worker.RunWorkerCompleted += ThumbnailChange_RunWorkerCompleted;
                 bgWorkers.Add(worker);
-                Backgroudargment argument = new Backgroudargment(filepathdir, forcepaths);
+                BackgroundArgument argument = new BackgroundArgument(filepathdir, forcepaths);
                 worker.RunWorkerAsync(argument);
             }
             catch (Exception ex)
@@ -1348,7 +1348,7 @@ namespace TLSWAddin
             }
             else
             {
-                FileListView_RefreshThumnail(filepathdir, displayMode, forcepaths);
+                FileListView_RefreshThumbnail(filepathdir, displayMode, forcepaths);
             }
         }
 
@@ -1717,7 +1717,7 @@ namespace TLSWAddin
                     e.Cancel = true;
                     return;
                 }
-                Backgroudargment argument = e.Argument as Backgroudargment;
+                BackgroundArgument argument = e.Argument as BackgroundArgument;
                 if (argument == null)
                 {
                     e.Cancel = true;
@@ -1907,7 +1907,7 @@ namespace TLSWAddin
                 e.Cancel = true;
                 return;
             }
-            Backgroudargment argument = e.Argument as Backgroudargment;
+            BackgroundArgument argument = e.Argument as BackgroundArgument;
             if (argument == null)
             {
                 e.Cancel = true;
@@ -2051,7 +2051,7 @@ namespace TLSWAddin
         /// unreadable, the Initialize defaults are used. Returns false when the field is missing or
         /// the list is empty, and Load relies on that to guarantee headersInfo[0].
         /// </summary>
-        private bool LoadColumHeaderSetting()
+        private bool LoadColumnHeaderSetting()
         {
             try
             {
@@ -2090,7 +2090,7 @@ namespace TLSWAddin
         /// Reloads the current file first so that other settings in it are kept, then replaces only
         /// the header dictionary, keyed 0..n-1 in display order.
         /// </summary>
-        private bool SaveColumHeaderSetting()
+        private bool SaveColumnHeaderSetting()
         {
             try
             {
@@ -2208,7 +2208,7 @@ namespace TLSWAddin
             this.menuItem_FolderRefresh = new System.Windows.Forms.ToolStripMenuItem();
             this.toolStripSeparator3 = new System.Windows.Forms.ToolStripSeparator();
             this.menuItem_FolderShare = new System.Windows.Forms.ToolStripMenuItem();
-            this.menuItem_FolderLoacl = new System.Windows.Forms.ToolStripMenuItem();
+            this.menuItem_FolderLocal = new System.Windows.Forms.ToolStripMenuItem();
             this.toolStripSeparator4 = new System.Windows.Forms.ToolStripSeparator();
             this.menuItem_FolderFileManger = new System.Windows.Forms.ToolStripMenuItem();
             this.toolStripSeparator10 = new System.Windows.Forms.ToolStripSeparator();
@@ -2251,7 +2251,7 @@ namespace TLSWAddin
             this.SearchTextBox = new System.Windows.Forms.TextBox();
             this.AllTextSearchButton = new System.Windows.Forms.Button();
             this.SearchTextBoxClearButton = new System.Windows.Forms.Button();
-            this.SeachArrangeComboBox = new System.Windows.Forms.ComboBox();
+            this.SearchArrangeComboBox = new System.Windows.Forms.ComboBox();
             this.FolderContextMenu.SuspendLayout();
             this.FileContextMenu.SuspendLayout();
             this.tableLayoutPanel1.SuspendLayout();
@@ -2268,7 +2268,7 @@ namespace TLSWAddin
             this.menuItem_FolderRefresh,
             this.toolStripSeparator3,
             this.menuItem_FolderShare,
-            this.menuItem_FolderLoacl,
+            this.menuItem_FolderLocal,
             this.toolStripSeparator4,
             this.menuItem_FolderFileManger,
             this.toolStripSeparator10,
@@ -2280,7 +2280,7 @@ namespace TLSWAddin
             this.menuItem_FolderDelete});
             this.FolderContextMenu.Name = "FolderContextMenu";
             this.FolderContextMenu.Size = new System.Drawing.Size(184, 226);
-            this.FolderContextMenu.Opening += new System.ComponentModel.CancelEventHandler(this.FolderContexMenu_Opening);
+            this.FolderContextMenu.Opening += new System.ComponentModel.CancelEventHandler(this.FolderContextMenu_Opening);
             // 
             // menuItem_FolderRefresh
             // 
@@ -2302,13 +2302,13 @@ namespace TLSWAddin
             this.menuItem_FolderShare.Text = "共有フォルダーを開く";
             this.menuItem_FolderShare.Click += new System.EventHandler(this.menuItem_FolderServer_Click);
             // 
-            // menuItem_FolderLoacl
+            // menuItem_FolderLocal
             // 
-            this.menuItem_FolderLoacl.Image = global::TLSWAddin.Properties.Resources.openlocal16;
-            this.menuItem_FolderLoacl.Name = "menuItem_FolderLoacl";
-            this.menuItem_FolderLoacl.Size = new System.Drawing.Size(183, 22);
-            this.menuItem_FolderLoacl.Text = "作業フォルダーを開く";
-            this.menuItem_FolderLoacl.Click += new System.EventHandler(this.menuItem_FolderLocal_Click);
+            this.menuItem_FolderLocal.Image = global::TLSWAddin.Properties.Resources.openlocal16;
+            this.menuItem_FolderLocal.Name = "menuItem_FolderLocal";
+            this.menuItem_FolderLocal.Size = new System.Drawing.Size(183, 22);
+            this.menuItem_FolderLocal.Text = "作業フォルダーを開く";
+            this.menuItem_FolderLocal.Click += new System.EventHandler(this.menuItem_FolderLocal_Click);
             // 
             // toolStripSeparator4
             // 
@@ -2659,7 +2659,7 @@ namespace TLSWAddin
             this.tableLayoutPanel2.Controls.Add(this.SearchTextBox, 1, 0);
             this.tableLayoutPanel2.Controls.Add(this.AllTextSearchButton, 2, 0);
             this.tableLayoutPanel2.Controls.Add(this.SearchTextBoxClearButton, 3, 0);
-            this.tableLayoutPanel2.Controls.Add(this.SeachArrangeComboBox, 0, 0);
+            this.tableLayoutPanel2.Controls.Add(this.SearchArrangeComboBox, 0, 0);
             this.tableLayoutPanel2.Dock = System.Windows.Forms.DockStyle.Fill;
             this.tableLayoutPanel2.Location = new System.Drawing.Point(3, 3);
             this.tableLayoutPanel2.Name = "tableLayoutPanel2";
@@ -2704,15 +2704,15 @@ namespace TLSWAddin
             this.SearchTextBoxClearButton.UseVisualStyleBackColor = true;
             this.SearchTextBoxClearButton.Click += new System.EventHandler(this.SearchTextBoxClearButton_Click);
             // 
-            // SeachArrangeComboBox
+            // SearchArrangeComboBox
             // 
-            this.SeachArrangeComboBox.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right)));
-            this.SeachArrangeComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-            this.SeachArrangeComboBox.FormattingEnabled = true;
-            this.SeachArrangeComboBox.Location = new System.Drawing.Point(3, 4);
-            this.SeachArrangeComboBox.Name = "SeachArrangeComboBox";
-            this.SeachArrangeComboBox.Size = new System.Drawing.Size(94, 20);
-            this.SeachArrangeComboBox.TabIndex = 0;
+            this.SearchArrangeComboBox.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right)));
+            this.SearchArrangeComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.SearchArrangeComboBox.FormattingEnabled = true;
+            this.SearchArrangeComboBox.Location = new System.Drawing.Point(3, 4);
+            this.SearchArrangeComboBox.Name = "SearchArrangeComboBox";
+            this.SearchArrangeComboBox.Size = new System.Drawing.Size(94, 20);
+            this.SearchArrangeComboBox.TabIndex = 0;
             // 
             // TLTaskPanel
             // 
@@ -2738,9 +2738,9 @@ namespace TLSWAddin
         /// <summary>
         /// Carries the file list and the force paths into a worker. Force paths may be null.
         /// </summary>
-        private class Backgroudargment
+        private class BackgroundArgument
         {
-            public Backgroudargment(string[] filepaths, string[] forcepaths)
+            public BackgroundArgument(string[] filepaths, string[] forcepaths)
             {
                 Filepaths = filepaths;
                 ForcePaths = forcepaths;

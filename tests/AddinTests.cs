@@ -110,7 +110,7 @@ namespace ObmeLix.Tests
                 Assert.Equal("Design", tree.Nodes[0].Text);
                 // The folder menu with no folder selected loads the pane again, in place of what it shows.
                 var images = tree.ImageList;
-                var properties = Find<ComboBox>(form.TaskPane, "SeachArrangeComboBox").Items;
+                var properties = Find<ComboBox>(form.TaskPane, "SearchArrangeComboBox").Items;
                 int count = properties.Count;
                 tree.ContextMenuStrip.Show(tree, 0, 0);
                 Assert.True(Pump(() => tree.ImageList != images));
