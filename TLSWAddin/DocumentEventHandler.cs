@@ -77,11 +77,11 @@ namespace TLSWAddin
 
             // Only one path is requested, so only index 0 of each returned array is read.
             server.GetKeyDates(new string[] { path },
-                out object localData, out object RevisionData,
-                out object dateData, out object timeData, out object checkoutData);
+                out object serverData, out object localData,
+                out object dateData, out object sizeData, out object checkoutData);
 
-            string[] livisions = localData as string[];
-            string[] paths = RevisionData as string[];
+            string[] servers = serverData as string[];
+            string[] locals = localData as string[];
             string[] dates = dateData as string[];
             string[] users = checkoutData as string[];
 
@@ -93,8 +93,8 @@ namespace TLSWAddin
 
             // Each flag needs a non-empty entry whose file exists on disk. The first array feeds
             // IsExistServer and the second feeds IsExistWork.
-            IsExistServer = !string.IsNullOrEmpty(livisions[0]) && PathIO.ExistsFile(livisions[0]);
-            IsExistWork = !string.IsNullOrEmpty(paths[0]) && PathIO.ExistsFile(paths[0]);
+            IsExistServer = !string.IsNullOrEmpty(servers[0]) && PathIO.ExistsFile(servers[0]);
+            IsExistWork = !string.IsNullOrEmpty(locals[0]) && PathIO.ExistsFile(locals[0]);
         }
 
         #region ModelView Event Handler

@@ -1738,15 +1738,15 @@ namespace TLSWAddin
                 // Force paths are merged with the shown files, and duplicates are removed without
                 // regard to case, so a file that is both shown and forced is queried only once.
                 string[] paths = targets.Distinct(StringComparer.OrdinalIgnoreCase).ToArray();
-                object objServers, objLocals, objKeys, objDates, objExtras;
-                server.GetKeyDates(paths, out objServers, out objLocals, out objKeys, out objDates, out objExtras);
+                object objServers, objLocals, objModifieds, objSizes, objUsers;
+                server.GetKeyDates(paths, out objServers, out objLocals, out objModifieds, out objSizes, out objUsers);
                 string[] servers = objServers as string[];
                 string[] locals = objLocals as string[];
-                string[] keys = objKeys as string[];
-                string[] extras = objExtras as string[];
-                long[] dates = objDates as long[];
-                // The returned arrays are indexed together, so servers, locals, keys, extras and
-                // dates must all have the same length and order.
+                string[] modifieds = objModifieds as string[];
+                string[] users = objUsers as string[];
+                long[] sizes = objSizes as long[];
+                // The returned arrays are indexed together, so servers, locals, modifieds, users and
+                // sizes must all have the same length and order.
                 int count = servers.Length;
                 for (int i = 0; i < count; i++)
                 {
@@ -1774,7 +1774,7 @@ namespace TLSWAddin
                             }
                         }
                     }
-                    FileItemData data = TLSWAddin.SwAddin.FidManager.UpdateFileData(servers[i], locals[i], keys[i], extras[i], dates[i], displayMode, isForce, out isUpdated);
+                    FileItemData data = TLSWAddin.SwAddin.FidManager.UpdateFileData(servers[i], locals[i], modifieds[i], users[i], sizes[i], displayMode, isForce, out isUpdated);
                     // Progress is reported only for cache entries that actually changed, so
                     // unchanged items cost no UI work.
                     if (data != null && isUpdated && !isOtherFolder)
@@ -1926,13 +1926,13 @@ namespace TLSWAddin
                 targets.AddRange(forcepaths);
             }
             string[] paths = targets.Distinct(StringComparer.OrdinalIgnoreCase).ToArray();
-            object objServers, objLocals, objKeys, objDates, objExtras;
-            server.GetKeyDates(paths, out objServers, out objLocals, out objKeys, out objDates, out objExtras);
+            object objServers, objLocals, objModifieds, objSizes, objUsers;
+            server.GetKeyDates(paths, out objServers, out objLocals, out objModifieds, out objSizes, out objUsers);
             string[] servers = objServers as string[];
             string[] locals = objLocals as string[];
-            string[] keys = objKeys as string[];
-            string[] extras = objExtras as string[];
-            long[] dates = objDates as long[];
+            string[] modifieds = objModifieds as string[];
+            string[] users = objUsers as string[];
+            long[] sizes = objSizes as long[];
             int count = servers.Length;
             for (int i = 0; i < count; i++)
             {
@@ -1957,7 +1957,7 @@ namespace TLSWAddin
                 }
                 // Always passes DisplayMode.eDetail, whatever mode is selected, because this
                 // worker only feeds the detail table.
-                FileItemData data = TLSWAddin.SwAddin.FidManager.UpdateFileData(servers[i], locals[i], keys[i], extras[i], dates[i], DisplayMode.eDetail, isForce, out isUpdated);
+                FileItemData data = TLSWAddin.SwAddin.FidManager.UpdateFileData(servers[i], locals[i], modifieds[i], users[i], sizes[i], DisplayMode.eDetail, isForce, out isUpdated);
                 if (data != null && isUpdated && !isOtherFolder)
                 {
                     if (worker.CancellationPending)
