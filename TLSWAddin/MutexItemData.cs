@@ -156,11 +156,11 @@ namespace TLSWAddin
             {
                 if (!isUsedFTP.HasValue)
                 {
-                    bool flag = false;
+                    bool isUsed = false;
                     // Uses the server path and falls back to the local path when it is empty. With
                     // no server the flag stays false and is still cached.
-                    SwAddin.GetTLServer()?.IsUsedFTP(string.IsNullOrEmpty(ServerPath) ? LocalPath : ServerPath, out flag);
-                    isUsedFTP = flag;
+                    SwAddin.GetTLServer()?.IsUsedFTP(string.IsNullOrEmpty(ServerPath) ? LocalPath : ServerPath, out isUsed);
+                    isUsedFTP = isUsed;
                 }
 
                 return (bool)isUsedFTP;

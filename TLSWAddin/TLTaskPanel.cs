@@ -1378,13 +1378,13 @@ namespace TLSWAddin
             switch (format)
             {
                 case DisplayMode.eExtraLarge:
-                    return new Size(256, 256);
+                    return new Size(Const.ExtraLargeViewSize, Const.ExtraLargeViewSize);
                 case DisplayMode.eLarge:
-                    return new Size(96, 96);
+                    return new Size(Const.LargeViewSize, Const.LargeViewSize);
                 case DisplayMode.eMedium:
-                    return new Size(48, 48);
+                    return new Size(Const.MediumViewSize, Const.MediumViewSize);
                 default:
-                    return new Size(16, 16);
+                    return new Size(Const.SmallViewSize, Const.SmallViewSize);
             }
         }
 
@@ -2075,7 +2075,7 @@ namespace TLSWAddin
                 if (value == null) return false;
                 DictionaryEx<int, ColumnHeaderInfo> headers = value as DictionaryEx<int, ColumnHeaderInfo>;
                 if (headers == null) return false;
-                headersInfo = new List<ColumnHeaderInfo>(((Dictionary<int, ColumnHeaderInfo>)headers).Values);
+                headersInfo = new List<ColumnHeaderInfo>(headers.Values);
                 return headersInfo.Count > 0;
             }
             catch (Exception ex)
@@ -2109,7 +2109,7 @@ namespace TLSWAddin
                 DictionaryEx<int, ColumnHeaderInfo> headers = new DictionaryEx<int, ColumnHeaderInfo>();
                 for (int i = 0; i < headersInfo.Count; i++)
                 {
-                    ((Dictionary<int, ColumnHeaderInfo>)headers)[i] = headersInfo[i];
+                    headers[i] = headersInfo[i];
                 }
                 field.SetValue(boxed, headers);
                 if (!PathIO.SaveXmlFile(Const.ColumnHeadersPath, type, boxed, out error))

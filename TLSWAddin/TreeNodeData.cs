@@ -47,8 +47,7 @@ namespace TLSWAddin
                 // overridden; the inherited setter still writes localPath.
                 if(string.IsNullOrEmpty(localPath))
                 {
-                    ITLServer oTLServer = SwAddin.GetTLServer();
-                    oTLServer.ServerToLocal(serverPath, out localPath);
+                    SwAddin.GetTLServer().ServerToLocal(serverPath, out localPath);
                 }
 
                 return localPath;
