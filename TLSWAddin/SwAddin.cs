@@ -532,8 +532,7 @@ namespace TLSWAddin
         {
             if (!CheckEnableMutex()) return;
 
-            string filepath = GetFilePath();
-            DownloadCommand(new string[] { filepath });
+            DownloadCommand(new string[] { GetFilePath() });
         }
 
         public bool DownloadCommand(string[] paths, bool autoexec = false)
@@ -763,8 +762,7 @@ namespace TLSWAddin
         {
             if (!CheckEnableMutex()) return;
 
-            string path = GetFilePath();
-            CheckoutCommand(new string[] { path });
+            CheckoutCommand(new string[] { GetFilePath() });
         }
 
         public bool CheckoutCommand(string[] paths)
@@ -861,8 +859,7 @@ namespace TLSWAddin
             // file on disk does not match the model, so the user is asked first.
             if (string.IsNullOrEmpty(path) || SwApp.IActiveDoc2.GetSaveFlag())
             {
-                IntPtr hwnd = GetFrameHWnd();
-                CheckinType type = Message.ShowQuestionCheckinFile(hwnd, "作業ファイルが保存されていません。");
+                CheckinType type = Message.ShowQuestionCheckinFile(GetFrameHWnd(), "作業ファイルが保存されていません。");
                 if (type == CheckinType.eCancel)
                 {
                     return;
@@ -970,8 +967,7 @@ namespace TLSWAddin
         {
             if (!CheckEnableMutex()) return;
 
-            string path = GetFilePath();
-            CancelCommand(new string[] { path });
+            CancelCommand(new string[] { GetFilePath() });
         }
 
         public bool CancelCommand(string[] paths)

@@ -148,13 +148,11 @@ namespace TLSWAddin
                 displayMode = RegSettingData.MutexSWDisplayMode;
                 // Safe to index because LoadColumnHeaderSetting only succeeds with at least one
                 // header. The first column is the initial sort key.
-                SystemPropertyItem sortProperty = SystemProperty.GetProperty(headersInfo[0].CanonicalName);
-                FileListViewItemSort = new ListViewItemComparer(sortProperty);
+                FileListViewItemSort = new ListViewItemComparer(SystemProperty.GetProperty(headersInfo[0].CanonicalName));
 
                 // The generic entry is always first, so index 0 is a valid fallback selection.
                 List<SystemPropertyItem> properties = new List<SystemPropertyItem>();
-                SystemPropertyItem genericProperty = SystemProperty.GetProperty("System.Generic.String");
-                properties.Add(genericProperty);
+                properties.Add(SystemProperty.GetProperty("System.Generic.String"));
 
                 object propertyNames;
                 if (!LoadUserSetting("CanonicalPropertyNameList", out propertyNames))
@@ -655,8 +653,7 @@ namespace TLSWAddin
                     treeView.Nodes.Clear();
                     for (int i = 0; i < names.Length; i++)
                     {
-                        bool exist = PathIO.ExistsFolder(servers[i]);
-                        if (!exist)
+                        if (!PathIO.ExistsFolder(servers[i]))
                         {
                             // A line break is added only before a non-empty path, so an empty
                             // server path adds nothing to the message.
@@ -1239,8 +1236,7 @@ namespace TLSWAddin
                 worker.ProgressChanged += GetFileproperty_ProgressChanged;
                 worker.RunWorkerCompleted += GetFileproperty_RunWorkerCompleted;
                 bgWorkers.Add(worker);
-                BackgroundArgument argument = new BackgroundArgument(filepathdir, forcepaths);
-                worker.RunWorkerAsync(argument);
+                worker.RunWorkerAsync(new BackgroundArgument(filepathdir, forcepaths));
             }
             catch (Exception ex)
             {
@@ -1317,8 +1313,7 @@ namespace TLSWAddin
                 worker.ProgressChanged += ThumbnailChange_ProgressChanged;
                 worker.RunWorkerCompleted += ThumbnailChange_RunWorkerCompleted;
                 bgWorkers.Add(worker);
-                BackgroundArgument argument = new BackgroundArgument(filepathdir, forcepaths);
-                worker.RunWorkerAsync(argument);
+                worker.RunWorkerAsync(new BackgroundArgument(filepathdir, forcepaths));
             }
             catch (Exception ex)
             {
@@ -1860,8 +1855,7 @@ namespace TLSWAddin
                     {
                         ListViewItem item = FileListView.Items[i];
                         if (item == null) continue;
-                        string key = (string)item.Tag;
-                        if (string.Compare(key, data.DataKey, true) != 0) continue;
+                        if (string.Compare((string)item.Tag, data.DataKey, true) != 0) continue;
                         item.ForeColor = data.TextColor;
                         Image image = null;
                         switch (displayMode)
@@ -2017,8 +2011,7 @@ namespace TLSWAddin
                         ReplaceImageList(SmallImagelist, item, data.Overlay16);
                         for (int column = 0; column < columnCount; column++)
                         {
-                            ColumnHeader header = FileListView.Columns[column];
-                            SystemPropertyItem property = header.Tag as SystemPropertyItem;
+                            SystemPropertyItem property = FileListView.Columns[column].Tag as SystemPropertyItem;
                             if (property == null) continue;
                             if (property.CanonicalName.Equals("System.FileName", StringComparison.OrdinalIgnoreCase)) continue;
                             string value = data.GetPropValue(property.CanonicalName);
