@@ -370,7 +370,7 @@ namespace ObmeLix.UI.Mutex
         /// <summary>
         /// Drops the arrow and any sort. It is called before the list is replaced.
         /// </summary>
-        public void ClearSortColmun()
+        public void ClearSortColumn()
         {
             ListCollectionView dataView = CollectionViewSource.GetDefaultView(MutexListView.ItemsSource) as ListCollectionView;
             if (dataView == null)

@@ -739,8 +739,8 @@ namespace ObmeLix.UI.Mutex
 
                     var items = this.window.GetSelectedItems(false);
                     if (items == null || items.Length == 0) return false;
-                    var downloaditems = items.Where(item => item?.IsEnableCheckoutCommand ?? false);
-                    return downloaditems.Count() > 0;
+                    var checkoutitems = items.Where(item => item?.IsEnableCheckoutCommand ?? false);
+                    return checkoutitems.Count() > 0;
                 });
             }
         }
@@ -775,8 +775,8 @@ namespace ObmeLix.UI.Mutex
 
                     var items = this.window.GetSelectedItems(false);
                     if (items == null || items.Length == 0) return false;
-                    var downloaditems = items.Where(item => item?.IsEnableCheckinCommand ?? false);
-                    return downloaditems.Count() > 0;
+                    var checkinitems = items.Where(item => item?.IsEnableCheckinCommand ?? false);
+                    return checkinitems.Count() > 0;
                 });
             }
         }
@@ -811,8 +811,8 @@ namespace ObmeLix.UI.Mutex
 
                     var items = this.window.GetSelectedItems(false);
                     if (items == null || items.Length == 0) return false;
-                    var downloaditems = items.Where(item => item?.IsEnableCancelCheckoutCommand ?? false);
-                    return downloaditems.Count() > 0;
+                    var cancelitems = items.Where(item => item?.IsEnableCancelCheckoutCommand ?? false);
+                    return cancelitems.Count() > 0;
                 });
             }
         }

@@ -179,7 +179,7 @@ namespace ObmeLix.UI.Mutex
                             refitems = new List<MutexCommandListItem>();
                         }
                         // Server-side references are requested for every command type except
-                        // FullyTransfer.
+                        // eCheckin.
                         refitems.AddRange(GetAllReferenceItems(origin.Item, CommandType != MutexCmdType.eCheckin).Select(i => new MutexCommandListItem(i, CommandType, MutexItemGroupType.eRefItem)));
                     }
                     if (isNull_LinkedItems && WithLink)
@@ -219,7 +219,7 @@ namespace ObmeLix.UI.Mutex
                 });
 
                 // The old sort arrow and comparer are cleared before the collection is replaced.
-                window.ClearSortColmun();
+                window.ClearSortColumn();
                 this.ViewCollection = new ObservableCollection<MutexCommandListItem>(data.Values.OrderBy(item => item.GroupType));
 
                 return true;
