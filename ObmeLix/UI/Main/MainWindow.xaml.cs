@@ -85,7 +85,7 @@ namespace ObmeLix.UI.Main
             {
                 if (parentwnd != IntPtr.Zero)
                 {   // エクスプローラの設定ウィンドウ(TOP)だった場合
-                    ObmeLix.Common.Native.SetWindowPos(ObmeLix.Common.Native.GetParent(parentwnd), -1, 0, 0, 0, 0, 3);   // -1:一番前に表示
+                    ObmeLix.Common.Native.SetWindowPos(ObmeLix.Common.Native.GetParent(parentwnd), ObmeLix.Common.Native.HWND_TOPMOST, 0, 0, 0, 0, ObmeLix.Common.Native.SWP_NOSIZE | ObmeLix.Common.Native.SWP_NOMOVE);   // -1:一番前に表示
                     ObmeLix.Search.Common.Navigate.RefreshExplorer(parentwnd);   // [履歴追加]のメニュー表示を更新するため。
                 }
 
@@ -123,7 +123,7 @@ namespace ObmeLix.UI.Main
         {
             if (parentwnd != IntPtr.Zero)
             {   // エクスプローラの設定ウィンドウ(TOP)だった場合
-                ObmeLix.Common.Native.SetWindowPos(ObmeLix.Common.Native.GetParent(parentwnd), -2, 0, 0, 0, 0, 3);   // -2:常にNOTOPMOST
+                ObmeLix.Common.Native.SetWindowPos(ObmeLix.Common.Native.GetParent(parentwnd), ObmeLix.Common.Native.HWND_NOTTOPMOST, 0, 0, 0, 0, ObmeLix.Common.Native.SWP_NOSIZE | ObmeLix.Common.Native.SWP_NOMOVE);   // -2:常にNOTOPMOST
             }
         }
 

@@ -121,10 +121,10 @@ namespace ObmeLix.UI.Main
                 if (SelectedScreen.Type == null) return;
 
                 // 無ければ新しく作る
-                var obj = SelectedScreen.Type.InvokeMember(null, System.Reflection.BindingFlags.CreateInstance, null, null, null);
+                var instance = SelectedScreen.Type.InvokeMember(null, System.Reflection.BindingFlags.CreateInstance, null, null, null);
                 // A type that is not a ViewModelBase gives null, clears the page and is not
                 // cached, so it is created again on the next selection.
-                vm = obj as ViewModelBase;
+                vm = instance as ViewModelBase;
                 if (vm != null)
                 {
                     viewModelMap.Add(SelectedScreen.Name, vm);

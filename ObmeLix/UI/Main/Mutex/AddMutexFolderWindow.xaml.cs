@@ -33,8 +33,8 @@ namespace ObmeLix.UI.Main.Mutex
                 try
                 {
                     long value = 0;
-                    var pt = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\ZALLEVEL\SearchManager2", "Local", 0);
-                    return ObmeLix.Common.Utility.GetObjectValue(pt, out value) ? value != 0 : false;
+                    var regvalue = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\ZALLEVEL\SearchManager2", "Local", 0);
+                    return ObmeLix.Common.Utility.GetObjectValue(regvalue, out value) ? value != 0 : false;
                 }
                 catch
                 {
@@ -303,7 +303,7 @@ namespace ObmeLix.UI.Main.Mutex
                         {
                             // The array elements are positional. Their order must match what
                             // MutexRoot reads.
-                            this.currentitem = new MutexRoot(new object[] { (int)0, dc.ItemName,
+                            this.currentitem = new MutexRoot(new object[] { 0, dc.ItemName,
                                 dc.ServerPath, dc.FTPPath, dc.BackupPath,
                                 dc.UserName, ObmeLix.Common.Utility.EncryptString(this.password.Password, unlockHash),
                                 dc.LocalPath,
@@ -311,7 +311,7 @@ namespace ObmeLix.UI.Main.Mutex
                         }
                         else
                         {
-                            this.currentitem = new MutexRoot(new object[] { (int)0, dc.ItemName,
+                            this.currentitem = new MutexRoot(new object[] { 0, dc.ItemName,
                                 dc.ServerPath, string.Empty, dc.BackupPath,
                                 string.Empty, null,
                                 dc.LocalPath,

@@ -246,10 +246,10 @@ namespace ObmeLix.UI.Main.Setting
                         }
 
                         // 末尾を検索して番号を取得(末尾は数値にすることが前提じゃないと次が使われる可能性が無くなるので...)
-                        ulong s = TLSetting.System.UserDefineProperties.Length > 0 ?
+                        ulong number = TLSetting.System.UserDefineProperties.Length > 0 ?
                             TLSetting.System.UserDefineProperties.Max(pair => pair.Key.Replace("Zallevel.SearchManager.SolidWorks", String.Empty).ToUInt64()) : 0;
-                        s = Math.Max(s, (ulong)100);
-                        String canonicalname = "Zallevel.SearchManager.SolidWorks" + (++s).ToString();
+                        number = Math.Max(number, 100);
+                        String canonicalname = "Zallevel.SearchManager.SolidWorks" + (++number).ToString();
                         // Guards against a generated key that is already present, compared
                         // case-insensitively.
                         if (TLSetting.System.UserDefineProperties.Any(pair => String.Compare(pair.Key, canonicalname, true) == 0))

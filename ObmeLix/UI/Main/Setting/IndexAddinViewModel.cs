@@ -24,7 +24,7 @@ namespace ObmeLix.UI.Main.Setting
 
         /// <summary>
         /// null means the indexer is not reachable yet, so StatusText shows connecting or
-        /// waiting-for-save and IsEnableButton is false. It starts as None, so the buttons are
+        /// waiting-for-save and IsEnableButton is false. It starts as eStop, so the buttons are
         /// enabled before the first poll.
         /// </summary>
         private IndexStatus? status = IndexStatus.eStop;
@@ -76,7 +76,7 @@ namespace ObmeLix.UI.Main.Setting
                 }
                 else
                 {
-                    // Skipped while status is None. Otherwise the cache is reset before the
+                    // Skipped while status is eStop. Otherwise the cache is reset before the
                     // indexer is killed, so the panel shows stopped with no progress.
                     if (this.status.GetValueOrDefault() != IndexStatus.eStop)
                     {
@@ -164,15 +164,15 @@ namespace ObmeLix.UI.Main.Setting
                     {
                         if (app.IsCreated)
                         {
-                            object obj = app.RegisterChannel(typeof(TLIndexData));
+                            object proxy = app.RegisterChannel(typeof(TLIndexData));
                             // A null proxy, or one whose text is empty, leaves the cached values
                             // as they were.
-                            if (!string.IsNullOrEmpty(obj?.ToString()))
+                            if (!string.IsNullOrEmpty(proxy?.ToString()))
                             {
-                                TLIndexData data = obj as TLIndexData;
+                                TLIndexData data = proxy as TLIndexData;
                                 this.status = data?.Status ?? IndexStatus.eStop;
                                 this.totalcount = data?.TotalCount ?? 0;
-                                // Once the indexer reports Normal, the indexed count is pinned to
+                                // Once the indexer reports eComplete, the indexed count is pinned to
                                 // the total, so progress reads complete even if the reported count
                                 // lags.
                                 this.indexedcount = this.status != IndexStatus.eComplete ? data?.IndexedCount ?? 0 : this.totalcount;
@@ -219,8 +219,8 @@ namespace ObmeLix.UI.Main.Setting
         }
 
         /// <summary>
-        /// Running adds a second line until the folder crawl finishes. Any other status not listed,
-        /// including None, reads as stopped.
+        /// eBuild adds a second line until the folder crawl finishes. Any other status not listed,
+        /// including eStop, reads as stopped.
         /// </summary>
         public string StatusText
         {
@@ -312,7 +312,7 @@ namespace ObmeLix.UI.Main.Setting
         }
 
         /// <summary>
-        /// The percentage prefix appears only after the crawl. Example: Running, crawled, 1,500 of
+        /// The percentage prefix appears only after the crawl. Example: eBuild, crawled, 1,500 of
         /// 6,000 gives "25% (1,500 / 6,000)".
         /// </summary>
         public string ProgressText
@@ -334,7 +334,7 @@ namespace ObmeLix.UI.Main.Setting
                     }
                     else if (this.status == IndexStatus.eComplete)
                     {
-                        // Normal shows the larger count on both sides, for example "100% (6,000 /
+                        // eComplete shows the larger count on both sides, for example "100% (6,000 /
                         // 6,000)".
                         var count = (decimal)Math.Max(this.indexedcount, this.totalcount);
                         return front + string.Format("({0:#,0} / {1:#,0})", count, count);
