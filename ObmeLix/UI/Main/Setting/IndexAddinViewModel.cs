@@ -296,9 +296,9 @@ namespace ObmeLix.UI.Main.Setting
                 {
                     // Dividing by the larger count caps the result at 100 when more files were
                     // indexed than the total. Example: 1,234 of 5,000 gives 24.68, floored to 24.
-                    var devider = Math.Max(this.indexedcount, this.totalcount);
+                    var divider = Math.Max(this.indexedcount, this.totalcount);
                     // Ç∏ÇÍÇÈÇ∆Ç¢ÇØÇ»ÇÕÇÁ
-                    return Convert.ToInt32(Math.Floor(Convert.ToDouble(this.indexedcount) / Convert.ToDouble(devider) * 100));
+                    return Convert.ToInt32(Math.Floor(Convert.ToDouble(this.indexedcount) / Convert.ToDouble(divider) * 100));
                 }
                 else if (this.status == IndexStatus.eComplete)
                 {
