@@ -580,7 +580,7 @@ namespace TLSWAddin
                         taskPaneHost?.Call_PanelRefresh(filepaths);
                     }
                     // Only exit code 0 counts as success.
-                    return p.ExitCode == 0;
+                    return p.ExitCode == Const.EXTERN_TRUE;
                 }
             }
             catch (Exception ex)
@@ -634,7 +634,7 @@ namespace TLSWAddin
                         RefreshDocumnetStatus(filepaths);
                         taskPaneHost?.Call_PanelRefresh(filepaths);
                     }
-                    return p.ExitCode == 0;
+                    return p.ExitCode == Const.EXTERN_TRUE;
                 }
             }
             catch (Exception ex)
@@ -683,7 +683,7 @@ namespace TLSWAddin
                         RefreshDocumnetStatus(filepaths);
                         taskPaneHost?.Call_PanelRefresh(filepaths);
                     }
-                    return p.ExitCode == 0;
+                    return p.ExitCode == Const.EXTERN_TRUE;
                 }
             }
             catch (Exception ex)
@@ -800,7 +800,7 @@ namespace TLSWAddin
                         RefreshDocumnetStatus(filepaths);
                         taskPaneHost?.Call_PanelRefresh(filepaths);
                     }
-                    return p.ExitCode == 0;
+                    return p.ExitCode == Const.EXTERN_TRUE;
                 }
             }
             catch (Exception ex)
@@ -916,7 +916,7 @@ namespace TLSWAddin
                         RefreshDocumnetStatus(filepaths);
                         taskPaneHost?.Call_PanelRefresh(filepaths);
                     }
-                    return p.ExitCode == 0;
+                    return p.ExitCode == Const.EXTERN_TRUE;
                 }
             }
             catch (Exception ex)
@@ -1005,7 +1005,7 @@ namespace TLSWAddin
                         RefreshDocumnetStatus(filepaths);
                         taskPaneHost?.Call_PanelRefresh(filepaths);
                     }
-                    return p.ExitCode == 0;
+                    return p.ExitCode == Const.EXTERN_TRUE;
                 }
             }
             catch (Exception ex)
@@ -1045,7 +1045,7 @@ namespace TLSWAddin
                     Cursor.Current = Cursors.Default;
 
                     // Deletion does not read the result file or refresh any open documents.
-                    return p.ExitCode == 0;
+                    return p.ExitCode == Const.EXTERN_TRUE;
                 }
             }
             catch (Exception ex)
@@ -1086,7 +1086,7 @@ namespace TLSWAddin
                     }, -1);
                     Cursor.Current = Cursors.Default;
 
-                    return p.ExitCode == 0;
+                    return p.ExitCode == Const.EXTERN_TRUE;
                 }
             }
             catch (Exception ex)
@@ -1186,7 +1186,7 @@ namespace TLSWAddin
                     // History waits without a wait cursor and refreshes nothing afterwards.
                     Utility.WaitEvents(() => !p.HasExited, -1);
 
-                    return p.ExitCode == 0;
+                    return p.ExitCode == Const.EXTERN_TRUE;
                 }
             }
             catch (Exception ex)

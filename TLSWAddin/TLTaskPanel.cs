@@ -1101,7 +1101,7 @@ namespace TLSWAddin
                     ColumnHeader header = new ColumnHeader();
                     header.Text = property.DisplayName;
                     header.Tag = property;
-                    header.Width = info.WidthForSW == 0 ? 100 : info.WidthForSW;
+                    header.Width = info.WidthForSW == 0 ? Const.DefaultColumnWidthForSW : info.WidthForSW;
                     headers.Add(header);
                 }
             }
